@@ -8,15 +8,11 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using ZXing;
 using OBMETIAModel;
-using ZXing.Common;
-using ZXing.Rendering;
 using System.Windows.Annotations;
 
 using System.Windows.Threading;
 
-using BarcodeLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;

@@ -23,16 +23,12 @@ using System.Drawing.Imaging;
 using System.Windows.Threading;
 using QUINModel;
 using System.Data;
-using NPOI.SS.UserModel;
-using NPOI.HSSF.UserModel;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps;
 using Newtonsoft.Json.Linq;
-using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using System.Windows.Markup;
 using System.Windows.Interop;
-using BarcodeLib;
 
 namespace RenviRo
 {

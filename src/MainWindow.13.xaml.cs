@@ -7,44 +7,26 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using ZXing;
 using System.Windows.Ink;
-using ZXing.QrCode.Internal;
 using System.Windows.Documents;
 using System.Drawing;
 using System.Windows.Interop;
 using System.Windows.Input;
 using System.Linq;
-using init;
 using System.Security.Policy;
-using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Core;
-using NPOI.HSSF.UserModel;
-using NPOI.XSSF.UserModel;
 
-using RenviRo.ChildWindow;
 using System.Windows.Markup;
 using Xceed.Wpf.Toolkit;
-using BarcodeLib;
-using ZXing.Common;
 
 using RenviRo.Tools;
-using RenviRo.ColorPicker;
 using Microsoft.Win32;
 using QUINModel;
 using Newtonsoft.Json;
-using NPOI.SS.UserModel;
-using NPOI.SS.Util;
-using RenviRo.DrawImgText;
 using System.IO.Ports;
 using System.Timers;
 using System.Windows.Threading;
 using System.Printing;
 using System.Management;
-using DothanTech.LPAPI;
-using RenviRo.ChildWindow.EditChildWindow;
-using NPOI.Util;
-using RenviRo.ChildWindow.ImageCrop;
 using System.Windows.Input.StylusPlugIns;
 
 namespace RenviRo

@@ -1,5 +1,3 @@
-using BarcodeLib;
-using DothanTech.LPAPI;
 using Newtonsoft.Json;
 using QUINModel;
 using System;

@@ -1,10 +1,6 @@
-using LPAPI;
-using LPAPI.Arguments;
-using LPAPI.Class;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RenviRo.Next;
 using RenviRo.Tools;
 using RenviRo.UserControlDemo;
 using OBMETIAModel;
@@ -25,10 +21,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using T_Code;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
-using Xceed.Wpf.Toolkit.PropertyGrid.Commands;
 
 namespace RenviRo
 {

@@ -16,10 +16,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
-using RenviRo.Models;
 using RenviRo.Tools;
-using RenviRo.ViewModels;
-using RenviRo.Views;
 using TabControlWithClose;
 using System.Windows.Interop;
 namespace RenviRo {

@@ -9,26 +9,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
-using SmartExpressTemplate;
 using System.Runtime.InteropServices;
 using System.Drawing.Printing;
 using System.Data;
 using System.Data.SqlClient;
 using System.Timers;
-using ZXing;
 using RenviRo.SQLServerData;
-using BarcodeLib;
 using QUINModel;
 using Newtonsoft.Json;
-using ImageMagick;
 using System.Printing;
-using ICSharpCode.SharpZipLib.Zip;
-using NPOI.HSSF.UserModel;
-using NPOI.HPSF;
-using NPOI.HSSF.Util;
-using NPOI.XSSF.UserModel;
-using NPOI.SS.Util;
-using NPOI.XWPF.UserModel;
 
 namespace RenviRo
 {

@@ -1,10 +1,5 @@
-using DothanTech.LPAPI;
-using DothanTech.LPAPI.Constant;
 using Newtonsoft.Json;
 using Microsoft.Win32;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 using RenviRo.Extension;
 using RenviRo.Model;
 using RenviRo.Properties;
@@ -24,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using ZXing;
 using Path = System.IO.Path;
 
 

@@ -12,7 +12,6 @@ using RenviRo.Model.MarkControl;
 using Newtonsoft.Json;
 using Microsoft.Win32;
 using MarkLibraryDll;
-using ThoughtWorks.QRCode.Codec.Data;
 using borCode;
 using BelnoNex.Common;
 using RenviRo.UIControl;
@@ -27,11 +26,8 @@ using System.Windows.Xps;
 using System.Windows.Threading;
 using FormBarCodeAndQRcodeAndDataMatrix.Element;
 using FormBarCodeAndQRcodeAndDataMatrix;
-using BarcodeLib;
 using RenviRo.Model;
 using System.Windows.Xps.Serialization;
-using ZXing.Common;
-using ZXing;
 
 
 namespace RenviRo

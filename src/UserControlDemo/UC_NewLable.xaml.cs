@@ -1,4 +1,3 @@
-using BarcodeLib;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
