@@ -1,4 +1,5 @@
 using OBMETIAModel;
+using QUINModel;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -16,6 +16,7 @@ using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using RenviRo.Tools;
 using OBMETIAModel;
+using QUINModel;
 
 namespace RenviRo
 {

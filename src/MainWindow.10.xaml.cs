@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using OBMETIAModel;
+using QUINModel;
 using System.Windows.Annotations;
 
 using System.Windows.Threading;

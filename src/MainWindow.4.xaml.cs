@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using RenviRo.Tools;
 using RenviRo.UserControlDemo;
 using OBMETIAModel;
+using QUINModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RenviRo.Tools;
 using OBMETIAModel;
+using QUINModel;
 using System;
 using System.Collections.Generic;
 using System.IO;

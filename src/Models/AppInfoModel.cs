@@ -1,0 +1,7 @@
+namespace OBMETIAModel
+{
+    public class AppInfoModel
+    {
+        public bool IsForce { get; set; }
+    }
+}

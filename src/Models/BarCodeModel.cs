@@ -1,0 +1,31 @@
+namespace QUINModel
+{
+    public class BarCodeModel
+    {
+        public int BarType { get; set; }
+        public int BarWidth { get; set; }
+        public string colName { get; set; }
+        public string Content { get; set; }
+        public double dBlank { get; set; }
+        public bool DisplayText { get; set; }
+        public double Elength { get; set; }
+        public string FilePath { get; set; }
+        public double Hlength { get; set; }
+        public bool IsAgain { get; set; }
+        public bool isColName { get; set; }
+        public bool isHorizontal { get; set; }
+        public bool IsSaveSize { get; set; }
+        public double left { get; set; }
+        public int MinMultiple { get; set; }
+        public int Multiple { get; set; }
+        public double paperMargin { get; set; }
+        public double PointWidth { get; set; }
+        public string PreImageName { get; set; }
+        public double Rotate { get; set; }
+        public string StarCode { get; set; }
+        public string textAlign { get; set; }
+        public double top { get; set; }
+        public double Vlength { get; set; }
+        public double Wlength { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUINModel
+{
+    public class FirmwareVersionModel
+    {
+        public bool IsUpdate { get; set; }
+    }
+}

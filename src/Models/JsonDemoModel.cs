@@ -1,0 +1,38 @@
+namespace QUINModel
+{
+    public class JsonDemoModel
+    {
+        public string BarCodeStarOrEndCode { get; set; }
+        public string BarSize { get; set; }
+        public string CheckType { get; set; }
+        public string controlName { get; set; }
+        public string FontAlign { get; set; }
+        public string FontName { get; set; }
+        public double FontSize { get; set; }
+        public double Height { get; set; }
+        public string ImgCoding { get; set; }
+        public string ImgCodingUrl { get; set; }
+        public int Index { get; set; }
+        public string IsBold { get; set; }
+        public string IsItalic { get; set; }
+        public string IsShowCharacter { get; set; }
+        public string IsUnderLine { get; set; }
+        public double Left { get; set; }
+        public string OriginImg { get; set; }
+        public string OriginImgUrl { get; set; }
+        public object PhotoStyleContrast { get; set; }
+        public object PhotoStyleLightness { get; set; }
+        public string QCodeTextAlign { get; set; }
+        public string QCodeType { get; set; }
+        public string QrcodeInfo { get; set; }
+        public double Rotate { get; set; }
+        public string TextContent { get; set; }
+        public string TextControl { get; set; }
+        public string TimestampSelectIndex { get; set; }
+        public string TimestampText { get; set; }
+        public double Top { get; set; }
+        public string Type { get; set; }
+        public double Width { get; set; }
+        public string WireStyle { get; set; }
+    }
+}

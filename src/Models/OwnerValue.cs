@@ -1,0 +1,6 @@
+namespace QUINModel
+{
+    public class OwnerValue
+    {
+    }
+}

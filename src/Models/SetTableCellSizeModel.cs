@@ -1,0 +1,9 @@
+namespace QUINModel
+{
+    public class SetTableCellSizeModel
+    {
+        public double CellSize { get; set; }
+        public string RichTextBoxName { get; set; }
+        public string SetCellType { get; set; }
+    }
+}

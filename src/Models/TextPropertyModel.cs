@@ -1,0 +1,12 @@
+namespace QUINModel
+{
+    public class TextPropertyModel
+    {
+        public string barCodeText { get; set; }
+        public string FontSize { get; set; }
+        public bool SelfGrowth { get; set; }
+        public int SelfGrowthCount { get; set; }
+        public string SourceText { get; set; }
+        public string TimeStampFormat { get; set; }
+    }
+}
