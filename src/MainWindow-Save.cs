@@ -272,7 +272,7 @@ namespace RenviRo
                         // For this element kind, textContent holds the raw text with its line
                         // breaks, and textControl holds the "<br/>" version. The DockPanel branch
                         // uses these fields differently.
-                        sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\"", textRange.Text.ToString(), rtbbox.FontSize, "", fontFamilyProperty.Source.ToString(), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", text);
+                        sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\"", JsonText(textRange.Text.ToString()), rtbbox.FontSize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", text);
                         sb.Append("},");
                         sb.Append("\"imageId\":\"\"");
                         sb.Append("},");
@@ -478,7 +478,7 @@ namespace RenviRo
                                 // Here textContent gets the "<br/>" text, textControl gets the
                                 // base64 RTF, and fontSizeMm is the control's pixel font size
                                 // converted to mm.
-                                sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", text, fontsize, "", fontFamilyProperty.Source.ToString(), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", path64, dPI.GetPxToMm(rtbbox.FontSize));
+                                sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", JsonText(text), fontsize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", path64, dPI.GetPxToMm(rtbbox.FontSize));
 
                                 sb.Append("},");
                                 sb.AppendFormat("\"imageId\":\"\",\"controlName\":\"{0}\",\"timestampText\":\"{1}\",\"timestampSelectIndex\":\"{2}\",\"timestampFormat\":\"{3}\" ", rtbbox.Name, timestampText, timestampSelectIndex, timestampFormat);
@@ -595,12 +595,12 @@ namespace RenviRo
                                     if (tags[0].Equals("qr"))
                                     {
                                         string codeType = Global.qRcodeTypeDic[Convert.ToInt32(tags[1])];
-                                        sb.AppendFormat("\"type\":\"{0}\",\"imgCoding\":\"{1}\",\"qrcodeInfo\":\"{2}\",\"qrCodeType\":\"{3}\",\"checkType\":\"{4}\",\"controlName\":\"{5}\"", "QRCode", "data:image/png;base64," + strBgImg, contentControl.Tag, codeType, tags[2], image.Name);
+                                        sb.AppendFormat("\"type\":\"{0}\",\"imgCoding\":\"{1}\",\"qrcodeInfo\":\"{2}\",\"qrCodeType\":\"{3}\",\"checkType\":\"{4}\",\"controlName\":\"{5}\"", "QRCode", "data:image/png;base64," + strBgImg, JsonText(contentControl.Tag), codeType, tags[2], image.Name);
                                     }
                                     else if (tags[0].Equals("bar"))
                                     {
                                         string codeType = Global.barCodeTypeDic[Convert.ToInt32(tags[1])];
-                                        sb.AppendFormat("\"type\":\"{0}\",\"imgCoding\":\"{1}\",\"qrcodeInfo\":\"{2}\",\"qrCodeType\":\"{3}\",\"isShowCharacter\":\"{4}\",\"qrCodeTextAlign\":\"{5}\",\"barSize\":\"{6}\",\"controlName\":\"{7}\"", "barCode", "data:image/png;base64," + strBgImg, contentControl.Tag, codeType, "", "", tags[2], image.Name);
+                                        sb.AppendFormat("\"type\":\"{0}\",\"imgCoding\":\"{1}\",\"qrcodeInfo\":\"{2}\",\"qrCodeType\":\"{3}\",\"isShowCharacter\":\"{4}\",\"qrCodeTextAlign\":\"{5}\",\"barSize\":\"{6}\",\"controlName\":\"{7}\"", "barCode", "data:image/png;base64," + strBgImg, JsonText(contentControl.Tag), codeType, "", "", tags[2], image.Name);
                                     }
                                     else if (tags[0].Equals("icon"))
                                     {
@@ -728,12 +728,12 @@ namespace RenviRo
                                                 // barCodeModel is dereferenced here without a check,
                                                 // so a "bar" image in this grid needs a BarCodeModel
                                                 // in the content control's Tag.
-                                                sb.AppendFormat("\"type\":\"{0}\",\"imgCoding\":\"{1}\",\"qrcodeInfo\":\"{2}\",\"qrCodeType\":\"{3}\",\"isShowCharacter\":\"{4}\",\"qrCodeTextAlign\":\"{5}\",\"barSize\":\"{6}\",\"controlName\":\"{7}\",\"starOrEndCode\":\"{8}\",", "barCode", "data:image/png;base64," + strBgImg, qrcodeinfo, codeType, barCodeModel.DisplayText, barCodeModel.textAlign, tags[2], image.Name, barCodeModel.StarCode);
+                                                sb.AppendFormat("\"type\":\"{0}\",\"imgCoding\":\"{1}\",\"qrcodeInfo\":\"{2}\",\"qrCodeType\":\"{3}\",\"isShowCharacter\":\"{4}\",\"qrCodeTextAlign\":\"{5}\",\"barSize\":\"{6}\",\"controlName\":\"{7}\",\"starOrEndCode\":\"{8}\",", "barCode", "data:image/png;base64," + strBgImg, JsonText(qrcodeinfo), codeType, barCodeModel.DisplayText, barCodeModel.textAlign, tags[2], image.Name, barCodeModel.StarCode);
                                                 sb.Append("\"textInfo\":{");
                                                 // The barcode text always names the font 黑体, and
                                                 // fontSizeMm is fixed at 10 px converted to mm,
                                                 // whatever the actual size.
-                                                sb.AppendFormat("\"textContent\": \"{0}\",\"textControl\": \"文本内容pc用\",\"fontSize\" : {1},\"fontId\":\"\",\"fontName\": \"{2}\",\"fontUrl\": \"font云端预留\",\"fontAli\": \"{3}\",\"isBold\": false,\"isItalic\": false,\"isUnderLine\": false,\"fontSpacing\":0.1,\"lineSpacing\":1,\"autoWrap\":true,\"deleteLine\":false,\"fontSizeMm\" : \"{4}\"", qrcodeinfo, textFontSize, "黑体", align, dPI.GetPxToMm(10));
+                                                sb.AppendFormat("\"textContent\": \"{0}\",\"textControl\": \"文本内容pc用\",\"fontSize\" : {1},\"fontId\":\"\",\"fontName\": \"{2}\",\"fontUrl\": \"font云端预留\",\"fontAli\": \"{3}\",\"isBold\": false,\"isItalic\": false,\"isUnderLine\": false,\"fontSpacing\":0.1,\"lineSpacing\":1,\"autoWrap\":true,\"deleteLine\":false,\"fontSizeMm\" : \"{4}\"", JsonText(qrcodeinfo), textFontSize, "黑体", align, dPI.GetPxToMm(10));
                                                 sb.Append("}");
 
                                             }
@@ -824,7 +824,7 @@ namespace RenviRo
                                                             sb.AppendFormat("\"row\": {0},\"col\": {1},\"height\": {2},\"width\": {3},\"colSpan\": {4},\"rowSpan\": {5},", row, col, dPI.GetPxToMm(rtbbox.ActualHeight), dPI.GetPxToMm(rtbbox.ActualWidth), columnSpan, rowSpan);
 
                                                             sb.Append("\"textInfo\":{");
-                                                            sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", text, fontsize, "", rtbbox.FontFamily.ToString(), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", text, dPI.GetPxToMm(rtbbox.FontSize));
+                                                            sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", JsonText(text), fontsize, "", JsonText(rtbbox.FontFamily.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", JsonText(text), dPI.GetPxToMm(rtbbox.FontSize));
                                                             sb.Append("}");
 
                                                             sb.Append("},");
@@ -873,6 +873,15 @@ namespace RenviRo
                 return sb.ToString();
             }
             return "";
+        }
+
+        /// <summary>
+        /// 转义写入 JSON 字符串的值(引号、反斜杠、换行)
+        /// </summary>
+        private static string JsonText(object value)
+        {
+            string quoted = JsonConvert.ToString(Convert.ToString(value));
+            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }

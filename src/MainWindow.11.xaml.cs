@@ -486,10 +486,10 @@ namespace RenviRo
                                             tableControl.Append("\"textInfo\":{");
                                             tableControl.AppendFormat(
                                                 "\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11}",
-                                                    richContent,
+                                                    JsonText(richContent),
                                                     bPointSize,
                                                     "",
-                                                    rt.FontFamily.ToString(),
+                                                    JsonText(rt.FontFamily.ToString()),
                                                     "http://img.example/upload_file/common/typeface/2558473750708288.ttf",
                                                     textAlignment,
                                                     isBold,

@@ -200,13 +200,12 @@ namespace RenviRo
             // down keeps index i inside the shrinking list.
             for (int i = dataGrid1.SelectedItems.Count - 1; i >= 0; i--)
             {
-                // Rows are removed from dtSource at dgSelectIndex on every pass, while the grid
-                // rows are deleted through SelectedItems[i]. The two tables therefore stay in step
-                // only when dgSelectIndex and SelectedItems point at the same rows.
-                dtSource.Rows.RemoveAt(dgSelectIndex);
+                // The grid's copy holds the rows in dtSource's order, so each selected row and
+                // its own DataRow in dtSource are removed together and the two stay in step.
                 if (dataGrid1.SelectedItems != null && dataGrid1.SelectedItems.Count > 0)
                 {
                     DataRowView orders1 = dataGrid1.SelectedItems[i] as DataRowView;
+                    dtSource.Rows.RemoveAt(orders1.Row.Table.Rows.IndexOf(orders1.Row));
                     orders1.Delete();
                 }
             }
@@ -293,18 +292,15 @@ namespace RenviRo
                     Image image = uIElement as Image;
                     if (image != null)
                     {
-                        // The rotation comes from the LayoutTransform on the image's
-                        // ContentControl parent. When there is no parent or no RotateTransform it
-                        // stays 0.
+                        // The rotation comes from the LayoutTransform where each kind keeps it:
+                        // a QR code on the image, a barcode on its gridBar Grid. Without a
+                        // RotateTransform it stays 0.
                         double rotate = 0;
                         ContentControl imageContentControl = image.Parent as ContentControl;
-                        if (imageContentControl != null)
+                        RotateTransform rotateTransform = (controlName.Contains("bar") ? ((FrameworkElement)image.Parent).LayoutTransform : image.LayoutTransform) as RotateTransform;
+                        if (rotateTransform != null)
                         {
-                            RotateTransform rotateTransform = imageContentControl.LayoutTransform as RotateTransform;
-                            if (rotateTransform != null)
-                            {
-                                rotate = rotateTransform.Angle;
-                            }
+                            rotate = rotateTransform.Angle;
                         }
                         if (controlName.Contains("bar"))
                         {

@@ -969,14 +969,11 @@ namespace RenviRo
 
             if (!string.IsNullOrEmpty(Global.printerInfoModel.checkPrinterName))
             {
-                cb_LocalPrint.SelectedIndex = Global.printerInfoModel.checkPrinterIndex;
-                // The saved index can point past the filtered thermal list. If it does, the first
-                // model is selected and saved instead.
-                if (Global.printerInfoModel.supportHeatSensitive && Global.printerInfoModel.checkPrinterIndex > productModelList.Count-1)
-                {
-                    cb_LocalPrint.SelectedIndex = 0;
-                    Global.printerInfoModel.checkPrinterIndex = 0;
-                }
+                // The saved printer is found by name, since the list may be filtered to thermal
+                // models. If it is not in the list, the first model is selected and saved instead.
+                int index = productModelList.FindIndex(o => o.productName == Global.printerInfoModel.checkPrinterName);
+                cb_LocalPrint.SelectedIndex = index >= 0 ? index : 0;
+                Global.printerInfoModel.checkPrinterIndex = cb_LocalPrint.SelectedIndex;
             }
             else
             {

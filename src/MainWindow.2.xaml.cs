@@ -29,6 +29,7 @@ namespace RenviRo
         {
             // The first call, or the first call after a wrap-around, starts the search at the top
             // and scrolls the grid back to offset 0.
+            bool isFullPass = selectByRCModel == null;
             if (selectByRCModel == null)
             {
                 selectByRCModel = new SelectByRCModel();
@@ -107,9 +108,11 @@ namespace RenviRo
                         SetDataGridBinding(dtSource);
                         // When the scan reaches the last cell of the last row with no new match,
                         // the search wraps: state is reset, the grid is rebound and the search
-                        // restarts from row 0. If no cell contains the text at all, this recursion
-                        // never ends.
-                        SetFocus(strSelect);
+                        // restarts from row 0, unless this pass already started at row 0.
+                        if (!isFullPass)
+                        {
+                            SetFocus(strSelect);
+                        }
                     }
                 }
 

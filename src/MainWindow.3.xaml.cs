@@ -124,7 +124,7 @@ namespace RenviRo
                             // 180 means the control's width and height have to be swapped further
                             // down.
                             int newR = (int)Math.Abs(oldRotate - barCodeModel.Rotate);
-                            if (!imageName.Contains("invalid"))
+                            if (!isInvalid)
                             {
                                 if (oldGrid != null)
                                 {
@@ -756,7 +756,7 @@ namespace RenviRo
                 string imageName = "";
                 if (isInvalid)
                 {
-                    imageName = "isInvalid" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                    imageName = qRCodeModel.BarType + "_" + qRCodeModel.CheckType + "_invalid" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
                 }
                 else
                 {

@@ -697,6 +697,7 @@ namespace RenviRo
             if (this.importDic != null)
             {
                 this.importDic.Clear();
+                this.importDic = null;
                 this.ClearContextMenu();
             }
             Grid.SetRowSpan(this.LayoutRoot, 3);
@@ -818,7 +819,7 @@ namespace RenviRo
                 web.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
                 web.Credentials = CredentialCache.DefaultCredentials;
                 string url2 = GetRandomUri(url, "?");
-                byte[] datas = web.DownloadData(url);
+                byte[] datas = web.DownloadData(url2);
                 string data = Encoding.UTF8.GetString(datas);
                 //写入文件
                 using (StreamWriter sw = new StreamWriter(filePath))

@@ -197,6 +197,8 @@ namespace RenviRo
 
         private void SetNew(JsonPageModel jsonPageModel,string filePath)
         {
+            // The layout and the next save follow the file's orientation.
+            isHorizontal = jsonPageModel.LableDirection == "horizontal";
             //打印字体默认值
             cb_FontSize.SelectedItem = jsonPageModel.FontSize.ToString();
            
@@ -295,16 +297,16 @@ namespace RenviRo
                 if (jsonPageModel.LableDirection== "vertical")
                 {
                     double getWidth = dpi.GetPxToMm(jsonPageModel.Width);
-                    int width = Convert.ToInt32(getWidth);
+                    double width = Math.Round(getWidth * 2) / 2;
                     // For a vertical label the paper width is the page width; for a horizontal one
                     // it is the page height, because the label is laid out rotated. Rounding to
-                    // whole mm must match a combo entry, or the selection does not change.
+                    // half a mm gives the combo's spelling ("3.5mm", "24mm").
                     cb_lableWidth.SelectedValue = $"{width}mm";
                 }
                 else if(jsonPageModel.LableDirection == "horizontal")
                 {
                     double getWidth = dpi.GetPxToMm(jsonPageModel.Height);
-                    int width = Convert.ToInt32(getWidth);
+                    double width = Math.Round(getWidth * 2) / 2;
                     cb_lableWidth.SelectedValue = $"{width}mm";
                 }
 
@@ -752,7 +754,7 @@ namespace RenviRo
             string ccName = "cc_" + aCode;
             if (model.Type.Equals("QRCode"))
             {
-                ccName = "cc_qr_" + aCode;
+                ccName = "cc_qr" + aCode;
             }
             
             ContentControl cc = new ContentControl

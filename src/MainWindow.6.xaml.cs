@@ -56,6 +56,15 @@ namespace RenviRo {
                 Content = model.QrcodeInfo,
                 StarCode = model.BarCodeStarOrEndCode
             });
+            // When the barcode cannot be generated (bitmap is null), a packaged "invalid"
+            // image is shown in its place.
+            if (bitmap == null) {
+                BitmapImage biImg = new BitmapImage();
+                biImg.BeginInit();
+                biImg.UriSource = new Uri("pack://application:,,,/Image/invalid.png");
+                biImg.EndInit();
+                bitmap = biImg;
+            }
 
             // The text under the barcode may be wider than the barcode itself. The display width
             // is then rounded up to a whole multiple of the bitmap width. For example, text 250 px
@@ -122,17 +131,8 @@ namespace RenviRo {
                 IntPtr ip1 = bp.GetHbitmap();
                 image.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ip1, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()); //结果放置在Image控件中
             } else {
-                // When the barcode cannot be generated (bitmap is null), a packaged "invalid"
-                // image is shown in its place.
                 CreateBarCodeHelper help = new CreateBarCodeHelper();
                 int iBarWidth = help.GetBarCodeWidth(model.QCodeType, model.QrcodeInfo);
-                if (bitmap == null) {
-                    BitmapImage biImg = new BitmapImage();
-                    biImg.BeginInit();
-                    biImg.UriSource = new Uri("pack://application:,,,/Image/invalid.png");
-                    biImg.EndInit();
-                    bitmap = biImg;
-                }
                 image.Source = bitmap;
             }
             image.Tag = ("");

@@ -279,9 +279,9 @@ namespace RenviRo
                     else if (arr[0] == "qr")
                     {
                         // A QR image sits directly in a ContentControl, and its rotation is kept
-                        // on that control.
+                        // on the image itself.
                         ContentControl cc = image1.Parent as ContentControl;
-                        RotateTransform oldrotate = cc.LayoutTransform as RotateTransform;
+                        RotateTransform oldrotate = image1.LayoutTransform as RotateTransform;
                         if (oldrotate != null)
                         {
                             oldangel = oldrotate.Angle;
@@ -419,6 +419,7 @@ namespace RenviRo
                         TextPropertyModel tpm = new TextPropertyModel()
                         {
                             TimeStampFormat = timeStampModel.TimeStampFormat,
+                            FontSize = (rtb1.Tag as TextPropertyModel).FontSize
                         };
                         rtb1.Tag = tpm;  //添加时间戳的类型
 

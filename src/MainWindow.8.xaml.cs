@@ -491,29 +491,26 @@ namespace RenviRo
                                             image = printGrid.FindName(item) as Image;
                                             ccImage = image.Parent as ContentControl;
 
-                                            if (ccImage != null)
-                                            {
-                                                RotateTransform containerLayout = ccImage.LayoutTransform as RotateTransform;
+                                            // A QR code keeps its rotation on the image, a
+                                            // barcode on its gridBar Grid.
+                                            RotateTransform containerLayout = (item.Contains("bar") ? ((FrameworkElement)image.Parent).LayoutTransform : image.LayoutTransform) as RotateTransform;
 
-                                                if (containerLayout != null) {
-                                                    iRotate = containerLayout.Angle;
-                                                }
+                                            if (containerLayout != null) {
+                                                iRotate = containerLayout.Angle;
                                             }
 
                                             if (item.Contains("bar"))
                                             {
                                                 Grid gridBar = image.Parent as Grid;
                                                 ContentControl ccBar = gridBar.Parent as ContentControl;
-                                                // The barcode container's Tag holds
-                                                // "type_width_showText_align_startCode"; it needs at
-                                                // least five '_'-separated parts, and parts 0 and 1
-                                                // must be integers.
-                                                string[] barTag = ccBar.Tag.ToString().Split('_');
+                                                // The barcode container's Tag holds its
+                                                // BarCodeModel, as in the row preview.
+                                                BarCodeModel bcm = ccBar.Tag as BarCodeModel;
 
                                                 BarCodeModel barcodeModel = new BarCodeModel
                                                 {
-                                                    BarType = Convert.ToInt32(barTag[0]),
-                                                    BarWidth = Convert.ToInt32(barTag[1]),
+                                                    BarType = (bcm != null ? bcm.BarType : 0),
+                                                    BarWidth = (bcm != null ? bcm.BarWidth : 0),
                                                     Content = strValue,
                                                     isColName = false,
                                                     colName = colName,
@@ -523,9 +520,9 @@ namespace RenviRo
                                                     top = 0,
                                                     Wlength = ccBar.ActualWidth,
                                                     Elength = ccBar.ActualHeight,
-                                                    DisplayText = barTag[2] == "True" ? true : false,
-                                                    textAlign = barTag[3],
-                                                    StarCode = barTag[4],
+                                                    DisplayText = (bcm != null ? bcm.DisplayText : true),
+                                                    textAlign = (bcm != null ? bcm.textAlign : "0"),
+                                                    StarCode = (bcm != null ? bcm.StarCode : ""),
                                                     Rotate = iRotate
                                                 };
 
@@ -533,7 +530,7 @@ namespace RenviRo
                                             }
                                             else if (item.Contains("qr"))
                                             {
-                                                SetQRCode(dtSource.Rows[i][colName].ToString(), "0", "0", 0, false, colName, true, item, 0, 0, ccImage.ActualWidth, ccImage.ActualHeight);
+                                                SetQRCode(dtSource.Rows[i][colName].ToString(), "0", "0", iRotate, false, colName, true, item, 0, 0, ccImage.ActualWidth, ccImage.ActualHeight);
                                             }
                                         }
                                     }));
