@@ -1,4 +1,3 @@
-using RenviRo.CommonClass;
 using QUINModel;
 using System;
 using System.Collections.Generic;
