@@ -42,7 +42,7 @@ namespace RenviRo
 
         /// <summary>
         /// 一维码类型编号 → 保存到标签文件的 qrCodeType(打开时按编号读回)
-        /// 0 Code39, 1 Code128, 2 UPC-A, 3 UPC-E, 4 EAN-13, 5 EAN-8, 6 NW-7, 7 交叉25码
+        /// 0 Code39, 1 Code128, 2 Code93, 3 UPC-A, 4 EAN-13, 5 EAN-8, 6 NW-7, 7 交叉25码
         /// </summary>
         public static Dictionary<int, string> barCodeTypeDic { get; set; } = new Dictionary<int, string>
         {

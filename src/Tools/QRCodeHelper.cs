@@ -14,7 +14,7 @@ namespace RenviRo.Tools
     /// version selects the symbology ("0" QR to "4" PDF417) and checkCode the QR error-correction
     /// level "0"-"3"; other values add no hint.
     /// </summary>
-    private System.Drawing.Bitmap CreateQRCode(string text,string version,string checkCode)
+    internal System.Drawing.Bitmap CreateQRCode(string text,string version,string checkCode,int width,int height)
     {
       try
         {
@@ -57,10 +57,10 @@ namespace RenviRo.Tools
         {
           Writer.Format = ZXing.BarcodeFormat.PDF_417; 
         }
-        // Output is 200 by 200 pixels without a quiet zone or human-readable text, so callers must
+        // Output is width by height pixels without a quiet zone or human-readable text, so callers must
         // supply their own margin.
-        Writer.Options.Height = 200; // 指定高度  
-        Writer.Options.Width = 200; // 指定宽度 
+        Writer.Options.Height = height; // 指定高度  
+        Writer.Options.Width = width; // 指定宽度 
         Writer.Options.Margin = 0;// 指定白色边框大小默认10   
         Writer.Options.PureBarcode = true;//不显示文字信息 
         System.Drawing.Bitmap BarcodeBitmap = Writer.Write(Contents);
