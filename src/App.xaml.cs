@@ -1,3 +1,7 @@
+using OBMETIAModel;
+using RenviRo.Tools;
+using System.Diagnostics;
+using System.Reflection;
 using System.Windows;
 
 namespace RenviRo
@@ -14,6 +18,31 @@ namespace RenviRo
             {
                 Global.lblFilePath = e.Args[0];
             }
+        }
+
+        /// <summary>
+        /// 检查更新: 后台的版本比当前程序新时提示更新; 强制更新时无论是否更新都退出程序
+        /// </summary>
+        public static void CheckUpdate(Window owner)
+        {
+            AppInfoModel appInfoModel = new ObmetiaBackstageSelectHelper().GetAppInfo(Assembly.GetExecutingAssembly().GetName().Version.ToString());
+            if (appInfoModel == null)
+            {
+                return;
+            }
+            UpdateWindow updateWindow = new UpdateWindow(appInfoModel) { Owner = owner, ShowInTaskbar = false };
+            updateWindow.TransfEvent += isUpdate =>
+            {
+                if (isUpdate)
+                {
+                    Process.Start(appInfoModel.DownloadUrl);
+                }
+                if (appInfoModel.IsForce)
+                {
+                    Current.Shutdown();
+                }
+            };
+            updateWindow.ShowDialog();
         }
     }
 }

@@ -218,6 +218,9 @@ namespace RenviRo
 
             cb_FontFamily.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(cb_FontFamily_SelectionChanged), true);
 
+            //检查软件更新
+            App.CheckUpdate(this);
+
         }
 
         //打开标签文件(双击)

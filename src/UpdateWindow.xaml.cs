@@ -57,6 +57,7 @@ namespace RenviRo
         private void btn_submit_Click(object sender, RoutedEventArgs e)
         {
             //触发事件
+            isAgain = true;
             TransfEvent(true);
             this.Close();
         }
@@ -67,11 +68,15 @@ namespace RenviRo
         }
 
         /// <summary>
-        /// Runs on every close, whether from a button or from the title bar.
+        /// Runs on every close, whether from a button or from the title bar; it answers false
+        /// unless submit has already answered.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
-            TransfEvent(false);
+            if (!isAgain)
+            {
+                TransfEvent(false);
+            }
             this.Close();
         }
     }

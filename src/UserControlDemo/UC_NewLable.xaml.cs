@@ -83,6 +83,8 @@ namespace RenviRo.UserControlDemo
                 btn_CreateLable.IsEnabled = false;
                 btn_Close.IsEnabled = false;
             }
+            //串口打印机固件是否需要更新
+            CheckPrinterVersion();
         }
 
         /// <summary>
