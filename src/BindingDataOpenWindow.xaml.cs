@@ -50,9 +50,9 @@ namespace RenviRo
                     foreach (string key in dic.Keys)
                     {
                         // One row per template control, in controlDic key order; the row index is
-                        // later used to find the control name in controlNameList. Value starts as
-                        // the control's preset text from the template, not as a column name.
-                        SelectedList.Add(new DataItem("(无)", dic[key]));
+                        // later used to find the control name in controlNameList. Value, the
+                        // chosen column, starts unbound as "(无)".
+                        SelectedList.Add(new DataItem(dic[key], "(无)"));
                     }
                     controlNameList = new List<string>(controlDic.Keys);
                 }
@@ -868,18 +868,12 @@ namespace RenviRo
                 }
                 else
                 {
-                    // Unlinking restores the control's preset template text, and the old column is
-                    // dropped from tempDic so a later link to that column is not reported to the
-                    // wrong control.
+                    // Unlinking restores the control's preset template text, and this control's own
+                    // link is dropped from tempDic so a later link to that column is not reported
+                    // as a conflict.
                     ctrlValue = controlDic[key];
                     //对控件绑定字段移除，防止取消绑定后，进行绑定冲突
-                    string k = "";
-
-                    if (tempDic.ContainsValue(oldColName))
-                    {
-                        k = tempDic.FirstOrDefault(q => q.Value == oldColName).Key;
-                        tempDic.Remove(k);
-                    }
+                    tempDic.Remove(key);
                 }
                 if (key.Contains("rtb"))
                 {

@@ -476,14 +476,15 @@ namespace RenviRo.UserControlDemo
             {
                 // parentId is set before recursing, so every file found inside this folder gets
                 // this folder's id as its ParentId. The group entry itself is added after its
-                // files.
-                parentId = Guid.NewGuid().ToString();
+                // files, with the folder's own id (the recursion may have replaced the field).
+                string folderId = Guid.NewGuid().ToString();
+                parentId = folderId;
                 getPath(dir.FullName);
                 // Nested folders also come out as Level 0 groups with ParentId "0", so the tree is
                 // flattened to a single level of groups.
                 LableTemplateModel model = new LableTemplateModel()
                 {
-                    LableId = parentId,
+                    LableId = folderId,
                     LableName = dir.Name.ToString(),
                     Path = dir.FullName.ToString(),
                     ParentId = "0",
