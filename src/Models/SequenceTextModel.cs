@@ -7,7 +7,7 @@ namespace QUINModel
         public string ControlName { get; set; }
         public DataTable DtSource { get; set; }
         public bool IsSet { get; set; }
-        public bool SelfGrowth { get; set; }
+        public int SelfGrowth { get; set; }
         public int SelfGrowthCount { get; set; }
         public string SourceText { get; set; }
     }

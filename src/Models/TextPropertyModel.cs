@@ -4,7 +4,7 @@ namespace QUINModel
     {
         public string barCodeText { get; set; }
         public string FontSize { get; set; }
-        public bool SelfGrowth { get; set; }
+        public int SelfGrowth { get; set; }
         public int SelfGrowthCount { get; set; }
         public string SourceText { get; set; }
         public string TimeStampFormat { get; set; }
