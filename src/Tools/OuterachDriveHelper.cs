@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.Drawing.Printing;
+using System.Linq;
+
+namespace RenviRo.Tools
+{
+    /// <summary>
+    /// 已安装驱动的外接打印机(Windows 打印机)
+    /// </summary>
+    public class OuterachDriveHelper
+    {
+        /// <summary>
+        /// 已安装且程序支持的打印机名称(QY-M3、QY-M210)
+        /// </summary>
+        public List<string> GetOuterachDrive()
+        {
+            return PrinterSettings.InstalledPrinters.Cast<string>().Where(o => o == "QY-M3" || o == "QY-M210").ToList();
+        }
+    }
+}
