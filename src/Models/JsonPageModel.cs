@@ -1,7 +1,10 @@
+using Newtonsoft.Json;
+
 namespace QUINModel
 {
     public class JsonPageModel
     {
+        [JsonProperty("imageCoding")]
         public string BackgroundImage { get; set; }
         public double FontSize { get; set; }
         public double Height { get; set; }

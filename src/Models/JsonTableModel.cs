@@ -1,9 +1,12 @@
+using Newtonsoft.Json;
+
 namespace QUINModel
 {
     public class JsonTableModel
     {
         public int Col { get; set; }
         public int ColSpan { get; set; }
+        [JsonProperty("fontAli")]
         public string FontAlign { get; set; }
         public string FontName { get; set; }
         public double FontSize { get; set; }

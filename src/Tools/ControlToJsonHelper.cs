@@ -1,0 +1,275 @@
+using Newtonsoft.Json.Linq;
+using QUINModel;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media.Imaging;
+
+namespace RenviRo.Tools
+{
+    /// <summary>
+    /// 标签 json(MainWindow-Save.cs SetControlSaveJson 的格式)与控件模型互转
+    /// 文件里的位置、大小是 mm,模型里是 px(ShowDemo 按 px 摆放)
+    /// </summary>
+    public static class ControlToJsonHelper
+    {
+        /// <summary>
+        /// 整个标签 json → 页面、元素、表格单元格模型
+        /// </summary>
+        public static ControlToJsonModel SetJsonToControl(string json)
+        {
+            JObject data = (JObject)JObject.Parse(json)["data"];
+            DPI dpi = new DPI();
+            JsonPageModel page = Flat(data).ToObject<JsonPageModel>();
+            page.Width = dpi.GetMmToPx(page.Width);
+            page.Height = dpi.GetMmToPx(page.Height);
+            page.Padding_top = dpi.GetMmToPx(page.Padding_top);
+            page.Padding_right = dpi.GetMmToPx(page.Padding_right);
+            ControlToJsonModel model = new ControlToJsonModel { jsonPageModel = page, jdmList = new List<JsonDemoModel>(), jtList = new List<JsonTableModel>() };
+            foreach (JObject item in data["content"])
+            {
+                model.jdmList.Add(ToDemo(item, model.jtList));
+            }
+            return model;
+        }
+
+        /// <summary>
+        /// 剪贴板里一个元素的 json(GetControlToJson 生成)→ 元素模型
+        /// </summary>
+        public static List<JsonDemoModel> GetJsonToModel(string json, out List<JsonTableModel> jtList)
+        {
+            jtList = new List<JsonTableModel>();
+            return new List<JsonDemoModel> { ToDemo(JObject.Parse(json), jtList) };
+        }
+
+        /// <summary>
+        /// 一个元素(location/metaData/textInfo/style 摊平)→ 模型;表格单元格放进元素自己的 jtList,也加到总表
+        /// </summary>
+        private static JsonDemoModel ToDemo(JObject item, List<JsonTableModel> allCells)
+        {
+            DPI dpi = new DPI();
+            JsonDemoModel demo = Flat(item).ToObject<JsonDemoModel>();
+            demo.Left = dpi.GetMmToPx(demo.Left);
+            demo.Top = dpi.GetMmToPx(demo.Top);
+            demo.Width = dpi.GetMmToPx(demo.Width);
+            demo.Height = dpi.GetMmToPx(demo.Height);
+            if (item["metaData"]?["table"] is JArray cells)
+            {
+                demo.jtList = new List<JsonTableModel>();
+                foreach (JObject cell in cells)
+                {
+                    JsonTableModel jt = Flat(cell).ToObject<JsonTableModel>();
+                    jt.Width = dpi.GetMmToPx(jt.Width);
+                    jt.Height = dpi.GetMmToPx(jt.Height);
+                    demo.jtList.Add(jt);
+                }
+                allCells.AddRange(demo.jtList);
+            }
+            return demo;
+        }
+
+        /// <summary>
+        /// 把嵌套对象的属性提到一层(同名取先出现的),布尔值写成 "true"/"false"(调用处按小写比较)
+        /// </summary>
+        private static JObject Flat(JObject from, JObject to = null)
+        {
+            to = to ?? new JObject();
+            foreach (JProperty p in from.Properties())
+            {
+                if (p.Value is JObject child)
+                {
+                    Flat(child, to);
+                }
+                else if (to[p.Name] == null)
+                {
+                    to[p.Name] = p.Value.Type == JTokenType.Boolean ? p.Value.ToString().ToLower() : p.Value;
+                }
+            }
+            return to;
+        }
+
+        #region 复制:元素 → json(与保存同样的键)
+
+        /// <summary>
+        /// 二维码、条码、图片、图标、表格
+        /// </summary>
+        public static string GetControlToJson(ContentControl cc, int zIndex, Point p, double angle, string isBold, string isItalic, string isUnderLine)
+        {
+            JObject meta = new JObject();
+            Image image = cc.Content as Image;
+            Grid grid = cc.Content as Grid;
+            if (grid != null && grid.Name.Contains("gridBar"))
+            {
+                BarCodeModel bar = (BarCodeModel)cc.Tag;
+                foreach (UIElement child in grid.Children)
+                {
+                    image = child as Image ?? image;
+                }
+                meta["type"] = "barCode";
+                meta["qrcodeInfo"] = bar.Content;
+                meta["isShowCharacter"] = bar.DisplayText.ToString();
+                meta["qrCodeTextAlign"] = bar.textAlign ?? "";
+                meta["starOrEndCode"] = bar.StarCode;
+                meta["textInfo"] = new JObject { ["textContent"] = bar.Content, ["fontName"] = "黑体" };
+            }
+            else if (grid != null && grid.Name.Contains("gridBorder"))
+            {
+                meta["type"] = "table";
+                meta["table"] = GetTableCells(grid);
+                meta["style"] = new JObject { ["wireStyle"] = (cc.Tag ?? "1").ToString() };
+            }
+            if (image != null)
+            {
+                string[] tags = image.Name.Split('_');
+                string png = "data:image/png;base64," + Convert.ToBase64String(GetPng((BitmapSource)image.Source));
+                meta["controlName"] = image.Name;
+                if (tags[0] == "qr")
+                {
+                    meta["type"] = "QRCode";
+                    meta["imgCoding"] = png;
+                    meta["qrcodeInfo"] = (cc.Tag ?? "").ToString();
+                    meta["qrCodeType"] = Global.qRcodeTypeDic[Convert.ToInt32(tags[1])];
+                    meta["checkType"] = tags[2];
+                }
+                else if (tags[0] == "bar")
+                {
+                    meta["type"] = "barCode";
+                    meta["imgCoding"] = png;
+                    meta["qrCodeType"] = Global.barCodeTypeDic[Convert.ToInt32(tags[1])];
+                    meta["barSize"] = tags[2];
+                }
+                else if (tags[0] == "icon")
+                {
+                    meta["type"] = "facial";
+                    meta["originImg"] = png;
+                }
+                else
+                {
+                    // 图片的 Tag 为 "亮度_对比度"
+                    string[] style = (cc.Tag ?? "0_0").ToString().Split('_');
+                    meta["type"] = "photo";
+                    meta["originImg"] = png;
+                    meta["photoStyle"] = new JObject { ["type"] = "素描", ["lightness"] = double.Parse(style[0]), ["contrast"] = double.Parse(style[1]) };
+                }
+            }
+            return ToJson(p, cc.ActualWidth, cc.ActualHeight, angle, meta, zIndex);
+        }
+
+        /// <summary>
+        /// 文本框(外层 DockPanel)
+        /// </summary>
+        public static string GetControlToJson(DockPanel dockPanel, int zIndex, Point p, double angle, string isBold, string isItalic, string isUnderLine)
+        {
+            return GetControlToJson((RichTextBox)dockPanel.Children[0], zIndex, p, angle, isBold, isItalic, isUnderLine);
+        }
+
+        /// <summary>
+        /// 文本、时间戳
+        /// </summary>
+        public static string GetControlToJson(RichTextBox rtb, int zIndex, Point p, double angle, string isBold, string isItalic, string isUnderLine)
+        {
+            TextPropertyModel model = rtb.Tag as TextPropertyModel;
+            JObject meta = new JObject
+            {
+                ["type"] = "text",
+                ["controlName"] = rtb.Name,
+                ["textInfo"] = new JObject
+                {
+                    ["textContent"] = GetText(rtb),
+                    ["fontSize"] = model != null ? double.Parse(model.FontSize) : rtb.FontSize,
+                    ["fontName"] = rtb.FontFamily.Source,
+                    ["fontAli"] = rtb.Document.TextAlignment.ToString(),
+                    ["isBold"] = isBold == "true",
+                    ["isItalic"] = isItalic == "true",
+                    ["isUnderLine"] = isUnderLine == "true"
+                }
+            };
+            // 时间戳:名称 rtb_date_时间_序号,格式文字在外层 DockPanel 的 Tag
+            if (rtb.Name.Contains("rtb_date"))
+            {
+                meta["type"] = "timeStamp";
+                meta["timestampText"] = ((FrameworkElement)rtb.Parent).Tag?.ToString();
+                meta["timestampSelectIndex"] = rtb.Name.Split('_')[3];
+            }
+            return ToJson(p, rtb.ActualWidth, rtb.ActualHeight, angle, meta, zIndex);
+        }
+
+        /// <summary>
+        /// 表格单元格:行列按隔线折半,与保存相同
+        /// </summary>
+        private static JArray GetTableCells(Grid gridBorder)
+        {
+            JArray cells = new JArray();
+            DPI dpi = new DPI();
+            foreach (UIElement child in gridBorder.Children)
+            {
+                if (child is Grid table)
+                {
+                    foreach (UIElement cell in table.Children)
+                    {
+                        if (cell is RichTextBox rtb)
+                        {
+                            TextPropertyModel model = rtb.Tag as TextPropertyModel;
+                            cells.Add(new JObject
+                            {
+                                ["row"] = Grid.GetRow(rtb) / 2,
+                                ["col"] = Grid.GetColumn(rtb) / 2,
+                                ["height"] = dpi.GetPxToMm(rtb.ActualHeight),
+                                ["width"] = dpi.GetPxToMm(rtb.ActualWidth),
+                                ["colSpan"] = Grid.GetColumnSpan(rtb),
+                                ["rowSpan"] = Grid.GetRowSpan(rtb),
+                                ["textInfo"] = new JObject
+                                {
+                                    ["textContent"] = GetText(rtb),
+                                    ["fontSize"] = model != null ? double.Parse(model.FontSize) : rtb.FontSize,
+                                    ["fontName"] = rtb.FontFamily.Source,
+                                    ["fontAli"] = rtb.Document.TextAlignment.ToString(),
+                                    ["isBold"] = rtb.FontWeight == FontWeights.Bold,
+                                    ["isItalic"] = rtb.FontStyle == FontStyles.Italic,
+                                    ["isUnderLine"] = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd).GetPropertyValue(Inline.TextDecorationsProperty) == TextDecorations.Underline
+                                }
+                            });
+                        }
+                    }
+                    break;
+                }
+            }
+            return cells;
+        }
+
+        /// <summary>
+        /// 文字,换行写成 &lt;br/&gt;,去掉末尾那个
+        /// </summary>
+        private static string GetText(RichTextBox rtb)
+        {
+            string text = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd).Text.Replace("\r\n", "<br/>");
+            return text.EndsWith("<br/>") ? text.Substring(0, text.Length - 5) : text;
+        }
+
+        private static byte[] GetPng(BitmapSource source)
+        {
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(source));
+            using (MemoryStream ms = new MemoryStream())
+            {
+                encoder.Save(ms);
+                return ms.ToArray();
+            }
+        }
+
+        private static string ToJson(Point p, double width, double height, double angle, JObject meta, int zIndex)
+        {
+            DPI dpi = new DPI();
+            return new JObject
+            {
+                ["location"] = new JObject { ["x"] = dpi.GetPxToMm(p.X), ["height"] = dpi.GetPxToMm(height), ["width"] = dpi.GetPxToMm(width), ["rotate"] = angle, ["y"] = dpi.GetPxToMm(p.Y) },
+                ["metaData"] = meta,
+                ["index"] = zIndex
+            }.ToString();
+        }
+        #endregion
+    }
+}
