@@ -2,6 +2,7 @@ using QUINModel;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 
 namespace RenviRo
 {
@@ -38,7 +39,7 @@ namespace RenviRo
         /// <summary>
         /// 打印机型号列表文件(程序目录下)
         /// </summary>
-        public static string PrinterTypePath { get; set; } = AppDomain.CurrentDomain.BaseDirectory + "PrinterType.json";
+        public static string PrinterTypePath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PrinterType.json");
 
         /// <summary>
         /// 一维码类型编号 → 保存到标签文件的 qrCodeType(打开时按编号读回)
