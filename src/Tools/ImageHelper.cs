@@ -23,8 +23,11 @@ namespace RenviRo.Tools
             {
                 image.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
             }
-            image.StreamSource = new MemoryStream(bytes);
-            image.EndInit();
+            using (MemoryStream ms = new MemoryStream(bytes))
+            {
+                image.StreamSource = ms;
+                image.EndInit();
+            }
             if (freeze)
             {
                 image.Freeze();
