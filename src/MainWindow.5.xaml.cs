@@ -171,10 +171,10 @@ namespace RenviRo
                             {
                                 if (jtList.Count > 0)
                                 {
-                                    // Only the table list is passed on; this item is not used
-                                    // afterwards.
+                                    // Each table gets its own cells, so two tables come back as
+                                    // two; this item is not used afterwards.
                                     JsonTableModel itemJson = jtList[jtList.Count - 1];
-                                    SetTableByJson(demo, jtList, isParse);
+                                    SetTableByJson(demo, demo.jtList, isParse);
                                 }
                             }
                         }
