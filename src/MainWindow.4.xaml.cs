@@ -245,9 +245,9 @@ namespace RenviRo
             TabControlWithClose.UCTabItemWithClose item = (TabControlWithClose.UCTabItemWithClose)tabControl_1.SelectedItem;
             if (item != null)
             {
-                // This assumes the tab content is a scroll viewer holding a grid. Only rich text
-                // boxes one grid level down are reset.
-                ScrollViewer sv = (ScrollViewer)item.Content;
+                // The tab content is the UC_AddLable (Grid -> Grid -> ScrollViewer holding a grid),
+                // as GetPrintGrid walks it. Only rich text boxes one grid level down are reset.
+                ScrollViewer sv = (ScrollViewer)((Grid)((Grid)((UC_AddLable)item.Content).Content).Children[0]).Children[0];
                 Grid g = (Grid)sv.Content;
                 foreach (UIElement g_child in g.Children)
                 {
