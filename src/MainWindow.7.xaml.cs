@@ -14,7 +14,6 @@ using System.Drawing.Printing;
 using System.Data;
 using System.Data.SqlClient;
 using System.Timers;
-using RenviRo.SQLServerData;
 using QUINModel;
 using Newtonsoft.Json;
 using System.Printing;

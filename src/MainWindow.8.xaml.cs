@@ -1,8 +1,5 @@
 using Newtonsoft.Json;
 using Microsoft.Win32;
-using RenviRo.Extension;
-using RenviRo.Model;
-using RenviRo.Properties;
 using RenviRo.Tools;
 using QUINModel;
 using System;

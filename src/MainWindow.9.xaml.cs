@@ -1,7 +1,3 @@
-using NumericUpDownLib;
-using RenviRo.Common;
-using RenviRo.MainApp;
-using RenviRo.Model;
 using RenviRo.Tools;
 using RenviRo.UserControlDemo;
 using QUINModel;

@@ -6,15 +6,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Printing;
-using RenviRo.Command;
 using System.IO;
-using RenviRo.Model.MarkControl;
 using Newtonsoft.Json;
 using Microsoft.Win32;
-using MarkLibraryDll;
-using borCode;
-using BelnoNex.Common;
-using RenviRo.UIControl;
 using RenviRo.Tools;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
@@ -24,17 +18,11 @@ using System.Windows.Xps.Packaging;
 using System.Windows.Documents.Serialization;
 using System.Windows.Xps;
 using System.Windows.Threading;
-using FormBarCodeAndQRcodeAndDataMatrix.Element;
-using FormBarCodeAndQRcodeAndDataMatrix;
-using RenviRo.Model;
 using System.Windows.Xps.Serialization;
 
 
 namespace RenviRo
 {
-    using PictureManipulation;
-    using ObmetiaNet.Data;
-    using ObmetiaNet.Function;
     public partial class MainWindow : Window
     {
 
@@ -50,6 +38,21 @@ namespace RenviRo
             CommandStack.RedoStack.Clear();
             if (isSave)
             {
+                SaveAs();
+            }
+            else
+            {
+                // A false isSave means this call imports a layout instead of saving one.
+                SetImportLayout();
+            }
+            Global.isEdit = false;
+        }
+
+        /// <summary>
+        /// 另存为: 选择路径保存 .lbl, 并记在标签页的 Tag 中
+        /// </summary>
+        private void SaveAs()
+        {
                 TabControlWithClose.UCTabItemWithClose tabItem = (TabControlWithClose.UCTabItemWithClose)tabControl_1.SelectedItem;
                 string name = "";
                 if (tabItem != null)
@@ -86,13 +89,6 @@ namespace RenviRo
                         ExceptionClass.WriteException(messageContent);
                     }
                 }
-            }
-            else
-            {
-                // A false isSave means this call imports a layout instead of saving one.
-                SetImportLayout();
-            }
-            Global.isEdit = false;
         }
 
 
