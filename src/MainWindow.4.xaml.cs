@@ -387,7 +387,11 @@ namespace RenviRo
                     if (messageBoxResult == MessageBoxResult.Yes)
                     {
                         Item_TransfEvent(true);
-
+                        // Nothing was saved (the dialog was cancelled): the label stays.
+                        if (Global.isEdit)
+                        {
+                            return;
+                        }
                     }
                     else if (messageBoxResult == MessageBoxResult.Cancel)
                     {

@@ -44,8 +44,9 @@ namespace RenviRo
             {
                 // A false isSave means this call imports a layout instead of saving one.
                 SetImportLayout();
+                Global.isEdit = false;
             }
-            Global.isEdit = false;
+            // A save whose dialog was cancelled leaves isEdit set, so the caller keeps the label.
         }
 
         /// <summary>

@@ -163,7 +163,7 @@ namespace RenviRo
         }
         private void SetLableWidth()
         {
-            List<String> WidthList = new List<String> { "6mm", "9mm", "12mm", "18mm", "24mm", "24mm(线缆用)", "18mm(索引用)", "24mm(索引用)" };
+            List<String> WidthList = new List<String> { "3.5mm", "6mm", "9mm", "12mm", "18mm", "24mm", "24mm(线缆用)", "18mm(索引用)", "24mm(索引用)" };
             cb_pageSize.ItemsSource = WidthList;
             cb_pageSize.SelectedValue = printerModel.PageSize;
         }
@@ -347,6 +347,11 @@ namespace RenviRo
                 {
                     doubleUpDown.Value = (double)e.OldValue;
                 }
+            }
+            var integerUpDown = sender as Xceed.Wpf.Toolkit.IntegerUpDown;
+            if (integerUpDown != null && integerUpDown.Value == null)
+            {
+                integerUpDown.Value = (int)e.OldValue;
             }
         }
     }

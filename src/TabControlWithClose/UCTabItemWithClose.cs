@@ -61,6 +61,11 @@ namespace TabControlWithClose
                     return;
                 }
                 TransfEvent?.Invoke(messageBoxResult == MessageBoxResult.Yes);
+                // 保存对话框被取消(未保存)时不关闭
+                if (Global.isEdit == true)
+                {
+                    return;
+                }
             }
             tabControl.Items.Remove(this);
         }
