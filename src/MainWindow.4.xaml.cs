@@ -412,6 +412,8 @@ namespace RenviRo
             double haight = this.ActualHeight - 110;
             NewLableModel model = new NewLableModel() { WHeight = haight };
             UC_NewLable userControl = new UC_NewLable(model);
+            // The previous start page is replaced, not left underneath with its buttons live.
+            grid_newLabel.Children.Clear();
             userControl.TransfEvent += new UC_NewLable.TransfDelegate(UC_NewLable_TransfEvent);
             grid_newLabel.Children.Add(userControl);
             grid_newLabel.Visibility = Visibility.Visible;
@@ -583,8 +585,8 @@ namespace RenviRo
                         g1.Width = dpiL;
                         g1.Height = double.NaN;
                         // The font scale is the label length in pixels divided by eight times the
-                        // printer paper width.
-                        FontSizeScale = dpiW / (Global.printerInfoModel.PaperWidth * 8.0);
+                        // printer paper width; only thermal paper has a paper width, tape keeps 1.
+                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
                     }
                     else
                     {
@@ -600,7 +602,7 @@ namespace RenviRo
                         g2.MaxWidth = mmpx;
                         g1.Height = dpiL;
                         g1.Width = double.NaN;
-                        FontSizeScale = dpiW / (Global.printerInfoModel.PaperWidth * 8.0);
+                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
                     }
                     #endregion
                     grid_newLabel.Visibility = Visibility.Hidden;

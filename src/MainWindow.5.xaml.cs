@@ -449,8 +449,9 @@ namespace RenviRo
                 // The font scale is the page width in pixels divided by eight times the paper
                 // width in mm. For example, a width of 400 px on 50 mm paper gives 400 / 400 =
                 // 1.0. This applies only in horizontal layout; vertical layout keeps whatever
-                // FontSizeScale was set before. SetWord multiplies it into every font size.
-                FontSizeScale =(double) jsonPageModel.Width/ (Global.printerInfoModel.PaperWidth*8);
+                // FontSizeScale was set before. SetWord multiplies it into every font size. Only
+                // thermal paper has a paper width; tape keeps 1.
+                FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? (double) jsonPageModel.Width/ (Global.printerInfoModel.PaperWidth*8) : 1;
             }
           
             if (!String.IsNullOrEmpty(jsonPageModel.BackgroundImage))

@@ -67,6 +67,11 @@ namespace TabControlWithClose
                     return;
                 }
             }
+            else
+            {
+                // 未修改: 不保存, 清除导入数据和撤销记录
+                TransfEvent?.Invoke(false);
+            }
             tabControl.Items.Remove(this);
         }
     }
