@@ -542,7 +542,8 @@ namespace RenviRo
             if (model.controlName != null)
             {
                 string[] controls = model.controlName.Split('_');
-                time = controls[1];
+                // The time stamp is the last part of "qr_<type>_<check>_<time>" / "bar_<type>_<width>_<time>".
+                time = controls[controls.Length - 1];
                 name = model.controlName;
             }
             else
@@ -609,7 +610,8 @@ namespace RenviRo
             if (model.controlName != null)
             {
                 string[] controls = model.controlName.Split('_');
-                time = controls[1];
+                // The time stamp is the last part of "qr_<type>_<check>_<time>" / "bar_<type>_<width>_<time>".
+                time = controls[controls.Length - 1];
                 name = model.controlName;
             }
             else

@@ -20,8 +20,9 @@ namespace RenviRo
         public InsertImageWindow(InsertImageModel _insertImageModel)
         {
             InitializeComponent();
-            slider_Light.Value = _insertImageModel.Light;
-            slider_Contrast.Value = _insertImageModel.Contrast;
+            // 保存时未调整的图片记为 0_0,按原样(100)显示
+            slider_Light.Value = _insertImageModel.Light == 0 ? 100 : _insertImageModel.Light;
+            slider_Contrast.Value = _insertImageModel.Contrast == 0 ? 100 : _insertImageModel.Contrast;
             // 打开时显示现有图片，拖动滑块后才重新计算
             insertImageModel = _insertImageModel;
             img_Preview.Source = insertImageModel.ImageBase;

@@ -625,6 +625,9 @@ namespace RenviRo
                     y1 = Convert.ToInt32(point1[2]);
                     px1 = x1;
                     py1 = y1;
+                    // Until a second cell is picked the block is the anchor cell alone.
+                    px2 = px1;
+                    py2 = py1;
                 }
                 else
                 {

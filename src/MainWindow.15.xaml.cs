@@ -67,6 +67,8 @@ namespace RenviRo
             else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.V)
             {
                 cm_Paste_Click(null, null);
+                // 文本框自己只粘贴普通文字; 元素(json)已由上面粘贴
+                e.Handled = !(e.OriginalSource is RichTextBox) || Clipboard.GetText().TrimStart().StartsWith("{");
             }
             else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.Z)
             {
@@ -122,13 +124,14 @@ namespace RenviRo
             SetImportLayout();
             dsSource = ds;
             dtSource = dsSource.Tables[0];
+            importDic = new Dictionary<string, string>();
             Dictionary<string, string> controlDic = GetControlDic();
-            if (controlDic.Count > 0)
+            if (controlDic.Count > 0 && dtSource.Rows.Count > 0)
             {
                 BindingDataOpenWindow bindingWindow = new BindingDataOpenWindow(new BindingDataModel() { json = SetControlSaveJson(), controlDic = controlDic, dtSource = dtSource });
                 bindingWindow.Owner = this;
                 bindingWindow.ShowInTaskbar = false;
-                bindingWindow.TransfEvent += model => importDic = model.bindingDic;
+                bindingWindow.TransfEvent += model => importDic = model.bindingDic ?? importDic;
                 bindingWindow.ShowDialog();
             }
             txt_CheckTab.Visibility = Visibility.Visible;

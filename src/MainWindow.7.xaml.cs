@@ -433,8 +433,12 @@ namespace RenviRo
 
                         // The new name is registered before the old one is unregistered, so
                         // FindName on the grid always resolves the control.
-                        grid1.RegisterName(rtbName, rtb1);
-                        grid1.UnregisterName(timeStampModel.ControlName);
+                        // Only a new name is swapped in; an unchanged name stays registered.
+                        if (rtbName != timeStampModel.ControlName)
+                        {
+                            grid1.RegisterName(rtbName, rtb1);
+                            grid1.UnregisterName(timeStampModel.ControlName);
+                        }
                         CommandStack.AddUndo(rtb1, CommandTypes.EditRtbProperty, chaV, cha, oldangle, timeStampModel.Rotate, true);
                     }
                 }

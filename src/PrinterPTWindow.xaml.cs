@@ -59,7 +59,8 @@ namespace RenviRo
                 printerModel.PrinterRange = begin + "_" + end;
             }
             printerModel.CopyNumber = copyNumber;
-            printerModel.AutoPage = cb_AutoPage.IsChecked == true;
+            // 自动分页只用于批量打印多行(整个范围按份数重复)
+            printerModel.AutoPage = cb_AutoPage.IsChecked == true && printerModel.IsBulkPrint && rb_Current.IsChecked != true;
             TransfEventPrint(printerModel);
             this.Close();
         }

@@ -29,6 +29,11 @@ namespace RenviRo
             txt_V.Text = v.ToString("0.##");
             txt_W.Text = w.ToString("0.##");
             txt_E.Text = e.ToString("0.##");
+            // 模板里可能有 0/90/180/270 以外的角度
+            if (!cb_Rotate.Items.Contains(rotate.ToString()))
+            {
+                cb_Rotate.Items.Add(rotate.ToString());
+            }
             cb_Rotate.SelectedItem = rotate.ToString();
         }
 

@@ -31,39 +31,42 @@ namespace RenviRo.Tools
             ControlToJsonModel model = new ControlToJsonModel { jsonPageModel = page, jdmList = new List<JsonDemoModel>(), jtList = new List<JsonTableModel>() };
             foreach (JObject item in data["content"])
             {
-                model.jdmList.Add(ToDemo(item, model.jtList));
+                model.jdmList.Add(ToDemo(item, model.jtList, true));
             }
             return model;
         }
 
         /// <summary>
-        /// 剪贴板里一个元素的 json(GetControlToJson 生成)→ 元素模型
+        /// 剪贴板里一个元素的 json(GetControlToJson 生成, mm)→ 元素模型;
+        /// 表格的由 MainWindow.GetTableControlToJson 生成, 已是 px
         /// </summary>
         public static List<JsonDemoModel> GetJsonToModel(string json, out List<JsonTableModel> jtList)
         {
             jtList = new List<JsonTableModel>();
-            return new List<JsonDemoModel> { ToDemo(JObject.Parse(json), jtList) };
+            JObject item = JObject.Parse(json);
+            return new List<JsonDemoModel> { ToDemo(item, jtList, item["metaData"]?["type"]?.ToString() != "table") };
         }
 
         /// <summary>
         /// 一个元素(location/metaData/textInfo/style 摊平)→ 模型;表格单元格放进元素自己的 jtList,也加到总表
         /// </summary>
-        private static JsonDemoModel ToDemo(JObject item, List<JsonTableModel> allCells)
+        private static JsonDemoModel ToDemo(JObject item, List<JsonTableModel> allCells, bool inMm)
         {
             DPI dpi = new DPI();
+            Func<double, double> px = v => inMm ? dpi.GetMmToPx(v) : v;
             JsonDemoModel demo = Flat(item).ToObject<JsonDemoModel>();
-            demo.Left = dpi.GetMmToPx(demo.Left);
-            demo.Top = dpi.GetMmToPx(demo.Top);
-            demo.Width = dpi.GetMmToPx(demo.Width);
-            demo.Height = dpi.GetMmToPx(demo.Height);
+            demo.Left = px(demo.Left);
+            demo.Top = px(demo.Top);
+            demo.Width = px(demo.Width);
+            demo.Height = px(demo.Height);
             if (item["metaData"]?["table"] is JArray cells)
             {
                 demo.jtList = new List<JsonTableModel>();
                 foreach (JObject cell in cells)
                 {
                     JsonTableModel jt = Flat(cell).ToObject<JsonTableModel>();
-                    jt.Width = dpi.GetMmToPx(jt.Width);
-                    jt.Height = dpi.GetMmToPx(jt.Height);
+                    jt.Width = px(jt.Width);
+                    jt.Height = px(jt.Height);
                     demo.jtList.Add(jt);
                 }
                 allCells.AddRange(demo.jtList);
@@ -94,7 +97,7 @@ namespace RenviRo.Tools
         #region 复制:元素 → json(与保存同样的键)
 
         /// <summary>
-        /// 二维码、条码、图片、图标、表格
+        /// 二维码、条码、图片、图标(表格由 MainWindow.GetTableControlToJson 复制)
         /// </summary>
         public static string GetControlToJson(ContentControl cc, int zIndex, Point p, double angle, string isBold, string isItalic, string isUnderLine)
         {
@@ -114,12 +117,6 @@ namespace RenviRo.Tools
                 meta["qrCodeTextAlign"] = bar.textAlign ?? "";
                 meta["starOrEndCode"] = bar.StarCode;
                 meta["textInfo"] = new JObject { ["textContent"] = bar.Content, ["fontName"] = "黑体" };
-            }
-            else if (grid != null && grid.Name.Contains("gridBorder"))
-            {
-                meta["type"] = "table";
-                meta["table"] = GetTableCells(grid);
-                meta["style"] = new JObject { ["wireStyle"] = (cc.Tag ?? "1").ToString() };
             }
             if (image != null)
             {
@@ -195,49 +192,6 @@ namespace RenviRo.Tools
                 meta["timestampSelectIndex"] = rtb.Name.Split('_')[3];
             }
             return ToJson(p, rtb.ActualWidth, rtb.ActualHeight, angle, meta, zIndex);
-        }
-
-        /// <summary>
-        /// 表格单元格:行列按隔线折半,与保存相同
-        /// </summary>
-        private static JArray GetTableCells(Grid gridBorder)
-        {
-            JArray cells = new JArray();
-            DPI dpi = new DPI();
-            foreach (UIElement child in gridBorder.Children)
-            {
-                if (child is Grid table)
-                {
-                    foreach (UIElement cell in table.Children)
-                    {
-                        if (cell is RichTextBox rtb)
-                        {
-                            TextPropertyModel model = rtb.Tag as TextPropertyModel;
-                            cells.Add(new JObject
-                            {
-                                ["row"] = Grid.GetRow(rtb) / 2,
-                                ["col"] = Grid.GetColumn(rtb) / 2,
-                                ["height"] = dpi.GetPxToMm(rtb.ActualHeight),
-                                ["width"] = dpi.GetPxToMm(rtb.ActualWidth),
-                                ["colSpan"] = Grid.GetColumnSpan(rtb),
-                                ["rowSpan"] = Grid.GetRowSpan(rtb),
-                                ["textInfo"] = new JObject
-                                {
-                                    ["textContent"] = GetText(rtb),
-                                    ["fontSize"] = model != null ? double.Parse(model.FontSize) : rtb.FontSize,
-                                    ["fontName"] = rtb.FontFamily.Source,
-                                    ["fontAli"] = rtb.Document.TextAlignment.ToString(),
-                                    ["isBold"] = rtb.FontWeight == FontWeights.Bold,
-                                    ["isItalic"] = rtb.FontStyle == FontStyles.Italic,
-                                    ["isUnderLine"] = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd).GetPropertyValue(Inline.TextDecorationsProperty) == TextDecorations.Underline
-                                }
-                            });
-                        }
-                    }
-                    break;
-                }
-            }
-            return cells;
         }
 
         /// <summary>

@@ -55,6 +55,10 @@ namespace RenviRo.Tools
                 {
                     content = (content.Length % 2 == 0 ? "0" : "") + content + GetBarCodeCheckBitHelper.GetCheckBit(content);
                 }
+                else if (barType == 0 || barType == 1 || barType == 4 || barType == 5)//39码、128码、EAN-13、EAN-8:与显示文本一致,加校验位
+                {
+                    content += GetBarCodeCheckBitHelper.GetCheckBit(content);
+                }
                 BarcodeWriter writer = new BarcodeWriter();
                 writer.Format = barFormats[barType];
                 writer.Options.Height = 40;//30pt@96dpi,显示时拉伸

@@ -8,9 +8,12 @@ namespace RenviRo.Tools
     /// </summary>
     public class M210Helper
     {
+        //Windows 里的打印机名(MainWindow.8 同名)
+        internal const string PrinterName = "TSC TTP-245";
+
         public void PrintByM210(Grid grid, PrinterModel printerModel, double matrix)
         {
-            M3Helper.PrintByDriver("QY-M210", grid, printerModel, matrix);
+            M3Helper.PrintByDriver(PrinterName, grid, printerModel, matrix);
         }
     }
 }

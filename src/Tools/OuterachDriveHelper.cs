@@ -10,11 +10,11 @@ namespace RenviRo.Tools
     public class OuterachDriveHelper
     {
         /// <summary>
-        /// 已安装且程序支持的打印机名称(QY-M3、QY-M210)
+        /// 已安装且程序支持的打印机名称(QY-M3、QY-M210;QY-M210 安装后的打印机名为其驱动名 TSC TTP-245)
         /// </summary>
         public List<string> GetOuterachDrive()
         {
-            return PrinterSettings.InstalledPrinters.Cast<string>().Where(o => o == "QY-M3" || o == "QY-M210").ToList();
+            return PrinterSettings.InstalledPrinters.Cast<string>().Select(o => o == M210Helper.PrinterName ? "QY-M210" : o).Where(o => o == "QY-M3" || o == "QY-M210").ToList();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace RenviRo.Tools
@@ -18,11 +17,6 @@ namespace RenviRo.Tools
         };
 
         /// <summary>
-        /// 可打印宽度的点距(mm),与 MainWindow 的 HEP 相同
-        /// </summary>
-        private const double headPitch = 0.141;
-
-        /// <summary>
         /// 一侧边距(px):(带宽 - 可打印宽度) / 2
         /// </summary>
         public double GetPaperMargin(string widthText, double HEP)
@@ -32,11 +26,11 @@ namespace RenviRo.Tools
         }
 
         /// <summary>
-        /// 可打印宽度换成打印点数(8 点/mm):MainWindow.8 用它除以画布像素宽得出打印缩放,P3100Helper 按它出图
+        /// 可打印宽度的打印点数(点距 HEP):MainWindow.8 用它除以画布像素宽得出打印缩放,P3100Helper 按它出图
         /// </summary>
         public int GetByteLength(string widthText)
         {
-            return (int)Math.Round(headDots[GetWidth(widthText)] * headPitch * 8);
+            return headDots[GetWidth(widthText)];
         }
 
         private static double GetWidth(string widthText)

@@ -325,9 +325,10 @@ namespace RenviRo.UserControlDemo
             }
             if (!string.IsNullOrEmpty(Global.printerInfoModel.checkPrinterName))
             {
-                // Restores the last choice by index only, so it assumes printList has the same
-                // order as when that index was stored.
-                cb_LocalPrint.SelectedIndex = Global.printerInfoModel.checkPrinterIndex;
+                // Restores the last choice by name: the stored index may come from the main
+                // window's filtered list. A name no longer in the list selects the first entry.
+                int index = printList.FindIndex(o => o.productName == Global.printerInfoModel.checkPrinterName);
+                cb_LocalPrint.SelectedIndex = index >= 0 ? index : 0;
             }
             else
             {

@@ -25,18 +25,21 @@ namespace RenviRo.Tests
             return reader.Decode(bmp)?.Text;
         }
 
-        [Fact]
-        public void BarCode_EncodesContentReadableBack()
+        // 条码内容与显示文本(内容 + GetBarShowText 加的校验位)一致
+        [Theory]
+        [InlineData(1, "RenviRo-123", "RenviRo-123", BarcodeFormat.CODE_128)]
+        [InlineData(4, "400638133393", "4006381333931", BarcodeFormat.EAN_13)]
+        public void BarCode_EncodesCaptionTextReadableBack(int barType, string content, string caption, BarcodeFormat format)
         {
             // 扫描需要空白边,解码前加上
-            Bitmap bar = new CreateBarCodeHelper().CreateBarCode(1, "RenviRo-123", "");
+            Bitmap bar = new CreateBarCodeHelper().CreateBarCode(barType, content, "");
             Bitmap framed = new Bitmap(bar.Width + 40, bar.Height);
             using (Graphics g = Graphics.FromImage(framed))
             {
                 g.Clear(Color.White);
                 g.DrawImageUnscaled(bar, 20, 0);
             }
-            Assert.Equal("RenviRo-123", Decode(framed, BarcodeFormat.CODE_128));
+            Assert.Equal(caption, Decode(framed, format));
         }
 
         [Fact]

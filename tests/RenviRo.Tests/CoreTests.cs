@@ -62,17 +62,17 @@ public class CoreTests
     }
 
     [Theory]
-    [InlineData("24mm", 24, 144)]
-    [InlineData("24mm(线缆用)", 24, 144)]
-    [InlineData("3.5mm", 3.5, 27)]
+    [InlineData("24mm", 24, 128)]
+    [InlineData("24mm(线缆用)", 24, 128)]
+    [InlineData("3.5mm", 3.5, 24)]
     public void PaperMarginsLeavePrintableWidthOfByteLength(string widthText, double tapeMm, int dots)
     {
         PaperMarginsHelper helper = new PaperMarginsHelper();
         int byteLength = helper.GetByteLength(widthText);
         double marginMm = new DPI().GetPxToMm(helper.GetPaperMargin(widthText, 0.141));
         Assert.Equal(dots, byteLength);
-        // 带宽减两边边距,按 8 点/mm 即打印点数
-        Assert.InRange((tapeMm - 2 * marginMm) * 8 - byteLength, -1, 1);
+        // 带宽减两边边距,按点距 0.141mm 即打印点数
+        Assert.InRange((tapeMm - 2 * marginMm) / 0.141 - byteLength, -1, 1);
     }
 
     [Fact]
