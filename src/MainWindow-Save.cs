@@ -272,7 +272,7 @@ namespace RenviRo
                         // For this element kind, textContent holds the raw text with its line
                         // breaks, and textControl holds the "<br/>" version. The DockPanel branch
                         // uses these fields differently.
-                        sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\"", JsonText(textRange.Text.ToString()), rtbbox.FontSize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", text);
+                        sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\"", JsonText(textRange.Text.ToString()), rtbbox.FontSize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", JsonText(text));
                         sb.Append("},");
                         sb.Append("\"imageId\":\"\"");
                         sb.Append("},");

@@ -336,8 +336,7 @@ namespace RenviRo
 
         public string GetTableControlToJson(UIElement item, int zIndex, Point point, double rotate)
         {
-            // Builds JSON by hand; text content and font name are inserted unescaped, so a quote
-            // or backslash in a cell produces invalid JSON.
+            // Builds JSON by hand; text content and font name are escaped with JsonText.
             StringBuilder tableControl = new StringBuilder();
             if (item is ContentControl)
             {
