@@ -30,9 +30,18 @@ namespace RenviRo
                 task = Task.Run(work);
                 task.ContinueWith(t => box.Dispatcher.Invoke(box.Close));
             };
+            // 操作结束前不能关闭(Alt+F4)
+            box.Closing += (s, e) => e.Cancel = task != null && !task.IsCompleted;
             box.ShowDialog();
-            // 操作中的异常在调用处抛出
-            task.GetAwaiter().GetResult();
+            // 操作中的异常记入日志
+            try
+            {
+                task.GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                ExceptionClass.WriteException(ExceptionClass.GetExceptionMsg(ex, "数据异常\r\n"));
+            }
         }
     }
 }

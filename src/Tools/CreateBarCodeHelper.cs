@@ -45,6 +45,10 @@ namespace RenviRo.Tools
         /// </summary>
         internal Bitmap CreateBarCode(int barType, string content, string starCode)
         {
+            if (string.IsNullOrEmpty(content))
+            {
+                return null;
+            }
             try
             {
                 if (barType == 6)//NW-7 前后加起止符

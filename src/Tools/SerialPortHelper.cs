@@ -98,7 +98,7 @@ namespace RenviRo.Tools
                 using (SerialPort port = OpenPort(com))
                 {
                     port.Write(new byte[] { 0x1d, 0x49, n }, 0, 3);
-                    while (true)
+                    while (reply.Count < 256)
                     {
                         reply.Add((byte)port.ReadByte());
                     }

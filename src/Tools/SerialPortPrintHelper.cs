@@ -28,19 +28,29 @@ namespace RenviRo.Tools
             //批量自动分页时由调用方循环份数
             int copies = printerModel == null || printerModel.AutoPage ? 1 : printerModel.CopyNumber;
 
-            using (SerialPort port = SerialPortHelper.OpenPort(com))
+            try
             {
-                for (int i = 0; i < copies; i++)
+                using (SerialPort port = SerialPortHelper.OpenPort(com))
                 {
-                    if (IsOverheat(port))
+                    for (int i = 0; i < copies; i++)
                     {
-                        TransfEventPrintBack?.Invoke(false, "打印机温度过高");
-                        return;
+                        if (IsOverheat(port))
+                        {
+                            TransfEventPrintBack?.Invoke(false, "打印机温度过高");
+                            return;
+                        }
+                        port.Write(new byte[] { 0x1b, 0x40, 0x1d, 0x76, 0x30, 0x00 }, 0, 6);//初始化 + 光栅位图
+                        port.Write(image, 0, image.Length);
+                        port.Write(new byte[] { 0x1d, 0x0c }, 0, 2);//走纸到下一张标签
                     }
-                    port.Write(new byte[] { 0x1b, 0x40, 0x1d, 0x76, 0x30, 0x00 }, 0, 6);//初始化 + 光栅位图
-                    port.Write(image, 0, image.Length);
-                    port.Write(new byte[] { 0x1d, 0x0c }, 0, 2);//走纸到下一张标签
                 }
+            }
+            catch (Exception ex)
+            {
+                //串口不存在、被占用或写入失败
+                ExceptionClass.WriteException(ExceptionClass.GetExceptionMsg(ex, "数据异常\r\n"));
+                System.Windows.MessageBox.Show("没有找到打印机，请确认是否正确连接。");
+                return;
             }
             TransfEventPrintBack?.Invoke(true, "打印完成");
         }
