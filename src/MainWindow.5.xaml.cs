@@ -541,28 +541,32 @@ namespace RenviRo
             };
             double getLeft = 0d;
             double getTop = 0d;
+            // The save adds the blank to x and the margin to y for horizontal labels, and the
+            // reverse for vertical ones, so they are taken off the same way.
+            double offX = isHorizontal ? dBlankPX : pageMargins;
+            double offY = isHorizontal ? pageMargins : dBlankPX;
             // The offsets convert saved page coordinates into positions inside the printable grid:
             // the blank and margin are removed, along with the 5 px RichTextBox margin. The extra
             // 5 or 16 px depends on the rotation; other angles leave the position at 0,0.
             if (model.Rotate == 0)
             {
-                getLeft = model.Left- dBlankPX - 5-5;
-                getTop = model.Top - pageMargins - 5;
+                getLeft = model.Left- offX - 5-5;
+                getTop = model.Top - offY - 5;
             }
             else if (model.Rotate == 90)
             {
-                getLeft = model.Left - dBlankPX - 5 ;
-                getTop = model.Top - pageMargins - 5-5;
+                getLeft = model.Left - offX - 5 ;
+                getTop = model.Top - offY - 5-5;
             }
             else if (model.Rotate == 180)
             {
-                getLeft = model.Left - dBlankPX - 5-16;
-                getTop = model.Top - pageMargins - 5;
+                getLeft = model.Left - offX - 5-16;
+                getTop = model.Top - offY - 5;
             }
             else if (model.Rotate == 270)
             {
-                getLeft = model.Left - dBlankPX - 5 ;
-                getTop = model.Top - pageMargins - 5-16;
+                getLeft = model.Left - offX - 5 ;
+                getTop = model.Top - offY - 5-16;
             }
             if (isHorizontal)
             {

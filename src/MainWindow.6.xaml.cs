@@ -104,10 +104,13 @@ namespace RenviRo {
             };
             contControl.Tag = barModel;
             System.Windows.Controls.Panel.SetZIndex(contControl, model.Index);
-            // In landscape layout the stored position includes the blank strip and the paper
-            // margin, so both are taken off here.
+            // The stored position includes the blank strip and the paper margin (swapped in
+            // portrait layout), so both are taken off here.
             if (isHorizontal) {
                 contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, 0, 0);
+            }
+            else {
+                contControl.Margin = new Thickness(model.Left - PaperMargin, model.Top - dBlankPX, 0, 0);
             }
             Grid gridBar = new Grid { Name = ("gridBar_" + sGuid), HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
             contControl.Content = gridBar;

@@ -35,7 +35,8 @@ namespace RenviRo
         {
             InitializeComponent();
             timeStampModel = _timeStampModel;
-            rb_12.IsChecked = timeStampModel.TimeStampFormat == "12";
+            // 打开的标签文件不带时制,从时间戳格式(12 小时制以 " tt" 结尾)判断
+            rb_12.IsChecked = timeStampModel.TimeStampFormat == "12" || (timeStampModel.TimeStamp ?? "").EndsWith(" tt");
             txt_DateTime.Text = timeStampModel.DtDateTime.ToString("yyyy-MM-dd HH:mm:ss");
             lb_Format.SelectedIndex = Math.Min(timeStampModel.SelectIndex, FormatList.Length - 1);
             // 打开时的预览，确定时与新预览比较判断内容是否改变

@@ -69,6 +69,8 @@ namespace RenviRo.Tools
                     jt.Height = px(jt.Height);
                     demo.jtList.Add(jt);
                 }
+                // 增加行列后单元格不按顺序保存;读表格时以最后一格定行列数,所以按行、列排好
+                demo.jtList.Sort((a, b) => a.Row != b.Row ? a.Row.CompareTo(b.Row) : a.Col.CompareTo(b.Col));
                 allCells.AddRange(demo.jtList);
             }
             return demo;
