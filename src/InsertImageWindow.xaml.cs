@@ -1,5 +1,7 @@
 using QUINModel;
+using RenviRo.Tools;
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -25,6 +27,11 @@ namespace RenviRo
             slider_Contrast.Value = _insertImageModel.Contrast == 0 ? 100 : _insertImageModel.Contrast;
             // 打开时显示现有图片，拖动滑块后才重新计算
             insertImageModel = _insertImageModel;
+            // 调整总是从原图算起,不在已调整过的图上叠加
+            if (File.Exists(insertImageModel.ImagePath))
+            {
+                insertImageModel.ImageSource = ImageHelper.BytesToBitmapImage(File.ReadAllBytes(insertImageModel.ImagePath), true, false);
+            }
             img_Preview.Source = insertImageModel.ImageBase;
             uc_Position.SetValue(insertImageModel.Hlength, insertImageModel.Vlength, insertImageModel.Wlength, insertImageModel.Elength, insertImageModel.Rotate);
         }

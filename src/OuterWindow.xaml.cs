@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using QUINModel;
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
@@ -39,7 +40,7 @@ namespace RenviRo
         private void ShowFile(string path)
         {
             txt_FilePath.Text = path ?? "";
-            img_Preview.Source = string.IsNullOrEmpty(path) ? null : new BitmapImage(new Uri(path));
+            img_Preview.Source = File.Exists(path) ? new BitmapImage(new Uri(path)) : null;
         }
 
         private void btn_Open_Click(object sender, RoutedEventArgs e)

@@ -78,6 +78,11 @@ namespace RenviRo
 
         private void btn_submit_Click(object sender, RoutedEventArgs e)
         {
+            //Ctrl+单击可取消选中,此时取第一种格式
+            if (lb_Format.SelectedIndex < 0)
+            {
+                lb_Format.SelectedIndex = 0;
+            }
             if (!DateTime.TryParse(txt_DateTime.Text, out DateTime dt))
             {
                 MessageBox.Show("日期时间格式不正确");
