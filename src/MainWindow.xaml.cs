@@ -44,9 +44,9 @@ namespace RenviRo
         /// </summary>
         private RulerControl rulerControl2;
 
-        private string checkControlName;
+        private string checkControlName = "";
 
-        private string checkRichTextBoxName;
+        private string checkRichTextBoxName = "";
 
         private Dictionary<string, int> lableDic = null;
 
