@@ -845,8 +845,9 @@ namespace RenviRo
                         {
                             rtb.FontSize = height;
                             // The model keeps its font size as a string, divided by FontSizeScale
-                            // and rounded down.
-                            nowTextmodel.FontSize = Math.Floor(rtb.ActualHeight / 96 * 72 / FontSizeScale).ToString();
+                            // and rounded down, from the new cell height (ActualHeight is not laid
+                            // out yet).
+                            nowTextmodel.FontSize = Math.Floor(setTableCellSizeModel.CellSize / 96 * 72 / FontSizeScale).ToString();
                             rtb.Tag = nowTextmodel;
                         }
                     }
