@@ -1,8 +1,6 @@
 using QUINModel;
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Windows.Media.Imaging;
 using ZXing;
 
@@ -79,22 +77,7 @@ namespace RenviRo.Tools
 
         internal static BitmapImage ToBitmapImage(Bitmap bmp)
         {
-            if (bmp == null)
-            {
-                return null;
-            }
-            using (MemoryStream ms = new MemoryStream())
-            {
-                bmp.Save(ms, ImageFormat.Png);
-                ms.Position = 0;
-                BitmapImage image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = ms;
-                image.EndInit();
-                image.Freeze();
-                return image;
-            }
+            return bmp == null ? null : ImageHelper.BytesToBitmapImage(ControlToImageConverter.Bitmap2Byte(bmp), false, true);
         }
     }
 }

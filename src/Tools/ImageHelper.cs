@@ -42,11 +42,7 @@ namespace RenviRo.Tools
 
         public static ImageSource BitmapToImageSource(Bitmap bitmap)
         {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                bitmap.Save(ms, ImageFormat.Png);
-                return BytesToBitmapImage(ms.ToArray(), false, false);
-            }
+            return BytesToBitmapImage(ControlToImageConverter.Bitmap2Byte(bitmap), false, false);
         }
 
         /// <summary>
