@@ -308,6 +308,7 @@ namespace RenviRo
                         // Runs after tabMainGrid is named and registered, because every splitter
                         // and cell name includes tabMainGrid.Name.
                         getCerateTable(tabMainGrid, insertTableModel.Rows, insertTableModel.Col);
+                        SetTableLineStyle(tabMainGrid, insertTableModel.LineStyle);
                         checkControlName = contentControl.Name;//记录选中的ContentControl名称，为后续图层判断使用。
 
 

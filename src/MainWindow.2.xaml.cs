@@ -64,10 +64,10 @@ namespace RenviRo
                             selectByRCModel.starCol = j;
                             isCheck = true;
 
-                            // The container is null when the previously focused row is virtualized
-                            // off screen. In that case the old highlight is not cleared, and only
+                            // There is no container before the first match, or when the previously
+                            // focused row is virtualized off screen. In that case the old highlight is not cleared, and only
                             // the new cell is painted.
-                            DataGridRow rowFocus = (DataGridRow)dataGrid1.ItemContainerGenerator.ContainerFromIndex(selectByRCModel.focusRow);
+                            DataGridRow rowFocus = selectByRCModel.focusRow < 0 ? null : (DataGridRow)dataGrid1.ItemContainerGenerator.ContainerFromIndex(selectByRCModel.focusRow);
                             if (rowFocus != null)
                             {
                                 rowFocus.IsSelected = false;
@@ -1086,8 +1086,8 @@ namespace RenviRo
                 miHeader = mn.Header.ToString();
             }
 
-            // Without a selected grid row, the value comes from row 0. An empty table would throw
-            // here.
+            // Without a selected grid row, the value comes from row 0. A table without rows gives
+            // an empty text.
             int currRowIndex = dataGrid1.SelectedIndex;
             if (currRowIndex < 0)
             {
@@ -1095,7 +1095,7 @@ namespace RenviRo
             }
 
             string colText = "";
-            if (dtSource != null)
+            if (dtSource != null && dtSource.Rows.Count > 0)
             {
                 colText = dtSource.Rows[currRowIndex][miHeader].ToString();
             }

@@ -423,6 +423,10 @@ namespace RenviRo
                 r_grid.Width = jsonPageModel.Width-(PaperMargin * 2);
                 r_grid.Height = double.NaN;
                 r_grid.MaxHeight = PxToMm1000;
+                if (!Global.printerInfoModel.supportHeatSensitive)
+                {
+                    FontSizeScale = 1;
+                }
             }
             else if (jsonPageModel.LableDirection == "horizontal")
             {
@@ -448,9 +452,9 @@ namespace RenviRo
 
                 // The font scale is the page width in pixels divided by eight times the paper
                 // width in mm. For example, a width of 400 px on 50 mm paper gives 400 / 400 =
-                // 1.0. This applies only in horizontal layout; vertical layout keeps whatever
-                // FontSizeScale was set before. SetWord multiplies it into every font size. Only
-                // thermal paper has a paper width; tape keeps 1.
+                // 1.0. This applies only in horizontal layout; vertical thermal layout keeps
+                // whatever FontSizeScale was set before. SetWord multiplies it into every font
+                // size. Only thermal paper has a paper width; tape keeps 1 in both layouts.
                 FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? (double) jsonPageModel.Width/ (Global.printerInfoModel.PaperWidth*8) : 1;
             }
           
@@ -603,11 +607,14 @@ namespace RenviRo
             string rtbName = "rtb_" + aCode;
             if (textTpe.Equals("timeStamp"))
             {
-                Thread.Sleep(1);
-                // The timestamp name drops the fractional seconds, so two date stamps created
-                // within the same second get the same name unless TimestampSelectIndex differs;
-                // the sleep above covers only one millisecond.
-                aCode = DateTime.Now.ToString("yyyyMMddHHmmss");
+                // The timestamp name drops the fractional seconds, so a date stamp with the same
+                // format as one already loaded in this second takes the next free second.
+                DateTime stamp = DateTime.Now;
+                while (r_grid.FindName("rtb_date_" + stamp.ToString("yyyyMMddHHmmss") + "_" + model.TimestampSelectIndex) != null)
+                {
+                    stamp = stamp.AddSeconds(1);
+                }
+                aCode = stamp.ToString("yyyyMMddHHmmss");
                 rtbName = "rtb_date_" + aCode + "_" + model.TimestampSelectIndex;
                 rtb.IsReadOnly = true;
                 // The date stamp's format text is kept on the panel Tag; a null value is stored as

@@ -457,7 +457,7 @@ namespace RenviRo {
                                     VerticalAlignment = VerticalAlignment.Stretch,
                                     BorderBrush = Brushes.Transparent,
                                     FontSize = jtModel.FontSize * FontSizeScale,
-                                    FontFamily = new System.Windows.Media.FontFamily((string)cb_FontFamily.SelectedValue.ToString()),
+                                    FontFamily = new System.Windows.Media.FontFamily(jtModel.FontName),
                                     Tag = new TextPropertyModel { FontSize = jtModel.FontSize.ToString() }
                                 };
                                 // LineHeight 1 and zero page padding keep the text tight inside

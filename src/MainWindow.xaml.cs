@@ -254,6 +254,10 @@ namespace RenviRo
 
                 ExceptionClass.WriteException(msg);
             }
+            // The printer is set as after the start page.
+            SetPrinter();
+            MI_PrintSet.Visibility = Global.printerInfoModel.supportHeatSensitive ? Visibility.Collapsed : Visibility.Visible;
+            cb_LocalPrint.SelectedIndex = Global.printerInfoModel.checkPrinterIndex;
         }
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -389,10 +393,15 @@ namespace RenviRo
             float dpi_y = dpi.Dpi_x;
             double blank_old = dBlankPX;
             // A cleared box is reset to the previous value, so Value.Value below is never read as
-            // null.
+            // null. The reset raises this event again with no old value: the margin is unchanged.
             if (num_Blank.Value == null)
             {
                 num_Blank.Value = (int)e.OldValue;
+                return;
+            }
+            if (e.OldValue == null)
+            {
+                return;
             }
             // Converts mm to pixels. Example: 2 mm at 96 dpi gives 2 * 96 / 25.4 ≈ 7.56 px.
             dBlankPX = num_Blank.Value.Value * dpi_y / 25.4;

@@ -47,6 +47,7 @@ namespace RenviRo.Tools
             {
                 IWorkbook workbook = Path.GetExtension(path).ToLower() == ".xls" ? (IWorkbook)new HSSFWorkbook(fs) : new XSSFWorkbook(fs);
                 DataFormatter formatter = new DataFormatter();
+                IFormulaEvaluator evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
                 for (int s = 0; s < workbook.NumberOfSheets; s++)
                 {
                     ISheet sheet = workbook.GetSheetAt(s);
@@ -56,7 +57,7 @@ namespace RenviRo.Tools
                     {
                         for (int j = 0; j < header.LastCellNum; j++)
                         {
-                            dt.Columns.Add(formatter.FormatCellValue(header.GetCell(j)));
+                            dt.Columns.Add(formatter.FormatCellValue(header.GetCell(j), evaluator));
                         }
                         for (int i = sheet.FirstRowNum + 1; i <= sheet.LastRowNum; i++)
                         {
@@ -68,7 +69,7 @@ namespace RenviRo.Tools
                             DataRow row = dt.NewRow();
                             for (int j = 0; j < dt.Columns.Count; j++)
                             {
-                                row[j] = formatter.FormatCellValue(r.GetCell(j));
+                                row[j] = formatter.FormatCellValue(r.GetCell(j), evaluator);
                             }
                             dt.Rows.Add(row);
                         }

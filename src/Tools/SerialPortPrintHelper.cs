@@ -56,14 +56,14 @@ namespace RenviRo.Tools
         }
 
         /// <summary>
-        /// 实时状态 DLE EOT 3(错误状态)，bit5 为可自动恢复错误(打印头过热)
+        /// 实时状态 DLE EOT 3(错误状态)，bit6 为可自动恢复错误(打印头过热)
         /// </summary>
         private bool IsOverheat(SerialPort port)
         {
             port.Write(new byte[] { 0x10, 0x04, 0x03 }, 0, 3);
             try
             {
-                return (port.ReadByte() & 0x20) != 0;
+                return (port.ReadByte() & 0x40) != 0;
             }
             catch (TimeoutException)
             {

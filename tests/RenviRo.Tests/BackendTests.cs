@@ -33,10 +33,10 @@ namespace RenviRo.Tests
         [Fact]
         public void ProductListGroupsAndTemplatesComeBackAsModels()
         {
-            Assert.Contains(helper.GetProductList(), p => p.productNum == "QY-M210B" && p.supportHeatSensitive);
-            var group = helper.GetWebLable("QY-M210B").Find(g => g.LableName == "通用");
+            Assert.Contains(helper.GetProductList(), p => p.productNum == "YCN-M02" && p.supportHeatSensitive);
+            var group = helper.GetWebLable("YCN-M02").Find(g => g.LableName == "通用");
             Assert.True(group.Level == 0 && group.LableSpec.Contains("web"));
-            var template = Assert.Single(helper.GetWebLableDetail(group.LableId, "QY-M210B"));
+            var template = Assert.Single(helper.GetWebLableDetail(group.LableId, "YCN-M02"));
             Assert.EndsWith(".json", template.MaterialUrl.ToString());
             Assert.Contains("\"pageStyle\"", new WebClient { Encoding = Encoding.UTF8 }.DownloadString(template.MaterialUrl.ToString()));
             Assert.Empty(helper.GetWebLable("QY-OTHER"));
@@ -48,8 +48,8 @@ namespace RenviRo.Tests
             byte[] image = { 0x89, 0x50, 0x4E, 0x47, 0, 1, 2, 255 };
             Assert.Equal(image, new WebClient().DownloadData(helper.UploadImage(image, "shot.png")));
             string json = "{\"data\":{\"screenshot\":\"data:image/png;base64,AAEC\"},\"version\":\"1.0.0\"}";
-            Assert.Equal(json, new WebClient { Encoding = Encoding.UTF8 }.DownloadString(helper.UploadLable(json, "QY-M210B", "标签1")));
-            Assert.Contains(helper.GetWebLable("QY-M210B"), g => g.LableName == "上传");
+            Assert.Equal(json, new WebClient { Encoding = Encoding.UTF8 }.DownloadString(helper.UploadLable(json, "YCN-M02", "标签1")));
+            Assert.Contains(helper.GetWebLable("YCN-M02"), g => g.LableName == "上传");
             Assert.True(new QuinBackstageSelectHelper().UploadDeviceInfo("true"));
         }
 

@@ -22,6 +22,8 @@ namespace RenviRo.Tests
             sheet.GetRow(0).CreateCell(1).SetCellValue("编号");
             sheet.CreateRow(1).CreateCell(0).SetCellValue("苹果");
             sheet.GetRow(1).CreateCell(1).SetCellValue(6901234);
+            sheet.GetRow(0).CreateCell(2).SetCellValue("下一个");
+            sheet.GetRow(1).CreateCell(2).SetCellFormula("B2+1");
             workbook.CreateSheet("Sheet2").CreateRow(0).CreateCell(0).SetCellValue("A");
             using (FileStream fs = File.Create(path))
             {
@@ -35,6 +37,7 @@ namespace RenviRo.Tests
             Assert.Single(ds.Tables[0].Rows);
             Assert.Equal("苹果", ds.Tables[0].Rows[0]["名称"]);
             Assert.Equal("6901234", ds.Tables[0].Rows[0]["编号"]);
+            Assert.Equal("6901235", ds.Tables[0].Rows[0]["下一个"]);
             Assert.Empty(ds.Tables[1].Rows);
         }
 
