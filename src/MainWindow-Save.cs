@@ -6,6 +6,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -59,6 +60,7 @@ namespace RenviRo
                 {
                     byte[] binShotScreen = ControlToImageConverter.Bitmap2Byte(bitmap);
                     strScreenShot = Convert.ToBase64String(binShotScreen);
+                    bitmap.Dispose();
 
                     //获取截图网址
                     strScreenShotUrl = obmetiaBackstageSelectHelper.UploadImage(binShotScreen, printGrid.Name + ".png");
@@ -149,14 +151,14 @@ namespace RenviRo
                     // padding in the same way.
                     if (isHorizontal)  //横向
                     {
-                        hei = Convert.ToDouble(lableSize[0]);//高度
+                        hei = Convert.ToDouble(lableSize[0], CultureInfo.InvariantCulture);//高度
                         wid = (double)LableLenth.Value;//宽度
                         padding_Bottom = dPI.GetPxToMm(PaperMargin);// 顶点重新赋值
                         blank = num_Blank.Value.Value;
                     }
                     else//纵向
                     {
-                        wid = Convert.ToDouble(lableSize[0]);//宽度
+                        wid = Convert.ToDouble(lableSize[0], CultureInfo.InvariantCulture);//宽度
                         hei = (double)LableLenth.Value;//高度
                         padding_Bottom = num_Blank.Value.Value;//顶点重新赋值
                         blank = dPI.GetPxToMm(PaperMargin);
@@ -165,7 +167,7 @@ namespace RenviRo
 
                 // Index {2} fills both padding_bottom and padding_top, and {7} fills both
                 // padding_left and padding_right, so each pair always holds the same value.
-                sb.AppendFormat("\"height\": {0},\"width\":{1},\"padding_bottom\":{2},\"padding_top\":{2},\"padding_left\":{7},\"padding_right\":{7},\"printDirection\":\"{5}\",\"supportHeatSensitive\":\"{4}\",\"lableDirection\":\"{3}\",\"paperType\":\"{6}\"", hei, wid, padding_Bottom, isHorizontal ? "horizontal" : "vertical", Global.printerInfoModel.supportHeatSensitive ? "true" : "false", Global.printerInfoModel.PrintDirection, Global.printerInfoModel.PaperSpacing, blank);
+                sb.AppendFormat(CultureInfo.InvariantCulture, "\"height\": {0},\"width\":{1},\"padding_bottom\":{2},\"padding_top\":{2},\"padding_left\":{7},\"padding_right\":{7},\"printDirection\":\"{5}\",\"supportHeatSensitive\":\"{4}\",\"lableDirection\":\"{3}\",\"paperType\":\"{6}\"", hei, wid, padding_Bottom, isHorizontal ? "horizontal" : "vertical", Global.printerInfoModel.supportHeatSensitive ? "true" : "false", Global.printerInfoModel.PrintDirection, Global.printerInfoModel.PaperSpacing, blank);
                 sb.Append("},");
 
                 sb.Append("\"content\":[");
@@ -264,7 +266,7 @@ namespace RenviRo
 
                         sb.Append("{");
                         sb.Append("\"location\": {");
-                        sb.AppendFormat("\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}", dPI.GetPxToMm(textPoint.X), dPI.GetPxToMm(rtbbox.ActualHeight), 0, 1, dPI.GetPxToMm(rtbbox.ActualWidth), 0, 0, angle, dPI.GetPxToMm(textPoint.Y));
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}", dPI.GetPxToMm(textPoint.X), dPI.GetPxToMm(rtbbox.ActualHeight), 0, 1, dPI.GetPxToMm(rtbbox.ActualWidth), 0, 0, angle, dPI.GetPxToMm(textPoint.Y));
                         sb.Append("},");
                         sb.Append("\"metaData\": { ");
                         sb.AppendFormat("\"type\":\"{0}\",", "text");
@@ -272,7 +274,7 @@ namespace RenviRo
                         // For this element kind, textContent holds the raw text with its line
                         // breaks, and textControl holds the "<br/>" version. The DockPanel branch
                         // uses these fields differently.
-                        sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\"", JsonText(textRange.Text.ToString()), rtbbox.FontSize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", JsonText(text));
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\"", JsonText(textRange.Text.ToString()), rtbbox.FontSize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", JsonText(text));
                         sb.Append("},");
                         sb.Append("\"imageId\":\"\"");
                         sb.Append("},");
@@ -439,7 +441,7 @@ namespace RenviRo
 
                                 sb.Append("{");
                                 sb.Append("\"location\": {");
-                                sb.AppendFormat("\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}", x, height, 0, 1, width, 0, 0, angle, y);
+                                sb.AppendFormat(CultureInfo.InvariantCulture, "\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}", x, height, 0, 1, width, 0, 0, angle, y);
                                 sb.Append("},");
 
                                 sb.Append("\"metaData\": { ");
@@ -478,7 +480,7 @@ namespace RenviRo
                                 // Here textContent gets the "<br/>" text, textControl gets the
                                 // base64 RTF, and fontSizeMm is the control's pixel font size
                                 // converted to mm.
-                                sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", JsonText(text), fontsize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", path64, dPI.GetPxToMm(rtbbox.FontSize));
+                                sb.AppendFormat(CultureInfo.InvariantCulture, "\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", JsonText(text), fontsize, "", JsonText(fontFamilyProperty.Source.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", path64, dPI.GetPxToMm(rtbbox.FontSize));
 
                                 sb.Append("},");
                                 sb.AppendFormat("\"imageId\":\"\",\"controlName\":\"{0}\",\"timestampText\":\"{1}\",\"timestampSelectIndex\":\"{2}\",\"timestampFormat\":\"{3}\" ", rtbbox.Name, timestampText, timestampSelectIndex, timestampFormat);
@@ -542,7 +544,7 @@ namespace RenviRo
                             // Code, picture, and table positions use the same orientation rule as
                             // the DockPanel text, with no extra padding. Horizontal adds the blank
                             // to x and the margin to y; vertical swaps them.
-                            sb.AppendFormat("\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}", isHorizontal ? dPI.GetPxToMm((contentPoint.X + dBlankPX)) : dPI.GetPxToMm((contentPoint.X + PaperMargin)), dPI.GetPxToMm(contentControl.ActualHeight), 0, 1, dPI.GetPxToMm(contentControl.ActualWidth), 0, 0, angle, isHorizontal ? dPI.GetPxToMm(contentPoint.Y + PaperMargin) : dPI.GetPxToMm((contentPoint.Y + dBlankPX)));
+                            sb.AppendFormat(CultureInfo.InvariantCulture, "\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}", isHorizontal ? dPI.GetPxToMm((contentPoint.X + dBlankPX)) : dPI.GetPxToMm((contentPoint.X + PaperMargin)), dPI.GetPxToMm(contentControl.ActualHeight), 0, 1, dPI.GetPxToMm(contentControl.ActualWidth), 0, 0, angle, isHorizontal ? dPI.GetPxToMm(contentPoint.Y + PaperMargin) : dPI.GetPxToMm((contentPoint.Y + dBlankPX)));
                             sb.Append("},");
                             sb.Append("\"metaData\": { ");
                             if (contentControl.Content is Image)
@@ -625,7 +627,7 @@ namespace RenviRo
 
                                         sb.AppendFormat("\"type\":\"{0}\",\"originImg\":\"{1}\",\"imgCoding\":\"{2}\",\"colorMode\":\"1\",\"isTiling\":\"true\",\"originImgUrl\":\"{3}\",\"imgCodingUrl\":\"{3}\",", "photo", "data:image/png;base64," + strBgImg, "", strpic);
                                         sb.Append("\"photoStyle\":{");
-                                        sb.AppendFormat("\"type\":\"{0}\",\"lightness\":{1},\"contrast\":{2}", "素描", hc, lt);
+                                        sb.AppendFormat(CultureInfo.InvariantCulture, "\"type\":\"{0}\",\"lightness\":{1},\"contrast\":{2}", "素描", hc, lt);
                                         sb.Append("}");
                                     }
 
@@ -733,7 +735,7 @@ namespace RenviRo
                                                 // The barcode text always names the font 黑体, and
                                                 // fontSizeMm is fixed at 10 px converted to mm,
                                                 // whatever the actual size.
-                                                sb.AppendFormat("\"textContent\": \"{0}\",\"textControl\": \"文本内容pc用\",\"fontSize\" : {1},\"fontId\":\"\",\"fontName\": \"{2}\",\"fontUrl\": \"font云端预留\",\"fontAli\": \"{3}\",\"isBold\": false,\"isItalic\": false,\"isUnderLine\": false,\"fontSpacing\":0.1,\"lineSpacing\":1,\"autoWrap\":true,\"deleteLine\":false,\"fontSizeMm\" : \"{4}\"", JsonText(qrcodeinfo), textFontSize, "黑体", align, dPI.GetPxToMm(10));
+                                                sb.AppendFormat(CultureInfo.InvariantCulture, "\"textContent\": \"{0}\",\"textControl\": \"文本内容pc用\",\"fontSize\" : {1},\"fontId\":\"\",\"fontName\": \"{2}\",\"fontUrl\": \"font云端预留\",\"fontAli\": \"{3}\",\"isBold\": false,\"isItalic\": false,\"isUnderLine\": false,\"fontSpacing\":0.1,\"lineSpacing\":1,\"autoWrap\":true,\"deleteLine\":false,\"fontSizeMm\" : \"{4}\"", JsonText(qrcodeinfo), textFontSize, "黑体", align, dPI.GetPxToMm(10));
                                                 sb.Append("}");
 
                                             }
@@ -821,10 +823,10 @@ namespace RenviRo
                                                                 fontsize = rtbbox.FontSize;
                                                             }
                                                             sb.Append("{");
-                                                            sb.AppendFormat("\"row\": {0},\"col\": {1},\"height\": {2},\"width\": {3},\"colSpan\": {4},\"rowSpan\": {5},", row, col, dPI.GetPxToMm(rtbbox.ActualHeight), dPI.GetPxToMm(rtbbox.ActualWidth), columnSpan, rowSpan);
+                                                            sb.AppendFormat(CultureInfo.InvariantCulture, "\"row\": {0},\"col\": {1},\"height\": {2},\"width\": {3},\"colSpan\": {4},\"rowSpan\": {5},", row, col, dPI.GetPxToMm(rtbbox.ActualHeight), dPI.GetPxToMm(rtbbox.ActualWidth), columnSpan, rowSpan);
 
                                                             sb.Append("\"textInfo\":{");
-                                                            sb.AppendFormat("\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", JsonText(text), fontsize, "", JsonText(rtbbox.FontFamily.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", JsonText(text), dPI.GetPxToMm(rtbbox.FontSize));
+                                                            sb.AppendFormat(CultureInfo.InvariantCulture, "\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11},\"deleteLine\":{12},\"textControl\":\"{13}\",\"fontSizeMm\" : \"{14}\"", JsonText(text), fontsize, "", JsonText(rtbbox.FontFamily.ToString()), "http://img.labelfonts.example/upload_file/common/typeface/2558473750708288.ttf", textAlignment, isBold, isItalic, isUnderLine, 0, 1, "true", "false", JsonText(text), dPI.GetPxToMm(rtbbox.FontSize));
                                                             sb.Append("}");
 
                                                             sb.Append("},");
@@ -845,7 +847,7 @@ namespace RenviRo
                                                 sb.Append("\"style\": {");
                                                 // Both line thicknesses are always 1 px converted to
                                                 // mm, and formFrameStyle is always empty.
-                                                sb.AppendFormat("\"wireStyle\": \"{0}\",\"wireThickness\": \"{1}\",\"formFrameStyle\": \"{2}\",\"formFrameThickness\": \"{3}\" ", contentControl.Tag.ToString(), dPI.GetPxToMm(1f), "", dPI.GetPxToMm(1f));
+                                                sb.AppendFormat(CultureInfo.InvariantCulture, "\"wireStyle\": \"{0}\",\"wireThickness\": \"{1}\",\"formFrameStyle\": \"{2}\",\"formFrameThickness\": \"{3}\" ", contentControl.Tag.ToString(), dPI.GetPxToMm(1f), "", dPI.GetPxToMm(1f));
                                                 sb.Append("}");
                                                 // Only the first inner Grid of a table is saved.
                                                 break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Media;
@@ -301,13 +302,13 @@ namespace RenviRo
                     // For a vertical label the paper width is the page width; for a horizontal one
                     // it is the page height, because the label is laid out rotated. Rounding to
                     // half a mm gives the combo's spelling ("3.5mm", "24mm").
-                    cb_lableWidth.SelectedValue = $"{width}mm";
+                    cb_lableWidth.SelectedValue = width.ToString(CultureInfo.InvariantCulture) + "mm";
                 }
                 else if(jsonPageModel.LableDirection == "horizontal")
                 {
                     double getWidth = dpi.GetPxToMm(jsonPageModel.Height);
                     double width = Math.Round(getWidth * 2) / 2;
-                    cb_lableWidth.SelectedValue = $"{width}mm";
+                    cb_lableWidth.SelectedValue = width.ToString(CultureInfo.InvariantCulture) + "mm";
                 }
 
                 PaperMarginsHelper paperMargins = new PaperMarginsHelper();
@@ -500,10 +501,10 @@ namespace RenviRo
                     // The background is downloaded synchronously on the UI thread; a failure is
                     // logged and an empty image is still added.
                     WebClient webClient = new WebClient();
-                    Stream stream = webClient.OpenRead(jsonPageModel.ImgUrl);
-                    bitmap = new System.Drawing.Bitmap(stream);
-                    stream.Dispose();
-                    stream.Close();
+                    using (Stream stream = webClient.OpenRead(jsonPageModel.ImgUrl))
+                    {
+                        bitmap = new System.Drawing.Bitmap(stream);
+                    }
                     myImage1.Source = RenviRo.Tools.ImageHelper.BitmapToImageSource(bitmap);
                 }
                 catch (Exception ex)
@@ -697,7 +698,9 @@ namespace RenviRo
             {
                // When pasting, each paste is offset by 5 px times PasteNum so repeated pastes do
                // not sit exactly on top of one another.
-               parentDockPanel.Margin = new Thickness(model.Left + 5 * PasteNum, model.Top + 5 * PasteNum, rtb.Width+(model.Left + 5 * PasteNum)+ 20- maxContrSize, model.Top + 5 * PasteNum + 20- maxContrSize);
+               // The box has no set Width (NaN, which a margin may not hold), so its laid-out
+               // width is used.
+               parentDockPanel.Margin = new Thickness(model.Left + 5 * PasteNum, model.Top + 5 * PasteNum, rtb.ActualWidth+(model.Left + 5 * PasteNum)+ 20- maxContrSize, model.Top + 5 * PasteNum + 20- maxContrSize);
                
                 GetClearSelect(r_grid);
                 if (rtb != null)
@@ -741,33 +744,42 @@ namespace RenviRo
             Grid r_grid = GetPrintGrid();
             string aCode = "";
             string imgCode = "";
-            if (model.Type.Equals("QRCode"))
+            string ccName = "";
+            // The names carry the time to a ten-thousandth of a second, so an image loaded in the
+            // same tick as one before it takes the next free tenth of a millisecond.
+            DateTime stamp = DateTime.Now;
+            do
             {
-                aCode = model.QCodeType + "_" + model.CheckType + "_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
-                imgCode = "qr_" + aCode;
+                if (model.Type.Equals("QRCode"))
+                {
+                    aCode = model.QCodeType + "_" + model.CheckType + "_" + stamp.ToString("yyyyMMddHHmmssffff");
+                    imgCode = "qr_" + aCode;
+                }
+                else if (model.Type.Equals("barCode"))
+                {
+                    aCode = model.QCodeType + "_" + model.BarSize + "_" + stamp.ToString("yyyyMMddHHmmssffff");
+                    imgCode = "bar_" + aCode;
+                }
+                else if (model.Type.Equals("photo"))
+                {
+                    aCode = stamp.ToString("yyyyMMddHHmmssffff");
+                    imgCode = "insert_" + aCode;
+                }
+                //图标
+                else if (model.Type.Equals("facial"))
+                {
+                    aCode = stamp.ToString("yyyyMMddHHmmssffff");
+                    imgCode = "icon_" + aCode;
+                }
+              
+                ccName = "cc_" + aCode;
+                if (model.Type.Equals("QRCode"))
+                {
+                    ccName = "cc_qr" + aCode;
+                }
+                stamp = stamp.AddTicks(1000);
             }
-            else if (model.Type.Equals("barCode"))
-            {
-                aCode = model.QCodeType + "_" + model.BarSize + "_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
-                imgCode = "bar_" + aCode;
-            }
-            else if (model.Type.Equals("photo"))
-            {
-                aCode = DateTime.Now.ToString("yyyyMMddHHmmssffff");
-                imgCode = "insert_" + aCode;
-            }
-            //图标
-            else if (model.Type.Equals("facial"))
-            {
-                aCode = DateTime.Now.ToString("yyyyMMddHHmmssffff");
-                imgCode = "icon_" + aCode;
-            }
-          
-            string ccName = "cc_" + aCode;
-            if (model.Type.Equals("QRCode"))
-            {
-                ccName = "cc_qr" + aCode;
-            }
+            while (r_grid.FindName(ccName) != null);
             
             ContentControl cc = new ContentControl
             {

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using QUINModel;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Printing;
@@ -38,9 +39,13 @@ namespace RenviRo {
             string sGridGuid = "";
             if (model.Type.Equals("barCode")) {
                 // The name carries the barcode type, the size and a timestamp down to
-                // ten-thousandths of a second. Two barcodes created within the same tick would get
-                // the same name and clash when they are registered.
-                sGuid = model.QCodeType + "_" + model.BarSize + "_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                // ten-thousandths of a second. A barcode of the same type and size created within
+                // the same tick takes the next free tenth of a millisecond.
+                DateTime stamp = DateTime.Now;
+                while (printGrid.FindName("cc_bar_" + model.QCodeType + "_" + model.BarSize + "_" + stamp.ToString("yyyyMMddHHmmssffff")) != null) {
+                    stamp = stamp.AddTicks(1000);
+                }
+                sGuid = model.QCodeType + "_" + model.BarSize + "_" + stamp.ToString("yyyyMMddHHmmssffff");
                 sGridGuid = "bar_" + sGuid;
             }
             string sContentName = "cc_bar_" + sGuid;
@@ -174,7 +179,7 @@ namespace RenviRo {
             printGrid.RegisterName("txBar_" + sGuid, txtBar);
             // The 10 px bottom margin on the image matches the fixed 10 px height of the text
             // line, so the text sits below the bars instead of over them.
-            if (model.IsShowCharacter == "True") {
+            if (model.IsShowCharacter.ToUpper() == "TRUE") {
                 image.Margin = new Thickness(0, 0, 0, 10);
                 txtBar.Visibility = Visibility.Visible;
             } else {
@@ -218,8 +223,10 @@ namespace RenviRo {
                 byte[] arr = Convert.FromBase64String(origStr);
                 MemoryStream ms = new MemoryStream(arr);
                 System.Drawing.Bitmap bmp1 = new System.Drawing.Bitmap(ms);
+                // A bitmap reads its stream as long as it lives, so a copy is kept before closing.
+                bmp = new System.Drawing.Bitmap(bmp1);
+                bmp1.Dispose();
                 ms.Close();
-                bmp = bmp1;
                 return bmp;
             } catch (Exception ex) {
                 string sError = ExceptionClass.GetExceptionMsg(ex, "数据异常\r\n");
@@ -264,7 +271,13 @@ namespace RenviRo {
                 double dMarges = num_Blank.Value.Value;
                 DPI dpi = new DPI();
                 double dXStep1 = dpi.GetMmToPx(dMarges);
-                string sContentName = "cc_table" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                // The table's names carry the time to a ten-thousandth of a second; a table loaded
+                // in the same tick as one before it takes the next free tenth of a millisecond.
+                DateTime stamp = DateTime.Now;
+                while (printGrid.FindName("cc_table" + stamp.ToString("yyyyMMddHHmmssffff")) != null || printGrid.FindName("gridBorder" + stamp.ToString("yyyyMMddHHmmssffff")) != null) {
+                    stamp = stamp.AddTicks(1000);
+                }
+                string sContentName = "cc_table" + stamp.ToString("yyyyMMddHHmmssffff");
                 ContentControl contControl = new ContentControl { Width = model.Width, Height = model.Height, Name = sContentName, HorizontalAlignment = HorizontalAlignment.Left,
                     VerticalAlignment = VerticalAlignment.Top, Background = Brushes.AliceBlue, Margin = new Thickness(model.Left, model.Top, 0, 0) };
                 Style style = (Style)FindResource("DesignerItemStyle");
@@ -272,7 +285,7 @@ namespace RenviRo {
                 contControl.PreviewMouseLeftButtonDown += ContentControl_PreviewMouseLeftButtonDown;
                 // The label width text is expected in the form "50mm". The part before the first
                 // 'm' is parsed as millimetres. Any other format makes double.Parse throw.
-                double dTabWidth = double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0]);
+                double dTabWidth = double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0], CultureInfo.InvariantCulture);
                 double dXStep = dpi.GetMmToPx(dTabWidth);
                 if (isHorizontal) {
                     // The negative right or bottom margin is half the difference between the tab
@@ -284,7 +297,7 @@ namespace RenviRo {
                     double dIWidth = -((tabControl_1.ActualWidth - dXStep) / 2);
                     contControl.Margin = new Thickness(model.Left - PaperMargin, model.Top - dBlankPX, dIWidth, pageMargins);
                 }
-                string sOuterGridGuid = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                string sOuterGridGuid = stamp.ToString("yyyyMMddHHmmssffff");
                 Grid gridBorder = new Grid {
                     Name = "gridBorder" + sOuterGridGuid,
                     Margin = new Thickness(0),
@@ -375,7 +388,7 @@ namespace RenviRo {
                     // i / 2 on an odd track maps it back to its logical row. For example, track 3
                     // gives row 1.
                     int jRow = i / 2;
-                    JsonTableModel jtModel = jtList.Find(o => o.Row == jRow && o.Col == 0);
+                    JsonTableModel jtModel = jtList.Find(o => o.Col == 0 && o.Row <= jRow && jRow <= o.Row + o.RowSpan / 2);
                     if (jtModel != null) {
                         int iRowSpan = 1;
                         double douHeight = 0;
@@ -400,9 +413,10 @@ namespace RenviRo {
             for (int i = oldCol + 1; i <= erows; i++) {
                 if (i % 2 != 0) {
                     int jCol = i / 2;
-                    // A column track is added only when a cell exists in row 0 for that column.
-                    // Column widths are therefore taken from the first row alone.
-                    JsonTableModel jtModel = jtList.Find(o => o.Col == jCol && o.Row == 0);
+                    // Column widths are taken from the first row alone: the row-0 cell that starts
+                    // at or spans over this column (ColSpan counts tracks, so it covers ColSpan / 2
+                    // more columns) gives it its share of the width.
+                    JsonTableModel jtModel = jtList.Find(o => o.Row == 0 && o.Col <= jCol && jCol <= o.Col + o.ColSpan / 2);
                     if (jtModel != null) {
                         int iColSpan = 1;
                         double douWidth = 0;
@@ -481,8 +495,8 @@ namespace RenviRo {
                                 } else if ("justify".Equals(jtModel.FontAlign.ToLower())) {
                                     rtb.Document.TextAlignment = TextAlignment.Justify;
                                 }
-                                rtb.Selection.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Bold);
                                 if (jtModel.IsBold == "true") {
+                                    rtb.Selection.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Bold);
                                     rtb.FontWeight = FontWeights.Bold;
                                 }
                                 if (jtModel.IsItalic == "true") {

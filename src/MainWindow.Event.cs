@@ -81,13 +81,17 @@ namespace RenviRo
                         Global.isEdit = false;
                         // The tab's Tag holds the saved path. btn_Save_Click checks it to decide
                         // between overwriting and asking for a new path.
-                        tabItem.Tag = sfd.FileName;
+                        if (tabItem != null)
+                        {
+                            tabItem.Tag = sfd.FileName;
+                        }
                         MessageBox.Show("文件保存成功");
                     }
                     catch (Exception exception)
                     {
                         string messageContent = ExceptionClass.GetExceptionMsg(exception, "数据异常\r\n");
                         ExceptionClass.WriteException(messageContent);
+                        MessageBox.Show("文件保存失败\r\n" + exception.Message);
                     }
                 }
         }
@@ -267,13 +271,15 @@ namespace RenviRo
                     //数据异常
                     string messageContent = ExceptionClass.GetExceptionMsg(ex, "数据异常\r\n");
                     ExceptionClass.WriteException(messageContent);
+                    MessageBox.Show("文件保存失败\r\n" + ex.Message);
                 }
             }
             else
             {
                 SaveAs();
             }
-             Global.isEdit = false;
+            // isEdit is cleared only by a save that wrote the file; a failed or cancelled one
+            // keeps the changes marked unsaved.
         }
 
         /// <summary>
@@ -297,7 +303,6 @@ namespace RenviRo
                     XamlWriter.Save(orginGrid, fs);
                     MessageBox.Show("数据已保存");
                 }
-                tabItem.Tag = "save";
                 # endregion
             }
         }
