@@ -155,6 +155,9 @@ namespace RenviRo
                                     rtb.LostFocus += Rtb_LostFocus;
                                     rtb.TextChanged += Rtb_TextChanged;
                                     rtb.Document = new FlowDocument(new Paragraph(new Run(str)));
+                                    // The box width follows the formatted text width plus 16 px of
+                                    // padding, as on other text boxes; the margin below needs it.
+                                    rtb.Width = rtb.Document.GetFormattedText().WidthIncludingTrailingWhitespace + 16;
                                     rtb.ContextMenu = (ContextMenu)FindResource("ContextMenu");
                                     dp.Children.Add(rtb);
 

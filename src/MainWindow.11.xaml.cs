@@ -367,9 +367,9 @@ namespace RenviRo
                     tableControl.Append("{");
                     //里面为位置
                     tableControl.Append("\"location\": {");
-                    // Numbers go through the current culture, so where the decimal separator is a
-                    // comma a value like 12.5 is written as 12,5 and the JSON breaks.
-                    tableControl.AppendFormat("\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}",
+                    // Numbers are written in the invariant culture, so 12.5 stays 12.5 where the
+                    // decimal separator is a comma.
+                    tableControl.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "\"x\": {0},\"height\": {1},\"centerY\": {2},\"alpha\": {3},\"width\": {4},\"scale\": {5},\"centerX\": {6},\"rotate\": {7},\"y\": {8}",
                         point.X,
                         height,
                         0,
@@ -473,7 +473,7 @@ namespace RenviRo
                                                 bPointSize = rt.FontSize;
                                             }
                                             tableControl.Append("{");
-                                            tableControl.AppendFormat(
+                                            tableControl.AppendFormat(System.Globalization.CultureInfo.InvariantCulture,
                                                 "\"row\": {0},\"col\": {1},\"height\": {2},\"width\": {3},\"colSpan\": {4},\"rowSpan\": {5},",
                                                 row,
                                                 col,
@@ -483,7 +483,7 @@ namespace RenviRo
                                                 RowSpan
                                                 );
                                             tableControl.Append("\"textInfo\":{");
-                                            tableControl.AppendFormat(
+                                            tableControl.AppendFormat(System.Globalization.CultureInfo.InvariantCulture,
                                                 "\"textContent\": \"{0}\",\"fontSize\" : \"{1}\",\"fontId\":\"{2}\",\"fontName\": \"{3}\",\"fontUrl\": \"{4}\",\"fontAli\": \"{5}\",\"isBold\": {6},\"isItalic\": {7},\"isUnderLine\": {8},\"fontSpacing\":{9},\"lineSpacing\":{10},\"autoWrap\":{11}",
                                                     JsonText(richContent),
                                                     bPointSize,
@@ -1028,6 +1028,10 @@ namespace RenviRo
                     // Cancel keeps the window open and leaves temporary images in place.
                     e.Cancel = true;
                 }
+            }
+            else
+            {
+                DeleteTempFile();
             }
         }
 

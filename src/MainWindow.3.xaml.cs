@@ -187,7 +187,7 @@ namespace RenviRo
                                     // for the caption. Without the caption the margin drops to 0
                                     // so the image fills the control.
                                     oldBar.Margin = new Thickness(0, 0, 0, textHeight);
-                                    string txText = "";
+                                    string txText = barCodeModel.Content;
                                     if (!isContainsTXtBar)
                                     {
                                         txText = GetBarShowText(barCodeModel.BarType.ToString(), barCodeModel.Content, barCodeModel.StarCode);
@@ -260,6 +260,7 @@ namespace RenviRo
                                         TextPropertyModel model = new TextPropertyModel() { FontSize = "18", barCodeText = barCodeModel.Content };
                                         textcode.Tag = model;
                                         oldGrid.Children.Add(textcode);
+                                        oldCC.RegisterName(textcode.Name, textcode);
                                     }
 
                                 }

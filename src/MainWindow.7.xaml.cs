@@ -40,14 +40,17 @@ namespace RenviRo
                         double a = 0, b = 0, w = 0, e = 0, oldangel = 0;
 
                         // The image is reloaded only when the file path differs from the one kept
-                        // in Tag.
+                        // in Tag, and Tag then keeps the new path.
                         if (!image1.Tag.ToString().Equals(outerModel.FilePath))
                         {
                             BitmapImage src = new BitmapImage();
                             src.BeginInit();
+                            // OnLoad reads the file at once, so it is not kept open while shown.
+                            src.CacheOption = BitmapCacheOption.OnLoad;
                             src.UriSource = new Uri(outerModel.FilePath);
                             src.EndInit();
                             image1.Source = src;
+                            image1.Tag = outerModel.FilePath;
                         }
                         ContentControl cc = image1.Parent as ContentControl;
                         if (cc != null)
@@ -383,8 +386,14 @@ namespace RenviRo
                 {
                     RichTextBox rtb1 = grid1.FindName(timeStampModel.ControlName) as RichTextBox;
                     // The timestamp control is renamed using the chosen date and format index. The
-                    // name is re-registered further down only when the preview text changed.
-                    string rtbName = "rtb_date_" + timeStampModel.DtDateTime.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex;
+                    // name is re-registered further down only when the preview text changed. A name
+                    // another time stamp holds takes the next free second.
+                    DateTime stamp = timeStampModel.DtDateTime;
+                    while (grid1.FindName("rtb_date_" + stamp.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex) is FrameworkElement named && named != rtb1)
+                    {
+                        stamp = stamp.AddSeconds(1);
+                    }
+                    string rtbName = "rtb_date_" + stamp.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex;
 
                     DockPanel dockPanel = rtb1.Parent as DockPanel;
                     double cha = 0, chaV = 0, oldangle = 0;
@@ -481,7 +490,13 @@ namespace RenviRo
                         SelectionBrush = System.Windows.Media.Brushes.Transparent,
                         Tag = tpm
                     };
-                    string rtbName = "rtb_date_" + timeStampModel.DtDateTime.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex;
+                    // A name another time stamp holds takes the next free second.
+                    DateTime stamp = timeStampModel.DtDateTime;
+                    while (grid1.FindName("rtb_date_" + stamp.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex) != null)
+                    {
+                        stamp = stamp.AddSeconds(1);
+                    }
+                    string rtbName = "rtb_date_" + stamp.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex;
                     rtb.Name = rtbName;
 
                     rtb.Document = new FlowDocument()
@@ -627,9 +642,14 @@ namespace RenviRo
                             imageWidth = dOk * imageSource.PixelWidth;
                         }
 
-                        // The icon name uses a timestamp to the second, so two icons added in the
-                        // same second get the same name.
-                        string imageName = "icon_" + System.DateTime.Now.ToString("yyyyMMddHHmmss");
+                        // The icon name uses a timestamp to the second, so an icon added within
+                        // the same second as an earlier one takes the next free second.
+                        DateTime stamp = DateTime.Now;
+                        while (myGrid.FindName("icon_" + stamp.ToString("yyyyMMddHHmmss")) != null)
+                        {
+                            stamp = stamp.AddSeconds(1);
+                        }
+                        string imageName = "icon_" + stamp.ToString("yyyyMMddHHmmss");
                         string ccName = "cc_" + imageName;
                         ContentControl cc = new ContentControl()
                         {

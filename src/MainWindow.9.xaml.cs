@@ -179,12 +179,11 @@ namespace RenviRo
                         if (type.Equals("3"))
                         {
                             // When runs have mixed weights, GetPropertyValue returns
-                            // DependencyProperty.UnsetValue, and the cast to FontWeight then
-                            // throws InvalidCastException.
+                            // DependencyProperty.UnsetValue, and the whole text turns bold.
                             object weight = richText.Selection.GetPropertyValue(RichTextBox.FontWeightProperty);
                             // Only exact Bold counts as bold. Any other weight, such as SemiBold
                             // or Black, toggles to Bold instead of Normal.
-                            if (FontWeights.Bold == (FontWeight)weight)
+                            if (weight != DependencyProperty.UnsetValue && FontWeights.Bold == (FontWeight)weight)
                             {
                                 richText.Selection.ApplyPropertyValue(TextElement.FontWeightProperty, FontWeights.Normal);
                                 richText.FontWeight = FontWeights.Normal;
@@ -199,10 +198,10 @@ namespace RenviRo
                         }
                         if (type.Equals("4"))
                         {
-                            // A mixed selection returns UnsetValue here too, and the FontStyle
-                            // cast then throws.
+                            // A mixed selection returns UnsetValue here too, and the whole text
+                            // turns italic.
                             object style = richText.Selection.GetPropertyValue(RichTextBox.FontStyleProperty);
-                            if ((FontStyle)style == FontStyles.Italic)
+                            if (style != DependencyProperty.UnsetValue && (FontStyle)style == FontStyles.Italic)
                             {
                                 richText.Selection.ApplyPropertyValue(TextElement.FontStyleProperty, FontStyles.Normal);
                                 richText.FontStyle = FontStyles.Normal;
@@ -412,8 +411,9 @@ namespace RenviRo
                         // IgnoreColorProfile skips the embedded ICC profile. This avoids decode
                         // failures on some files with broken profiles.
                         bi3.CreateOptions = BitmapCreateOptions.IgnoreColorProfile;
-                        // Loading by UriSource lazily may keep the file open while the image is
-                        // alive. The other branch reads bytes first so the file stays free.
+                        // OnLoad reads the file at once, so it is not kept open while the image is
+                        // alive. The other branch reads bytes first so the file stays free too.
+                        bi3.CacheOption = BitmapCacheOption.OnLoad;
                         bi3.UriSource = new Uri(filePath);
                         bi3.EndInit();
                     }
@@ -451,9 +451,9 @@ namespace RenviRo
                             }
                             else
                             {
-                                // Portrait scales by pixel width, which gives width == height. The
-                                // picture is stretched into that box by Stretch.Fill.
-                                widthScale = height / bi3.PixelWidth;
+                                // Portrait keeps the aspect ratio the same way, from the label's
+                                // short side.
+                                widthScale = height / bi3.PixelHeight;
                                 width = widthScale * bi3.PixelWidth;
                             }
                         }
@@ -467,10 +467,14 @@ namespace RenviRo
                             DPI dpi = new DPI();
                             width = grid.ActualWidth;//修改为floatpanel大小
                         }
-                        // The name uses seconds only, so two inserts of the same type in the same
-                        // second produce the same name, and RegisterName then throws
-                        // ArgumentException.
-                        string UCControlName = nameType + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                        // The name uses seconds only, so an insert of the same type within the
+                        // same second as an earlier one takes the next free second.
+                        DateTime stamp = DateTime.Now;
+                        while (grid.FindName(nameType + "_" + stamp.ToString("yyyyMMddHHmmss")) != null)
+                        {
+                            stamp = stamp.AddSeconds(1);
+                        }
+                        string UCControlName = nameType + "_" + stamp.ToString("yyyyMMddHHmmss");
                         string name = "cc_" + UCControlName;
                         ContentControl cc = new ContentControl()
                         {
@@ -672,9 +676,9 @@ namespace RenviRo
         #region 剪切复制
 
         /// <summary>
-        /// Cut on a text box only copies here. The text case is handled inside GetCopy, where
-        /// richText.Cut() removes the selected characters itself. Other elements are copied and
-        /// then deleted.
+        /// Cut on a text box that is being edited, or on a text panel whose box holds selected
+        /// text, only copies here. That text case is handled inside GetCopy, where Cut() removes
+        /// the selected characters itself. Other elements are copied and then deleted.
         /// </summary>
         private void cm_Cut_Click(object sender, RoutedEventArgs e)
         {
@@ -686,6 +690,18 @@ namespace RenviRo
                 {
                     UIElement element = ((e.Source as MenuItem).Parent as ContextMenu).PlacementTarget;
                     if (element is RichTextBox)
+                    {
+                        // A box that is not being edited was copied whole, so its panel is deleted
+                        // like other elements when it is the selected control.
+                        RichTextBox richText = element as RichTextBox;
+                        bool isEditing = this.checkRichTextBoxName == richText.Name && richText.IsFocused;
+                        cm_Copy_Click(sender, e);
+                        if (!isEditing && (richText.Parent as FrameworkElement)?.Name == checkControlName)
+                        {
+                            btn_Delete_Click(sender, e);
+                        }
+                    }
+                    else if (element is DockPanel && (element as DockPanel).Children.OfType<RichTextBox>().Any(o => !String.IsNullOrWhiteSpace(o.Selection.Text)))
                     {
                         cm_Copy_Click(sender, e);
                     }

@@ -382,7 +382,7 @@ namespace RenviRo
                             i--;
                         }
                     }
-                    if (tabMainGrid.Children[i] is System.Windows.Controls.RichTextBox)
+                    else if (tabMainGrid.Children[i] is System.Windows.Controls.RichTextBox)
                     {
                         System.Windows.Controls.RichTextBox rtb = tabMainGrid.Children[i] as System.Windows.Controls.RichTextBox;
                         string[] curr = rtb.Name.Split('_');
@@ -601,7 +601,7 @@ namespace RenviRo
                             i--;
                         }
                     }
-                    if (tabMainGrid.Children[i] is System.Windows.Controls.RichTextBox)
+                    else if (tabMainGrid.Children[i] is System.Windows.Controls.RichTextBox)
                     {
                         System.Windows.Controls.RichTextBox rtb = tabMainGrid.Children[i] as System.Windows.Controls.RichTextBox;
                         string[] curr = rtb.Name.Split('_');
@@ -845,9 +845,9 @@ namespace RenviRo
                         {
                             rtb.FontSize = height;
                             // The model keeps its font size as a string, divided by FontSizeScale
-                            // and rounded down, from the new cell height (ActualHeight is not laid
-                            // out yet).
-                            nowTextmodel.FontSize = Math.Floor(setTableCellSizeModel.CellSize / 96 * 72 / FontSizeScale).ToString();
+                            // and rounded down, from the font size just set (ActualHeight is not
+                            // laid out yet).
+                            nowTextmodel.FontSize = Math.Floor(height / FontSizeScale).ToString();
                             rtb.Tag = nowTextmodel;
                         }
                     }
