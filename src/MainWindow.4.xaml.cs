@@ -85,6 +85,12 @@ namespace RenviRo
                     // isClose is set before Close in both the Yes and No branches.
                     isClose = true;
                     SaveAs();
+                    // Nothing was saved (the dialog was cancelled): the window stays open.
+                    if (Global.isEdit)
+                    {
+                        isClose = false;
+                        return;
+                    }
                     // Temporary files are deleted on every exit path before shutdown.
                     this.DeleteTempFile();
                     Close();
@@ -820,26 +826,31 @@ namespace RenviRo
         {
             try
             {
-                WebClient web = new WebClient();
-                web.Proxy.Credentials = CredentialCache.DefaultCredentials;
-                web.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
-                web.Credentials = CredentialCache.DefaultCredentials;
-                string url2 = GetRandomUri(url, "?");
-                byte[] datas = web.DownloadData(url2);
-                string data = Encoding.UTF8.GetString(datas);
-                //写入文件
-                using (StreamWriter sw = new StreamWriter(filePath))
+                using (WebClient web = new WebClient())
                 {
-                    string cs = sw.ToString();
-                    sw.Write(data);
-                    sw.Dispose();
-                    sw.Close();
+                    web.Proxy.Credentials = CredentialCache.DefaultCredentials;
+                    web.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
+                    web.Credentials = CredentialCache.DefaultCredentials;
+                    string url2 = GetRandomUri(url, "?");
+                    byte[] datas = web.DownloadData(url2);
+                    string data = Encoding.UTF8.GetString(datas);
+                    //写入文件
+                    using (StreamWriter sw = new StreamWriter(filePath))
+                    {
+                        string cs = sw.ToString();
+                        sw.Write(data);
+                        sw.Dispose();
+                        sw.Close();
+                    }
                 }
             }
             catch (WebException ex)
             {
                 string msgEx = ExceptionClass.GetExceptionMsg(ex, "数据异常" + "\r\n");
                 ExceptionClass.WriteException(msgEx);
+                // The caller reads the file next, so the failure goes on to it rather than a
+                // file that was never written.
+                throw;
             }
         }
 

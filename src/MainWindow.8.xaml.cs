@@ -307,8 +307,10 @@ namespace RenviRo
                 {
                     // Batch printing runs off the UI thread, so the SetMatrix(1) that follows can
                     // run before the batch has started; the batch sets its own transform for each
-                    // row in GetBatchPrint.
-                    Task.Factory.StartNew(SchedulerWork);//开始打印
+                    // row in GetBatchPrint. The device is reported idle once the batch has ended.
+                    Task.Factory.StartNew(SchedulerWork).ContinueWith(t => quinBackstageSelectHelper.UploadDeviceInfo("false"));//开始打印
+                    this.SetMatrix(1);
+                    return;
                 }
             }
             else {
@@ -441,6 +443,11 @@ namespace RenviRo
         private void SetAlterPrintGrid(Grid printGrid)
         {
             Image backgroundImage = null;
+            // The rows and bindings are copied on the UI thread, so a delete or import during the
+            // batch does not change them under this worker.
+            DataTable dtSource = null;
+            Dictionary<string, string> importDic = null;
+            this.Dispatcher.Invoke(new Action(() => { dtSource = this.dtSource.Copy(); importDic = this.importDic == null ? null : new Dictionary<string, string>(this.importDic); }));
 
             // Rows from PrinterStarRow up to, but not including, PrinterEndRow; an end past
             // Rows.Count throws on the row indexer.
@@ -897,17 +904,17 @@ namespace RenviRo
                                                         grid_Table.Visibility = Visibility.Collapsed;
                                                         gs_2.Visibility = Visibility.Collapsed;
                                                     }
+                                                }
 
-                                                    if (importDic != null && importDic.ContainsKey(rtb.Name))
+                                                if (importDic != null && importDic.ContainsKey(rtb.Name))
+                                                {
+                                                    importDic.Remove(rtb.Name);
+
+                                                    if (!(importDic.Count > 0))
                                                     {
-                                                        importDic.Remove(rtb.Name);
-
-                                                        if (!(importDic.Count > 0))
-                                                        {
-                                                            // Once no bindings remain, the bound-field context
-                                                            // menu is cleared.
-                                                            ClearContextMenu();
-                                                        }
+                                                        // Once no bindings remain, the bound-field context
+                                                        // menu is cleared.
+                                                        ClearContextMenu();
                                                     }
                                                 }
 

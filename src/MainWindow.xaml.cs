@@ -212,7 +212,7 @@ namespace RenviRo
             // event handled itself, which Slider does with mouse and key input.
             slider.AddHandler(UIElement.KeyDownEvent, new KeyEventHandler(slider_KeyDown), true);
 
-            slider.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(slider_MouseLeftButtonUp), true);
+            slider.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(slider_MouseLeftButtonUp), true);
 
             cb_FontSize.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(cb_FontSize_SelectionChanged), true);
 
@@ -597,7 +597,7 @@ namespace RenviRo
                 else
                 {
                     i.Height = i.ActualHeight;
-                    i.MinHeight = 10;
+                    i.MinHeight = dpi.GetMmToPx(10);
                 }
             }
         }
