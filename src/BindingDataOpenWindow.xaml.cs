@@ -23,9 +23,11 @@ namespace RenviRo
         public delegate void TransfDelegate(BindingDataModel bindingDataModel);
         public event TransfDelegate TransfEvent;
         BindingDataModel bindingDataModel = null;
-        Dictionary<string, string> controlDic = null;
+        Dictionary<string, string> controlDic = new Dictionary<string, string>();
         List<string> controlNameList = null;
         Dictionary<string, string> tempDic = new Dictionary<string, string>();
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         public BindingDataOpenWindow()
         {
             InitializeComponent();
@@ -582,6 +584,9 @@ namespace RenviRo
                 System.Drawing.Bitmap map = new System.Drawing.Bitmap(bimg);
                 IntPtr hBitmap = map.GetHbitmap();
                 image.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                map.Dispose();
+                bimg.Dispose();
             }
             // 彩色图用于模版展示
             if (!string.IsNullOrEmpty(model.OriginImg))
@@ -590,6 +595,9 @@ namespace RenviRo
                 System.Drawing.Bitmap map = new System.Drawing.Bitmap(bimg);
                 IntPtr hBitmap = map.GetHbitmap();
                 image.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                map.Dispose();
+                bimg.Dispose();
             }
             image.Tag = "";
             cc.Content = image;
@@ -605,7 +613,7 @@ namespace RenviRo
         {
             Grid gview = grid_view.Children[0] as Grid;
             //设置唯一对象
-            string time = "";
+            string time = DateTime.Now.ToString("yyyyMMddHHmmssffff");
             string name = "";
             if (model.controlName != null)
             {
@@ -659,6 +667,9 @@ namespace RenviRo
                 System.Drawing.Bitmap map = new System.Drawing.Bitmap(bimg);
                 IntPtr hBitmap = map.GetHbitmap();
                 image.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                map.Dispose();
+                bimg.Dispose();
             }
             if (!string.IsNullOrEmpty(model.OriginImg))
             {
@@ -666,6 +677,9 @@ namespace RenviRo
                 System.Drawing.Bitmap map = new System.Drawing.Bitmap(bimg);
                 IntPtr hBitmap = map.GetHbitmap();
                 image.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+                map.Dispose();
+                bimg.Dispose();
             }
             image.Tag = "";
             g.Children.Add(image);
@@ -729,11 +743,11 @@ namespace RenviRo
                 //创建一个缓冲区
                 byte[] bit = Convert.FromBase64String(base64Str);
                 //定义一个内存流 把数据放进去 
+                // The stream stays open, because the bitmap reads from it for as long as it lives.
                 MemoryStream ms = new MemoryStream(bit);
 
                 //定义一个位图来获取内存流中的图片
                 System.Drawing.Bitmap bimg = new System.Drawing.Bitmap(ms);
-                ms.Close();
                 _img = bimg;
                 return _img;
             }

@@ -390,8 +390,7 @@ namespace RenviRo
         {
             // Row and column definitions interleave content tracks with 1-pixel divider tracks, so
             // n cells need 2n-1 definitions. For example, 3 rows give 5 definitions, with cells at
-            // indices 0, 2 and 4 and dividers at 1 and 3. newRow and newCol keep these counts for
-            // later inserts.
+            // indices 0, 2 and 4 and dividers at 1 and 3. newRow and newCol keep these counts.
             newRow = row + (row - 1);
             newCol = col + (col - 1);
             #region 创建行
@@ -741,10 +740,6 @@ namespace RenviRo
         /// <param name="e"></param>
         void tab_insert_row_Click(object sender, RoutedEventArgs e)
         {
-            // Each insert adds one divider definition and one cell row, so the count grows by 2,
-            // for example from 5 to 7.
-            oldRows = newRow;
-            newRow += 2;
             // The menu item sits in a submenu, so its parent MenuItem's parent is the ContextMenu,
             // whose PlacementTarget is the right-clicked cell.
             UIElement rt = ((((e.Source as MenuItem).Parent as MenuItem).Parent as ContextMenu).PlacementTarget);
@@ -756,6 +751,10 @@ namespace RenviRo
                     Grid tabMainGrid = tab.Parent as Grid;
                     if (tabMainGrid != null)
                     {
+                        // Each insert adds one divider definition and one cell row to this table, so
+                        // its count grows by 2, for example from 5 to 7.
+                        oldRows = tabMainGrid.RowDefinitions.Count;
+                        newRow = oldRows + 2;
                         Grid gridBorder = tabMainGrid.Parent as Grid;
                         ContentControl cc = gridBorder.Parent as ContentControl;
                         // The table's line style is read from the ContentControl Tag so the new
@@ -815,11 +814,10 @@ namespace RenviRo
 
                 TextPropertyModel textPropertyModel;
                 RichTextBox richTextBoxTab = null;
-                // Builds only the new rows, from the bottom up. j < newCol depends on newCol
-                // holding the current column definition count.
+                // Builds only the new rows, from the bottom up, across this table's columns.
                 for (int y = newRow - 1; y > oldRows - 1; y--)
                 {
-                    for (int j = 0; j < newCol; j++)
+                    for (int j = 0; j < tabMainGrid.ColumnDefinitions.Count; j++)
                     {
                         if (j % 2 == 0 && y % 2 == 0)
                         {
@@ -886,10 +884,6 @@ namespace RenviRo
         /// <param name="e"></param>
         void tab_insert_col_Click(object sender, RoutedEventArgs e)
         {
-            // As with rows, one divider column and one cell column are added, so the count grows
-            // by 2.
-            oldCol = newCol;
-            newCol += 2;
             UIElement rt = ((((e.Source as MenuItem).Parent as MenuItem).Parent as ContextMenu).PlacementTarget);
             if (rt is RichTextBox)
             {
@@ -899,6 +893,10 @@ namespace RenviRo
                     Grid tabMainGrid = tab.Parent as Grid;
                     if (tabMainGrid != null)
                     {
+                        // As with rows, one divider column and one cell column are added to this
+                        // table, so its count grows by 2.
+                        oldCol = tabMainGrid.ColumnDefinitions.Count;
+                        newCol = oldCol + 2;
                         Grid gridBorder = tabMainGrid.Parent as Grid;
                         ContentControl cc = gridBorder.Parent as ContentControl;
                         SetAddTableCol(tabMainGrid, oldCol, newCol, Convert.ToInt32(cc.Tag.ToString()));

@@ -748,9 +748,9 @@ namespace RenviRo
                                             {
                                                 // The table grid alternates line rows and columns
                                                 // with cell rows and columns. The counts are (n + 1)
-                                                // / 2; for example, newRow = 5 gives 3 rows. Cell
-                                                // positions below are halved the same way.
-                                                sb.Append("\"type\": \"table\",\"rowCount\": " + (newRow +1) /2 + ",\"colCount\": " + (newCol + 1) / 2 + ", \"table\": [");
+                                                // / 2; for example, 5 row definitions give 3 rows.
+                                                // Cell positions below are halved the same way.
+                                                sb.Append("\"type\": \"table\",\"rowCount\": " + (((Grid)obj).RowDefinitions.Count +1) /2 + ",\"colCount\": " + (((Grid)obj).ColumnDefinitions.Count + 1) / 2 + ", \"table\": [");
                                                 Grid elementrtbs = (Grid)obj;
                                                 if (elementrtbs != null)
                                                 {

@@ -577,6 +577,9 @@ namespace RenviRo
                     Grid findButtonBox = editablel.Parent as Grid;
                     if (findButtonBox != null)
                     {
+                        // The counts are taken from this table's grid.
+                        newRow = findButtonBox.RowDefinitions.Count;
+                        newCol = findButtonBox.ColumnDefinitions.Count;
                         Grid findBox = findButtonBox.Parent as Grid;
                         if (findBox != null)
                         {
@@ -641,6 +644,8 @@ namespace RenviRo
                     if (firstGrid != null)
                     {
                         tabControlName = firstGrid.Name;
+                        newRow = firstGrid.RowDefinitions.Count;
+                        newCol = firstGrid.ColumnDefinitions.Count;
                         foreach (var item in firstGrid.Children)
                         {
                             if (item is RichTextBox)

@@ -861,8 +861,8 @@ namespace RenviRo
                     else if (WhichCommand.Equals("deleteRow"))
                     {
                         SetAddTableRow(tableGrid, tableRowOld, tableRow, 1);
-                        // newRow and newCol are set after re-adding; they appear to be read by
-                        // SetAddTableRow and SetAddTableCol elsewhere.
+                        // newRow and newCol are set after re-adding, to the counts of the table
+                        // last changed.
                         newRow = tableRow;
                         WhichCommand = "addRow";
                     }

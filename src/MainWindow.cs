@@ -75,7 +75,7 @@ namespace RenviRo
                 // cells and splitters.
                 for (int cols = newCol - 1; cols > oldCol - 1; cols--)
                 {
-                    for (int rows = 0; rows < newRow; rows++)
+                    for (int rows = 0; rows < tabMainGrid.RowDefinitions.Count; rows++)
                     {
                         // Column splitters are placed once, in row 0, and span the rows below.
                         if (rows == 0 && cols % 2 != 0)
@@ -211,7 +211,7 @@ namespace RenviRo
                                     printGrid.RowDefinitions.RemoveAt(rowIndex);
                                 }
                             }
-                            newRow = newRow - 2;
+                            newRow = printGrid.RowDefinitions.Count;
                             for (int i = 0; i < printGrid.Children.Count; i++)
                             {
                                 int row = Grid.GetRow(printGrid.Children[i]);
@@ -448,7 +448,7 @@ namespace RenviRo
                                     printGrid.ColumnDefinitions.RemoveAt(colIndex);
                                 }
                             }
-                            newCol = newCol - 2;
+                            newCol = printGrid.ColumnDefinitions.Count;
                             for (int i = 0; i < printGrid.Children.Count; i++)
                             {
                                 int col = Grid.GetColumn(printGrid.Children[i]);
@@ -769,6 +769,8 @@ namespace RenviRo
                     System.Windows.Controls.Grid printGrid = nowRtb.Parent as System.Windows.Controls.Grid;
                     if (printGrid != null)
                     {
+                        // SetTableRowHeight walks the columns of this cell's table.
+                        newCol = printGrid.ColumnDefinitions.Count;
                         // This expects the table grid to sit in a Grid whose parent is the
                         // ContentControl that sizes the table element on the label.
                         var parentGrid = printGrid.Parent as Grid;

@@ -23,6 +23,10 @@ namespace RenviRo
             this.tab_More.Visibility = Visibility.Hidden;
             setSliderDic();
             SetPrinterOutput();
+            // rb_CheckAll's Checked handler has already made printerModel while the XAML loaded.
+            // With no saved width the first width is selected.
+            SetLableWidth();
+            cb_pageSize.SelectedIndex = 0;
         }
         /// <summary>
         /// Opening the window with an existing model prefills it from that model. The model is
@@ -70,11 +74,17 @@ namespace RenviRo
             printerModel.LabelHorizontal = rb_Horizontal.IsChecked == true ? true : false;
             printerModel.ImageLight = tb_light.Text;
             printerModel.ImageTrans = tb_contrast.Text;
-            // Only the range case is written here. When "all" or "current" is chosen, PrinterRange
-            // keeps whatever the radio-button handlers last stored.
             if (rb_Scope.IsChecked.Value)
             {
                 printerModel.PrinterRange = txt_begin.Text + "_" + txt_end.Text;
+            }
+            else if (rb_CheckAll.IsChecked.Value)
+            {
+                printerModel.PrinterRange = "all";
+            }
+            else if (rb_Current.IsChecked.Value)
+            {
+                printerModel.PrinterRange = "current";
             }
             // Hands the model to the caller and then drops back to the basic tab. The window stays
             // open after this.
@@ -130,14 +140,22 @@ namespace RenviRo
             this.Close();
         }
         /// <summary>
-        /// Restores the caller's saved settings into the controls. SetLableWidth must run first
-        /// because it fills the width list that the saved PageSize is selected from.
+        /// Restores the caller's saved settings into the controls. SetLableWidth fills the width
+        /// list that the saved PageSize is selected from.
         /// </summary>
         private void SetBackFill()
         {
             tb_PrintName.Text = printerModel.PrinterName;
-            SetLableWidth();
+            // Set before the width is selected, so the selection handler can shorten it to the
+            // width alone.
             lbl_lableWidth.Content = printerModel.PageSize;
+            SetLableWidth();
+            cb_Output.SelectedValue = printerModel.OutputType;
+            num_CopyNum.Value = printerModel.CopyNumber;
+            // Brightness and contrast go back through the sliders, whose positions 0 to 4 stand
+            // for -20 to 20 in steps of 10; an unset value gives the middle position, 0.
+            slider_1.Value = Convert.ToInt32(printerModel.ImageLight) / 10 + 2;
+            slider_2.Value = Convert.ToInt32(printerModel.ImageTrans) / 10 + 2;
             num_labelLength.Value = printerModel.LableLength;
             if (printerModel.IsAutoLenth)
             {
@@ -153,8 +171,8 @@ namespace RenviRo
             {
                 rb_Vertical.IsChecked = true;
             }
-            // Without bulk printing the whole print-range block is hidden, and PrinterRange keeps
-            // whatever the handlers set during load.
+            // Without bulk printing the whole print-range block is hidden, and the range stays at
+            // "all", the radio button checked in the XAML.
             if (!printerModel.IsBulkPrint)
             {
                 grid_1.Visibility = Visibility.Hidden;

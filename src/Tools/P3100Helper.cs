@@ -56,31 +56,36 @@ namespace RenviRo.Tools
             serialPort.ReceivedBytesThreshold = 1;
             serialPort.RtsEnable = true;
             serialPort.Open();//连接打印机
-            // Both branches send the same bytes; with no printer model exactly one copy is
-            // printed, and a CopyNumber of zero or less prints nothing.
-            if (printerModel != null && !printerModel.AutoPage)
+            try
             {
-                for (int pages = 0; pages < printerModel.CopyNumber; pages++)
+                // Both branches send the same bytes; with no printer model exactly one copy is
+                // printed, and a CopyNumber of zero or less prints nothing.
+                if (printerModel != null && !printerModel.AutoPage)
                 {
-                    serialPort.Write(printAreaInitValue, 0, printAreaInitValue.Length);
-                    serialPort.Write(printOffset, 0, printOffset.Length);
-                    serialPort.Write(SendByteArray, 0, SendByteArray.Length);
+                    for (int pages = 0; pages < printerModel.CopyNumber; pages++)
+                    {
+                        serialPort.Write(printAreaInitValue, 0, printAreaInitValue.Length);
+                        serialPort.Write(printOffset, 0, printOffset.Length);
+                        serialPort.Write(SendByteArray, 0, SendByteArray.Length);
+                    }
+                }
+                else
+                {
+                    int copyNumber = printerModel != null ? printerModel.CopyNumber : 1;
+                    for (int pages = 0; pages < copyNumber; pages++)
+                    {
+                        serialPort.Write(printAreaInitValue, 0, printAreaInitValue.Length);
+                        serialPort.Write(printOffset, 0, printOffset.Length);
+                        serialPort.Write(SendByteArray, 0, SendByteArray.Length);
+                    }
                 }
             }
-            else
+            finally
             {
-                int copyNumber = printerModel != null ? printerModel.CopyNumber : 1;
-                for (int pages = 0; pages < copyNumber; pages++)
-                {
-                    serialPort.Write(printAreaInitValue, 0, printAreaInitValue.Length);
-                    serialPort.Write(printOffset, 0, printOffset.Length);
-                    serialPort.Write(SendByteArray, 0, SendByteArray.Length);
-                }
+                // The port is closed whether or not every write succeeds, so the next print can
+                // open it again.
+                serialPort.Close();
             }
-
-            // The port is only closed when every write succeeds; an exception from Open or Write
-            // leaves the field holding the open port.
-            serialPort.Close();
         }
 
 

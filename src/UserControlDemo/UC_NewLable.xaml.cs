@@ -962,9 +962,11 @@ namespace RenviRo.UserControlDemo
                                 if ("http".Equals(uriSource.Scheme, StringComparison.CurrentCultureIgnoreCase) ||
                                     "https".Equals(uriSource.Scheme, StringComparison.CurrentCultureIgnoreCase))
                                 {
-                                    System.Net.WebClient wc = new System.Net.WebClient();
-                                    byte[] allBytes = wc.DownloadData(uriSource);
-                                    imgSource = ImageHelper.BytesToImageSource(allBytes);
+                                    using (System.Net.WebClient wc = new System.Net.WebClient())
+                                    {
+                                        byte[] allBytes = wc.DownloadData(uriSource);
+                                        imgSource = ImageHelper.BytesToImageSource(allBytes);
+                                    }
                                 }
                             }
                             catch (Exception)
