@@ -743,12 +743,14 @@ namespace RenviRo
                 //创建一个缓冲区
                 byte[] bit = Convert.FromBase64String(base64Str);
                 //定义一个内存流 把数据放进去 
-                // The stream stays open, because the bitmap reads from it for as long as it lives.
                 MemoryStream ms = new MemoryStream(bit);
 
                 //定义一个位图来获取内存流中的图片
                 System.Drawing.Bitmap bimg = new System.Drawing.Bitmap(ms);
-                _img = bimg;
+                // A bitmap reads its stream as long as it lives, so a copy is kept before closing.
+                _img = new System.Drawing.Bitmap(bimg);
+                bimg.Dispose();
+                ms.Close();
                 return _img;
             }
             catch (Exception) { return null; }

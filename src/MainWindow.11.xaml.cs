@@ -1017,9 +1017,14 @@ namespace RenviRo
                 MessageBoxResult mbr = MessageBox.Show(showMsg, "提示", MessageBoxButton.YesNoCancel, System.Windows.MessageBoxImage.Question);
                 if (mbr == MessageBoxResult.Yes)
                 {
-                    // SaveAs runs before the window closes; if saving is abandoned the window
-                    // still closes.
+                    // SaveAs runs before the window closes; if nothing was saved (the dialog was
+                    // cancelled) the window stays open.
                     SaveAs();
+                    if (Global.isEdit)
+                    {
+                        e.Cancel = true;
+                        return;
+                    }
                     e.Cancel = false;
                     DeleteTempFile();
                 }

@@ -772,8 +772,14 @@ namespace RenviRo
         {
             // PasteNum is reset so that pasting after a cut starts from the first offset.
             PasteNum = 0;
+            // A text panel whose box holds selected text has only that text cut; the panel stays.
+            DockPanel dockPanel = GetPrintGrid()?.FindName(checkControlName) as DockPanel;
+            bool isTextCut = dockPanel != null && dockPanel.Children.OfType<RichTextBox>().Any(o => !String.IsNullOrWhiteSpace(o.Selection.Text));
             btn_Copy_Click(sender, e);
-            btn_Delete_Click(sender, e);
+            if (!isTextCut)
+            {
+                btn_Delete_Click(sender, e);
+            }
         }
 
         private void btn_Delete_Click(object sender, RoutedEventArgs e)
