@@ -698,9 +698,10 @@ namespace RenviRo
             {
                // When pasting, each paste is offset by 5 px times PasteNum so repeated pastes do
                // not sit exactly on top of one another.
-               // The box has no set Width (NaN, which a margin may not hold), so its laid-out
-               // width is used.
-               parentDockPanel.Margin = new Thickness(model.Left + 5 * PasteNum, model.Top + 5 * PasteNum, rtb.ActualWidth+(model.Left + 5 * PasteNum)+ 20- maxContrSize, model.Top + 5 * PasteNum + 20- maxContrSize);
+               // The box width follows the formatted text width plus 16 px of padding, as on
+               // other text boxes; the margin below needs it.
+               rtb.Width = rtb.Document.GetFormattedText().WidthIncludingTrailingWhitespace + 16;
+               parentDockPanel.Margin = new Thickness(model.Left + 5 * PasteNum, model.Top + 5 * PasteNum, rtb.Width+(model.Left + 5 * PasteNum)+ 20- maxContrSize, model.Top + 5 * PasteNum + 20- maxContrSize);
                
                 GetClearSelect(r_grid);
                 if (rtb != null)
