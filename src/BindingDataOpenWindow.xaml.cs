@@ -462,7 +462,14 @@ namespace RenviRo
             // grid_view.
             Grid gview = grid_view.Children[0] as Grid;
             // 设置唯一标记dpPanel和rtb使用
-            string time = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+            // A text built in the same tick as one before it takes the next free tenth of a
+            // millisecond.
+            DateTime stamp = DateTime.Now;
+            while (gview.FindName("dp_" + stamp.ToString("yyyyMMddHHmmssffff")) != null)
+            {
+                stamp = stamp.AddTicks(1000);
+            }
+            string time = stamp.ToString("yyyyMMddHHmmssffff");
             if (model.controlName != null)
             {
                 // The part after the first underscore of the saved control name becomes the
@@ -539,7 +546,14 @@ namespace RenviRo
         {
             Grid gview = grid_view.Children[0] as Grid;
             //设置唯一对象
-            string time = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+            // An unnamed image built in the same tick as one before it takes the next free tenth
+            // of a millisecond, so the names made from the time stay unique.
+            DateTime stamp = DateTime.Now;
+            while (gview.FindName("image_" + stamp.ToString("yyyyMMddHHmmssffff")) != null)
+            {
+                stamp = stamp.AddTicks(1000);
+            }
+            string time = stamp.ToString("yyyyMMddHHmmssffff");
             string name = "";
             if (model.controlName != null)
             {
@@ -550,7 +564,7 @@ namespace RenviRo
             }
             else
             {
-                name = "image_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                name = "image_" + time;
             }
             if (model.Type.Equals("QRCode"))
             {
@@ -613,7 +627,14 @@ namespace RenviRo
         {
             Grid gview = grid_view.Children[0] as Grid;
             //设置唯一对象
-            string time = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+            // An unnamed image built in the same tick as one before it takes the next free tenth
+            // of a millisecond, so the names made from the time stay unique.
+            DateTime stamp = DateTime.Now;
+            while (gview.FindName("image_" + stamp.ToString("yyyyMMddHHmmssffff")) != null)
+            {
+                stamp = stamp.AddTicks(1000);
+            }
+            string time = stamp.ToString("yyyyMMddHHmmssffff");
             string name = "";
             if (model.controlName != null)
             {
@@ -624,7 +645,7 @@ namespace RenviRo
             }
             else
             {
-                name = "image_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                name = "image_" + time;
             }
             if (model.Type.Equals("QRCode"))
             {

@@ -692,13 +692,13 @@ namespace RenviRo
                     if (element is RichTextBox)
                     {
                         // A box that is not being edited was copied whole, so its panel is deleted
-                        // like other elements when it is the selected control.
+                        // like other elements.
                         RichTextBox richText = element as RichTextBox;
                         bool isEditing = this.checkRichTextBoxName == richText.Name && richText.IsFocused;
                         cm_Copy_Click(sender, e);
-                        if (!isEditing && (richText.Parent as FrameworkElement)?.Name == checkControlName)
+                        if (!isEditing)
                         {
-                            btn_Delete_Click(sender, e);
+                            DeleteCutControl(richText);
                         }
                     }
                     else if (element is DockPanel && (element as DockPanel).Children.OfType<RichTextBox>().Any(o => !String.IsNullOrWhiteSpace(o.Selection.Text)))
@@ -708,9 +708,32 @@ namespace RenviRo
                     else
                     {
                         cm_Copy_Click(sender, e);
-                        btn_Delete_Click(sender, e);
+                        DeleteCutControl(element);
                     }
                 }
+            }
+        }
+        /// <summary>
+        /// Deletes the control on the label that holds the right-clicked element, which need not be
+        /// the selected one; the selection of another control stays.
+        /// </summary>
+        private void DeleteCutControl(UIElement element)
+        {
+            Grid printGrid = GetPrintGrid();
+            FrameworkElement control = element as FrameworkElement;
+            while (control != null && control.Parent != printGrid)
+            {
+                control = control.Parent as FrameworkElement;
+            }
+            if (control != null)
+            {
+                // SetDeleteControl reads and then clears checkControlName.
+                string selectedName = checkControlName;
+                checkControlName = control.Name;
+                SetDeleteControl(printGrid, control);
+                CommandStack.AddUndo(control, CommandTypes.Delete);
+                checkControlName = selectedName == control.Name ? "" : selectedName;
+                checkAllList?.Remove(control.Name);
             }
         }
         private void cm_Copy_Click(object sender, RoutedEventArgs e)
