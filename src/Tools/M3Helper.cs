@@ -12,7 +12,7 @@ namespace RenviRo.Tools
     {
         public string CheckM3()
         {
-            return new OuterachDriveHelper().GetOuterachDrive().Contains("QY-M3") ? "QY-M3" : "";
+            return new InstalledPrinterHelper().GetInstalledPrinters().Contains("QY-M3") ? "QY-M3" : "";
         }
 
         /// <summary>

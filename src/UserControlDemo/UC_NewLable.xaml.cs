@@ -138,13 +138,13 @@ namespace RenviRo.UserControlDemo
             // Syncs the settings file with the attached devices: a known device without an entry
             // gets one, and the YCN-M3 and YCN-M210 entries are removed when their device is
             // absent.
-            OuterachDriveHelper outerachDriveHelper = new OuterachDriveHelper();
-            List<string> outerachDriveList = outerachDriveHelper.GetOuterachDrive();
-            if (outerachDriveList != null)
+            InstalledPrinterHelper installedPrinterHelper = new InstalledPrinterHelper();
+            List<string> installedPrinterList = installedPrinterHelper.GetInstalledPrinters();
+            if (installedPrinterList != null)
             {
                 PrinterTypeSetHelper printerTypeSetHelper = new PrinterTypeSetHelper();
                 List<ProductModel> printerList = printerTypeSetHelper.StreamReaderFile(Global.PrinterTypePath);
-                foreach (var item in outerachDriveList)
+                foreach (var item in installedPrinterList)
                 {
                     if (!string.IsNullOrEmpty(item) && (item.Equals("QY-M3") || item.Equals("QY-M210")))
                     {
@@ -175,11 +175,11 @@ namespace RenviRo.UserControlDemo
                     }
                 }
                 List<string> deleteNameList = new List<string>();
-                if (outerachDriveList != null && !outerachDriveList.Contains("QY-M3"))
+                if (installedPrinterList != null && !installedPrinterList.Contains("QY-M3"))
                 {
                     deleteNameList.Add("YCN-M3");
                 }
-                if (outerachDriveList != null && !outerachDriveList.Contains("QY-M210"))
+                if (installedPrinterList != null && !installedPrinterList.Contains("QY-M210"))
                 {
                     deleteNameList.Add("YCN-M210");
                 }
