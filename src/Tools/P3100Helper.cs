@@ -27,7 +27,6 @@ namespace RenviRo.Tools
 
             PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
             int bytes = paperMarginsHelper.GetByteLength(lableWidth);//计算使用纸带宽度byte位数
-            int bytes2 = 64;//计算使用纸带高度byte位数
             //预览截图
             System.Drawing.Bitmap bmp = CreateNotRanderElementScreenshot(framework, true, MatrixTransform);
             //生成灰度图片
@@ -98,7 +97,7 @@ namespace RenviRo.Tools
             s = s.Replace("\u00A0\u00A0\u00A0", "\u00A0");
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 
