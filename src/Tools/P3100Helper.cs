@@ -19,7 +19,7 @@ namespace RenviRo.Tools
     {
         public System.IO.Ports.SerialPort serialPort;
 
-        public void ComPrinter(FrameworkElement framework, string comNumber, string lableWidth, bool isHorizontal, QUINModel.PrinterModel printerModel = null, double MatrixTransform = 1)
+        public void ComPrinter(FrameworkElement framework, string comNumber, string lableWidth, bool isHorizontal, QUINModel.PrinterModel printerModel = null, double matrix = 1)
         {
             DPI dpi = new DPI();
             double width = dpi.GetPxToMm(framework.ActualWidth);
@@ -28,19 +28,19 @@ namespace RenviRo.Tools
             PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
             int bytes = paperMarginsHelper.GetByteLength(lableWidth);//计算使用纸带宽度byte位数
             //预览截图
-            System.Drawing.Bitmap bmp = CreateNotRanderElementScreenshot(framework, true, MatrixTransform);
+            System.Drawing.Bitmap bmp = CreateNotRanderElementScreenshot(framework, true, matrix);
             //生成灰度图片
-            System.Drawing.Bitmap bttp = GrayImage(bmp, 1);
+            System.Drawing.Bitmap grayBmp = GrayImage(bmp, 1);
 
             if (isHorizontal == true)
             {
-                bttp.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                grayBmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
             }
 
             // These four bytes head the raster payload and are written right before the bitmap
             // bytes, so the pair must stay contiguous in one array.
             byte[] zhixingma = HexStringToByteArray("1D763000");
-            byte[] imageBlackByte = ImageHelper.transferToNvH(bttp);
+            byte[] imageBlackByte = ImageHelper.transferToNvH(grayBmp);
             byte[] SendByteArray = new byte[zhixingma.Length + imageBlackByte.Length];
             zhixingma.CopyTo(SendByteArray, 0);
             imageBlackByte.CopyTo(SendByteArray, zhixingma.Length);
