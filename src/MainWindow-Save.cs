@@ -47,7 +47,7 @@ namespace RenviRo
                 // 1 must stay after the capture.
                 SetMatrix2(3);
 
-                System.Drawing.Bitmap bitmap = ControlToImageConverter.CreateNotRanderElementScreenshot(printGrid, false, 3);
+                System.Drawing.Bitmap bitmap = ControlToImageConverter.CreateNotRenderedElementScreenshot(printGrid, false, 3);
 
                 SetMatrix2(1);
                 string filePath = System.AppDomain.CurrentDomain.BaseDirectory + printGrid.Name + ".png";

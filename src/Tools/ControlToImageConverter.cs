@@ -14,7 +14,7 @@ namespace RenviRo.Tools
         /// </summary>
         /// <param name="whiteBackground">先铺白底(打印转黑白时透明处算白)</param>
         /// <returns>控件还没有大小时为 null</returns>
-        public static Bitmap CreateNotRanderElementScreenshot(FrameworkElement element, bool whiteBackground, double scale)
+        public static Bitmap CreateNotRenderedElementScreenshot(FrameworkElement element, bool whiteBackground, double scale)
         {
             int width = (int)System.Math.Round(element.ActualWidth * scale);
             int height = (int)System.Math.Round(element.ActualHeight * scale);

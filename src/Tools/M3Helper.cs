@@ -43,7 +43,7 @@ namespace RenviRo.Tools
         /// </summary>
         internal static void PrintByDriver(string printerName, Grid grid, PrinterModel printerModel, double matrix)
         {
-            System.Drawing.Bitmap bmp = ControlToImageConverter.CreateNotRanderElementScreenshot(grid, true, matrix);
+            System.Drawing.Bitmap bmp = ControlToImageConverter.CreateNotRenderedElementScreenshot(grid, true, matrix);
             double dotToDip = 96 / 25.4 / 8;
             Image image = new Image { Source = ImageHelper.BitmapToImageSource(bmp), Width = bmp.Width * dotToDip, Height = bmp.Height * dotToDip };
             image.Measure(new Size(image.Width, image.Height));

@@ -28,7 +28,7 @@ namespace RenviRo.Tools
             PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
             int bytes = paperMarginsHelper.GetByteLength(lableWidth);//计算使用纸带宽度byte位数
             //预览截图
-            System.Drawing.Bitmap bmp = CreateNotRanderElementScreenshot(framework, true, matrix);
+            System.Drawing.Bitmap bmp = CreateNotRenderedElementScreenshot(framework, true, matrix);
             //生成灰度图片
             System.Drawing.Bitmap grayBmp = GrayImage(bmp, 1);
 

@@ -19,7 +19,7 @@ namespace RenviRo.Tools
         public void ComPrinterByTP(Grid grid, string com, int width, bool isHorizontal, PrinterModel printerModel, double matrix)
         {
             //截图并转黑白，宽度不超过打印头(每毫米8点)
-            Bitmap bmp = ImageHelper.GrayImage(ControlToImageConverter.CreateNotRanderElementScreenshot(grid, true, matrix), 1);
+            Bitmap bmp = ImageHelper.GrayImage(ControlToImageConverter.CreateNotRenderedElementScreenshot(grid, true, matrix), 1);
             if (bmp.Width > width * 8)
             {
                 bmp = bmp.Clone(new Rectangle(0, 0, width * 8, bmp.Height), bmp.PixelFormat);
