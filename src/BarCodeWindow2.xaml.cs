@@ -68,7 +68,7 @@ namespace RenviRo
             cb_StarCode.IsEnabled = cb_BarType.SelectedIndex == 6;
             BarCodeModel model = new BarCodeModel();
             FillCode(model);
-            img_Preview.Source = model.Content == "" ? null : new CreateBarCodeHelper().CreaterBarCode2(model);
+            img_Preview.Source = model.Content == "" ? null : new CreateBarCodeHelper().CreateBarCodeImage(model);
         }
 
         private void btn_submit_Click(object sender, RoutedEventArgs e)

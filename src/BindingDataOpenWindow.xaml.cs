@@ -788,7 +788,7 @@ namespace RenviRo
             if (barCodeModel != null)
             {
                 CreateBarCodeHelper helper = new CreateBarCodeHelper();
-                BitmapImage barCode = helper.CreaterBarCode2(barCodeModel);
+                BitmapImage barCode = helper.CreateBarCodeImage(barCodeModel);
                 // When the barcode cannot be made from the value, a placeholder image is shown and
                 // the model is marked so the column name can later be replaced.
                 if (barCode is null)//加载失败

@@ -28,7 +28,7 @@ namespace RenviRo
                 string path = barCodeModel.FilePath;
                 bool isInvalid = false;
                 CreateBarCodeHelper cbh = new CreateBarCodeHelper();
-                BitmapImage imgBar = cbh.CreaterBarCode2(barCodeModel);
+                BitmapImage imgBar = cbh.CreateBarCodeImage(barCodeModel);
                 // If the barcode cannot be generated from this content, a placeholder image is
                 // shown instead. isColName is set so the placeholder is never bound to a data
                 // column (see the isColName check further down).

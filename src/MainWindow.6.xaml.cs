@@ -55,7 +55,7 @@ namespace RenviRo {
             contControl.PreviewMouseLeftButtonDown += ContentControl_PreviewMouseLeftButtonDown;
             
             CreateBarCodeHelper barHelper = new CreateBarCodeHelper();
-            BitmapImage bitmap = barHelper.CreaterBarCode2(new BarCodeModel()
+            BitmapImage bitmap = barHelper.CreateBarCodeImage(new BarCodeModel()
             {
                 BarType = Convert.ToInt32(model.QCodeType),
                 Content = model.QrcodeInfo,

@@ -23,7 +23,7 @@ namespace RenviRo.Tools
         /// <summary>
         /// 内容不能用该码制生成时返回 null
         /// </summary>
-        public BitmapImage CreaterBarCode2(BarCodeModel model)
+        public BitmapImage CreateBarCodeImage(BarCodeModel model)
         {
             return ToBitmapImage(CreateBarCode(model.BarType, model.Content, model.StarCode));
         }
