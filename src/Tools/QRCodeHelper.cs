@@ -65,7 +65,7 @@ namespace RenviRo.Tools
         Writer.Options.PureBarcode = true;//不显示文字信息 
         System.Drawing.Bitmap BarcodeBitmap = Writer.Write(Contents);
         return BarcodeBitmap;
-        }catch(Exception ex)
+        }catch(Exception)
         {
           return null;
         }
