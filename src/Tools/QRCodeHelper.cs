@@ -11,17 +11,17 @@ namespace RenviRo.Tools
   public class QRCodeHelper
   {
     /// <summary>
-    /// version selects the symbology ("0" QR to "4" PDF417) and checkCode the QR error-correction
+    /// type selects the symbology ("0" QR to "4" PDF417) and checkCode the QR error-correction
     /// level "0"-"3"; other values add no hint.
     /// </summary>
-    internal System.Drawing.Bitmap CreateQRCode(string text,string version,string checkCode,int width,int height)
+    internal System.Drawing.Bitmap CreateQRCode(string text,string type,string checkCode,int width,int height)
     {
       try
         {
         string encode = "utf-8";
         string Contents = GetEncodingString(text, encode);
         ZXing.BarcodeWriter Writer = new ZXing.BarcodeWriter();
-        if (version.Equals("0"))//QR_CODE
+        if (type.Equals("0"))//QR_CODE
         {
           Writer.Format = ZXing.BarcodeFormat.QR_CODE;
           if (checkCode.Equals("0"))
@@ -41,19 +41,19 @@ namespace RenviRo.Tools
             Writer.Options.Hints.Add(ZXing.EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.H);
           }
         }
-        else if (version.Equals("1"))  //DATA_MATRIX
+        else if (type.Equals("1"))  //DATA_MATRIX
         { 
           Writer.Format = ZXing.BarcodeFormat.DATA_MATRIX;
         }
-        else if (version.Equals("2"))     //AZTEC
+        else if (type.Equals("2"))     //AZTEC
         {
           Writer.Format = ZXing.BarcodeFormat.AZTEC;        
         }
-        else if (version.Equals("3"))    //MAXI_CODE
+        else if (type.Equals("3"))    //MAXI_CODE
         {
           Writer.Format = ZXing.BarcodeFormat.MAXICODE; 
         }
-        else if (version.Equals("4"))    //PDF_417
+        else if (type.Equals("4"))    //PDF_417
         {
           Writer.Format = ZXing.BarcodeFormat.PDF_417; 
         }
