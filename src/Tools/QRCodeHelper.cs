@@ -63,8 +63,7 @@ namespace RenviRo.Tools
         Writer.Options.Width = width; // 指定宽度 
         Writer.Options.Margin = 0;// 指定白色边框大小默认10   
         Writer.Options.PureBarcode = true;//不显示文字信息 
-        System.Drawing.Bitmap BarcodeBitmap = Writer.Write(Contents);
-        return BarcodeBitmap;
+        return Writer.Write(Contents);
         }catch(Exception)
         {
           return null;
