@@ -545,7 +545,7 @@ namespace RenviRo.UserControlDemo
                             btn.Tag = "web_" + oneModel.LableId;
                         }
                         btn.Click += btn_LableType_Click;
-                        Style style = (Style)FindResource("mianButton5");
+                        Style style = (Style)FindResource("mainButton5");
                         btn.Style = style;
                         wp_lableType.Children.Add(btn);
 
@@ -638,7 +638,7 @@ namespace RenviRo.UserControlDemo
                                 Tag = lableModel.Path,
                                 Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#e6e5eb")),
                             };
-                            Style style = (Style)FindResource("mianButton4");
+                            Style style = (Style)FindResource("mainButton4");
                             btn.Style = style;
                             btn.Click += btn_LabelDemo_Click;
                             wp_demo.Children.Add(btn);
@@ -934,7 +934,7 @@ namespace RenviRo.UserControlDemo
                                 Tag = lableModel.MaterialUrl,
                                 Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#e6e5eb")),
                             };
-                            Style style = (Style)FindResource("mianButton4");
+                            Style style = (Style)FindResource("mainButton4");
                             btn.Style = style;
                             btn.Click += btn_LabelDemo_Click;
                             wp_demo.Children.Add(btn);
