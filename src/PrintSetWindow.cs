@@ -13,7 +13,7 @@ namespace RenviRo
             Title = "打印设置";
             tab_Base.Visibility = Visibility.Collapsed;
             tab_More.Visibility = Visibility.Visible;
-            tab_1.SelectedIndex = 1;
+            tab_Printer.SelectedIndex = 1;
             // PrinterWindow 的确定/取消只切回"基本"页，这里改为关闭窗口(在其 TransfEvent 之后)
             btn_submit.Click += (sender, e) => Close();
             btn_MoreCancel.Click += (sender, e) => Close();

@@ -49,8 +49,8 @@ namespace RenviRo
         {
             // The caller receives the selected text itself as OutputType, so these strings are the
             // values it compares against.
-            List<String> lan = new List<String> { "标准", "高速", "高分辨率" };
-            cb_Output.ItemsSource = lan;
+            List<String> outputList = new List<String> { "标准", "高速", "高分辨率" };
+            cb_Output.ItemsSource = outputList;
             if (cb_Output.Items.Count > 0)
             {
                 cb_Output.SelectedIndex = 0;
@@ -91,7 +91,7 @@ namespace RenviRo
             TransfEvent(printerModel);
 
             tab_More.Visibility = Visibility.Collapsed;
-            tab_1.SelectedIndex = 0;
+            tab_Printer.SelectedIndex = 0;
             btn_More.Visibility = Visibility.Visible;
         }
 
@@ -154,8 +154,8 @@ namespace RenviRo
             num_CopyNum.Value = printerModel.CopyNumber;
             // Brightness and contrast go back through the sliders, whose positions 0 to 4 stand
             // for -20 to 20 in steps of 10; an unset value gives the middle position, 0.
-            slider_1.Value = Convert.ToInt32(printerModel.ImageLight) / 10 + 2;
-            slider_2.Value = Convert.ToInt32(printerModel.ImageTrans) / 10 + 2;
+            slider_Light.Value = Convert.ToInt32(printerModel.ImageLight) / 10 + 2;
+            slider_Contrast.Value = Convert.ToInt32(printerModel.ImageTrans) / 10 + 2;
             num_labelLength.Value = printerModel.LableLength;
             if (printerModel.IsAutoLenth)
             {
@@ -175,7 +175,7 @@ namespace RenviRo
             // "all", the radio button checked in the XAML.
             if (!printerModel.IsBulkPrint)
             {
-                grid_1.Visibility = Visibility.Hidden;
+                grid_PrintRangeGroup.Visibility = Visibility.Hidden;
                 grid_PrintRange.Visibility = Visibility.Hidden;
             }
         }
@@ -231,9 +231,9 @@ namespace RenviRo
             sliderDic.Add(3, 10);
             sliderDic.Add(4, 20);
         }
-        private void slider_1_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void slider_Light_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            var sliderV = this.slider_1.Value;
+            var sliderV = this.slider_Light.Value;
             // ValueChanged can fire while InitializeComponent is still applying the XAML
             // Value="2", before setSliderDic has run, so the table may still be null here.
             if (sliderDic != null)
@@ -243,9 +243,9 @@ namespace RenviRo
             }
         }
 
-        private void slider_2_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void slider_Contrast_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            var sliderV = this.slider_2.Value;
+            var sliderV = this.slider_Contrast.Value;
             if (sliderDic != null)
             {
                 int showValue = sliderDic[Convert.ToInt32(sliderV)];
@@ -256,14 +256,14 @@ namespace RenviRo
         private void btn_MoreCancel_Click(object sender, RoutedEventArgs e)
         {
             tab_More.Visibility = Visibility.Collapsed;
-            tab_1.SelectedIndex = 0;
+            tab_Printer.SelectedIndex = 0;
             btn_More.Visibility = Visibility.Visible;
         }
 
         private void btn_More_Click(object sender, RoutedEventArgs e)
         {
             tab_More.Visibility = Visibility.Visible;
-            tab_1.SelectedIndex = 1;
+            tab_Printer.SelectedIndex = 1;
             btn_More.Visibility = Visibility.Collapsed;
         }
 
