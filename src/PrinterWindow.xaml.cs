@@ -70,7 +70,6 @@ namespace RenviRo
             printerModel.LableLength = (double)num_labelLength.Value;
             printerModel.PageMargins = (int)num_pageMargin.Value;
             printerModel.IsAutoLenth = cb_AutoLength.IsChecked == true ? true : false;
-            printerModel.PageMargins = (int)num_pageMargin.Value;
             printerModel.LabelHorizontal = rb_Horizontal.IsChecked == true ? true : false;
             printerModel.ImageLight = tb_light.Text;
             printerModel.ImageTrans = tb_contrast.Text;
@@ -118,7 +117,6 @@ namespace RenviRo
             printerModel.LableLength = (double)num_labelLength.Value;
             printerModel.PageMargins = (int)num_pageMargin.Value;
             printerModel.IsAutoLenth = cb_AutoLength.IsChecked == true ? true : false;
-            printerModel.PageMargins = (int)num_pageMargin.Value;
             printerModel.LabelHorizontal = rb_Horizontal.IsChecked == true ? true : false;
             printerModel.ImageLight = tb_light.Text;
             printerModel.ImageTrans = tb_contrast.Text;
