@@ -25,7 +25,7 @@ namespace RenviRo
         BindingDataModel bindingDataModel = null;
         Dictionary<string, string> controlDic = new Dictionary<string, string>();
         List<string> controlNameList = null;
-        Dictionary<string, string> tempDic = new Dictionary<string, string>();
+        Dictionary<string, string> bindingColumnDic = new Dictionary<string, string>();
         [System.Runtime.InteropServices.DllImport("gdi32.dll")]
         private static extern bool DeleteObject(IntPtr hObject);
         public BindingDataOpenWindow()
@@ -223,7 +223,7 @@ namespace RenviRo
             return bindingDic;
         }
 
-        private void dataGrid1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void dg_Source_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int rowindex = dg_Source.SelectedIndex;
             if (rowindex<0)
@@ -245,12 +245,12 @@ namespace RenviRo
                         string colName = table.Columns[i].ColumnName;
                         //根据模板中预先绑定的列名查找控件设置值
                         string name = "";
-                        if (tempDic != null && tempDic.Count > 0)
+                        if (bindingColumnDic != null && bindingColumnDic.Count > 0)
                         {
-                            // tempDic maps control name to column name; if several controls share
+                            // bindingColumnDic maps control name to column name; if several controls share
                             // a column, only the first match found here is updated for this
                             // column.
-                            name = tempDic.FirstOrDefault(q => q.Value == colName).Key;
+                            name = bindingColumnDic.FirstOrDefault(q => q.Value == colName).Key;
                         }
                         
                         RichTextBox rtb = null;
@@ -584,8 +584,7 @@ namespace RenviRo
                 VerticalAlignment = VerticalAlignment.Top,
                 Margin = new Thickness(model.Left, model.Top, 0, 0)
             };
-            Style numTemplate = (Style)FindResource("DesignerItemStyle");
-            cc.Style = numTemplate;
+            cc.Style = (Style)FindResource("DesignerItemStyle");
             cc.Tag = (model.QrcodeInfo == null) ? "" : model.QrcodeInfo;
 
             Image image = new Image();
@@ -665,8 +664,7 @@ namespace RenviRo
                 VerticalAlignment = VerticalAlignment.Top,
                 Margin = new Thickness(model.Left, model.Top, 0, 0)
             };
-            Style numTemplate = (Style)FindResource("DesignerItemStyle");
-            cc.Style = numTemplate;
+            cc.Style = (Style)FindResource("DesignerItemStyle");
             // The barcode handlers read this tag back by splitting on '_' and taking parts 0 to 4
             // as type, width, show-text flag, text alignment and start code, so none of these
             // values may contain an underscore and the order must stay fixed.
@@ -760,9 +758,8 @@ namespace RenviRo
             System.Drawing.Bitmap _img = null;
             try
             {
-                string base64Str = base64;
                 //创建一个缓冲区
-                byte[] bit = Convert.FromBase64String(base64Str);
+                byte[] bit = Convert.FromBase64String(base64);
                 //定义一个内存流 把数据放进去 
                 MemoryStream ms = new MemoryStream(bit);
 
@@ -819,7 +816,7 @@ namespace RenviRo
             }
         }
 
-        private void SetQRCode(string text, string version, string check, double rotate, bool isColHeader, string colName, bool isAgin, string oldName, double left, double top, double ccWidth, double ccHeight)
+        private void SetQRCode(string text, string version, string check, double rotate, bool isColHeader, string colName, bool isAgain, string oldName, double left, double top, double ccWidth, double ccHeight)
         {
             QRCodeModel qRCodeModel = new QRCodeModel()
             {
@@ -831,7 +828,7 @@ namespace RenviRo
                 colName = colName,
                 left = left,
                 top = top,
-                IsAgain = isAgin,
+                IsAgain = isAgain,
                 PreImageName = oldName,
                 Wlength = ccWidth,
                 Elength = ccHeight
@@ -872,7 +869,7 @@ namespace RenviRo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Style_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void BindingColumn_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int index = dg_Binding.SelectedIndex;
             if (index < 0)
@@ -896,23 +893,23 @@ namespace RenviRo
                     // is selected in the source grid, so the table must have at least one row.
                     ctrlValue = bindingDataModel.dtSource.Rows[0][newSelection].ToString();
                     //对控件的绑定字段保存
-                    if (tempDic.ContainsKey(key))
+                    if (bindingColumnDic.ContainsKey(key))
                     {
-                        tempDic[key] = newSelection;
+                        bindingColumnDic[key] = newSelection;
                     }
                     else
                     {
-                        tempDic.Add(key, newSelection);
+                        bindingColumnDic.Add(key, newSelection);
                     }
                 }
                 else
                 {
                     // Unlinking restores the control's preset template text, and this control's own
-                    // link is dropped from tempDic so a later link to that column is not reported
+                    // link is dropped from bindingColumnDic so a later link to that column is not reported
                     // as a conflict.
                     ctrlValue = controlDic[key];
                     //对控件绑定字段移除，防止取消绑定后，进行绑定冲突
-                    tempDic.Remove(key);
+                    bindingColumnDic.Remove(key);
                 }
                 if (key.Contains("rtb"))
                 {
