@@ -262,7 +262,7 @@ namespace RenviRo.UserControlDemo
             // lableList1 is the same instance as the lableList field. The cloud templates added
             // next therefore also end up in the field, and the group buttons later filter that
             // field.
-            List<OBMETIAModel.LableTemplateModel> lableList1 = getPath(lablePath);
+            List<OBMETIAModel.LableTemplateModel> lableList1 = LoadTemplateFolder(lablePath);
             //云端模板
             ObmetiaBackstageSelectHelper obmetiaBackstageSelectHelper = new ObmetiaBackstageSelectHelper();
             // Cloud groups are fetched for the printer chosen in the combo box, so this has to run
@@ -438,8 +438,8 @@ namespace RenviRo.UserControlDemo
             }
             if (!string.IsNullOrEmpty(lableId))
             {
-                List<OBMETIAModel.LableTemplateModel> test = lableList.FindAll(o => o.ParentId == lableId);
-                LoadLabelDemo(test);
+                List<OBMETIAModel.LableTemplateModel> groupTemplates = lableList.FindAll(o => o.ParentId == lableId);
+                LoadLabelDemo(groupTemplates);
             }
         }
 
@@ -448,7 +448,7 @@ namespace RenviRo.UserControlDemo
         /// each subfolder becomes a Level 0 group whose LableId the files inside it point to
         /// through ParentId.
         /// </summary>
-        private List<OBMETIAModel.LableTemplateModel> getPath(string path)
+        private List<OBMETIAModel.LableTemplateModel> LoadTemplateFolder(string path)
         {
             DirectoryInfo theFolder = new DirectoryInfo(path);
             FileInfo[] fileInfo = theFolder.GetFiles("*.lbl");
@@ -480,7 +480,7 @@ namespace RenviRo.UserControlDemo
                 // files, with the folder's own id (the recursion may have replaced the field).
                 string folderId = Guid.NewGuid().ToString();
                 parentId = folderId;
-                getPath(dir.FullName);
+                LoadTemplateFolder(dir.FullName);
                 // Nested folders also come out as Level 0 groups with ParentId "0", so the tree is
                 // flattened to a single level of groups.
                 LableTemplateModel model = new LableTemplateModel()
@@ -526,10 +526,10 @@ namespace RenviRo.UserControlDemo
                         Thread.Sleep(1);
                         // The "ffff" format gives ten-thousandths of a second, for example
                         // 202401011230450123 as a suffix.
-                        string sp = DateTime.Now.ToString("yyyyMMddHHmmssffff");
+                        string time = DateTime.Now.ToString("yyyyMMddHHmmssffff");
                         Button btn = new Button()
                         {
-                            Name = "btn_" + sp,
+                            Name = "btn_" + time,
                             HorizontalAlignment = HorizontalAlignment.Left,
                             VerticalAlignment = VerticalAlignment.Top,
                             Margin = new Thickness(0, 0, 0, 0),
@@ -545,8 +545,7 @@ namespace RenviRo.UserControlDemo
                             btn.Tag = "web_" + oneModel.LableId;
                         }
                         btn.Click += btn_LableType_Click;
-                        Style style = (Style)FindResource("mianButton5");
-                        btn.Style = style;
+                        btn.Style = (Style)FindResource("GroupButtonStyle");
                         wp_lableType.Children.Add(btn);
 
                         StackPanel sp1 = new StackPanel()
@@ -608,8 +607,8 @@ namespace RenviRo.UserControlDemo
                         string id = btn.Tag.ToString();
                         // Local groups list their templates by matching ParentId against the
                         // group's LableId.
-                        List<OBMETIAModel.LableTemplateModel> test = lableList.FindAll(o => o.ParentId == id);
-                        LoadLabelDemo(test);
+                        List<OBMETIAModel.LableTemplateModel> groupTemplates = lableList.FindAll(o => o.ParentId == id);
+                        LoadLabelDemo(groupTemplates);
                     }
                 }
                 GC.Collect();
@@ -638,8 +637,7 @@ namespace RenviRo.UserControlDemo
                                 Tag = lableModel.Path,
                                 Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#e6e5eb")),
                             };
-                            Style style = (Style)FindResource("mianButton4");
-                            btn.Style = style;
+                            btn.Style = (Style)FindResource("TemplateButtonStyle");
                             btn.Click += btn_LabelDemo_Click;
                             wp_demo.Children.Add(btn);
 
@@ -742,11 +740,8 @@ namespace RenviRo.UserControlDemo
                     // template list.
                     try
                     {
-                        string inArr = imgStr;
-                        byte[] arr = Convert.FromBase64String(inArr);
-                        BitmapImage bitmap = null;
-                        bitmap = ImageHelper.BytesToBitmapImage(arr, false, false);
-                        return bitmap;
+                        byte[] arr = Convert.FromBase64String(imgStr);
+                        return ImageHelper.BytesToBitmapImage(arr, false, false);
                     }
                     catch (Exception)
                     {
@@ -873,13 +868,13 @@ namespace RenviRo.UserControlDemo
             bool? result = openFileDialog.ShowDialog();
             if (result == true)
             {
-                string _FileNamePath = openFileDialog.FileName;
+                string filePath = openFileDialog.FileName;
                 if (newLableModel == null)
                 {
                     newLableModel = new NewLableModel();
                 }
                 newLableModel.CreateType = "2";
-                newLableModel.FilePath = _FileNamePath;
+                newLableModel.FilePath = filePath;
 
                 TransfEvent(newLableModel);
             }
@@ -934,8 +929,7 @@ namespace RenviRo.UserControlDemo
                                 Tag = lableModel.MaterialUrl,
                                 Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#e6e5eb")),
                             };
-                            Style style = (Style)FindResource("mianButton4");
-                            btn.Style = style;
+                            btn.Style = (Style)FindResource("TemplateButtonStyle");
                             btn.Click += btn_LabelDemo_Click;
                             wp_demo.Children.Add(btn);
 
