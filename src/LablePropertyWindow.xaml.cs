@@ -175,21 +175,21 @@ namespace RenviRo
                 double hVal = (double)db_Height.Value;
                 // Takes the smaller scale so the label fits the box with its aspect ratio kept.
                 // For example, 100×30 mm gives 3 and 6, so 3, and a 300×90 preview.
-                double xBL = canvasW / wVal;
-                double yBL = canvasH / hVal;
-                double MinVal = 1;
-                if (xBL > yBL)
+                double xScale = canvasW / wVal;
+                double yScale = canvasH / hVal;
+                double scale = 1;
+                if (xScale > yScale)
                 {
-                    MinVal = yBL;
+                    scale = yScale;
                 }
                 else
                 {
-                    MinVal = xBL;
+                    scale = xScale;
                 }
                 if (this.grid_preview != null)
                 {
-                    grid_preview.Width = wVal * MinVal;
-                    grid_preview.Height = hVal * MinVal;
+                    grid_preview.Width = wVal * scale;
+                    grid_preview.Height = hVal * scale;
                 }
 
             }
