@@ -17,7 +17,7 @@ namespace RenviRo
 
         // 定义一个事件
         public event TransfDelegate TransfEvent;
-        private bool isAgain = false;
+        private bool isAnswered = false;
         private OBMETIAModel.AppInfoModel appInfoModel = null;
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace RenviRo
         private void btn_submit_Click(object sender, RoutedEventArgs e)
         {
             //触发事件
-            isAgain = true;
+            isAnswered = true;
             TransfEvent(true);
             this.Close();
         }
@@ -73,7 +73,7 @@ namespace RenviRo
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
-            if (!isAgain)
+            if (!isAnswered)
             {
                 TransfEvent(false);
             }
