@@ -1016,8 +1016,8 @@ namespace RenviRo
         }
     }
     /// <summary>
-    /// One row of the binding grid. Key is fixed at "(无)" by SetFillBack; Value holds the chosen
-    /// column or the control's preset text and is edited through the combo box.
+    /// One row of the binding grid. Key is the control's preset text, set by SetFillBack; Value holds
+    /// the chosen column, "(无)" until one is picked, and is edited through the combo box.
     /// </summary>
     public class DataItem
     {
