@@ -5,7 +5,7 @@ using System.Windows;
 namespace RenviRo
 {
     /// <summary>
-    /// InsertTableWindow.xaml 的交互逻辑(src/InsertTableWindow.xaml.cs 是 MainWindow 的表格代码)
+    /// InsertTableWindow.xaml 的交互逻辑
     /// </summary>
     public partial class InsertTableWindow : Window
     {

@@ -8,7 +8,7 @@ namespace RenviRo.Tools
     /// </summary>
     public class M210Helper
     {
-        //Windows 里的打印机名(MainWindow.8 同名)
+        //Windows 里的打印机名(MainWindow.Print.cs 同名)
         internal const string PrinterName = "TSC TTP-245";
 
         public void PrintByM210(Grid grid, PrinterModel printerModel, double matrix)

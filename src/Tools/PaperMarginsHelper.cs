@@ -26,7 +26,7 @@ namespace RenviRo.Tools
         }
 
         /// <summary>
-        /// 可打印宽度的打印点数(点距 HEP):MainWindow.8 用它除以画布像素宽得出打印缩放,P3100Helper 按它出图
+        /// 可打印宽度的打印点数(点距 HEP):MainWindow.Print.cs 用它除以画布像素宽得出打印缩放,P3100Helper 按它出图
         /// </summary>
         public int GetByteLength(string widthText)
         {
