@@ -108,7 +108,7 @@ namespace RenviRo
             }
         }
         //加粗
-        private void btn_Blod_Click(object sender, RoutedEventArgs e)
+        private void btn_Bold_Click(object sender, RoutedEventArgs e)
         {
             SetFont("3", "", 0);
         }

@@ -763,7 +763,7 @@ namespace RenviRo
             }
         }
 
-        private void btn_Parse_Click(object sender, RoutedEventArgs e)
+        private void btn_Paste_Click(object sender, RoutedEventArgs e)
         {
             cm_Paste_Click(sender, e);
         }
