@@ -301,20 +301,20 @@ namespace RenviRo
                 {
                     // printGrid can be null here if GetPrintGrid returned null above; the helpers
                     // receive it unchecked.
-                    GetPrinterMethod(printGrid, printerName, pageOrientation, myPrinterModel);
+                    PrintLabel(printGrid, printerName, pageOrientation, myPrinterModel);
                 }
                 else
                 {
                     // Batch printing runs off the UI thread, so the SetMatrix(1) that follows can
                     // run before the batch has started; the batch sets its own transform for each
-                    // row in GetBatchPrint. The device is reported idle once the batch has ended.
+                    // row in PrintBatchLabel. The device is reported idle once the batch has ended.
                     Task.Factory.StartNew(SchedulerWork).ContinueWith(t => quinBackstageSelectHelper.UploadDeviceInfo("false"));//开始打印
                     this.SetMatrix(1);
                     return;
                 }
             }
             else {
-                GetPrinterMethod(printGrid, printerName, pageOrientation, myPrinterModel);
+                PrintLabel(printGrid, printerName, pageOrientation, myPrinterModel);
             }
 
             this.SetMatrix(1);
@@ -329,7 +329,7 @@ namespace RenviRo
         /// <param name="printerName"></param>
         /// <param name="pageOrientation"></param>
         /// <param name="printerModel"></param>
-        private void GetPrinterMethod(Grid printGrid, string printerName, PageOrientation pageOrientation, PrinterModel printerModel)
+        private void PrintLabel(Grid printGrid, string printerName, PageOrientation pageOrientation, PrinterModel printerModel)
         {
             if (Global.printerInfoModel.checkPrinterName.Equals("QY-M3"))
             {
@@ -417,7 +417,7 @@ namespace RenviRo
                         }));
                     }
 
-                    SetAlterPrintGrid(printGrid);
+                    PrintDataRows(printGrid);
                 }
             }
             else
@@ -432,7 +432,7 @@ namespace RenviRo
                     }));
                 }
 
-                SetAlterPrintGrid(printGrid);
+                PrintDataRows(printGrid);
             }
         }
 
@@ -440,7 +440,7 @@ namespace RenviRo
         /// Runs on a worker thread. Every access to controls goes through Dispatcher.Invoke, and
         /// each row is filled, printed and reset before the next row.
         /// </summary>
-        private void SetAlterPrintGrid(Grid printGrid)
+        private void PrintDataRows(Grid printGrid)
         {
             Image backgroundImage = null;
             // The rows and bindings are copied on the UI thread, so a delete or import during the
@@ -563,7 +563,7 @@ namespace RenviRo
                     }
                 }));
 
-                this.GetBatchPrint(printGrid);
+                this.PrintBatchLabel(printGrid);
 
                 this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -589,7 +589,7 @@ namespace RenviRo
         /// <summary>
         /// 批量打印
         /// </summary>
-        private void GetBatchPrint(Grid printGrid)
+        private void PrintBatchLabel(Grid printGrid)
         {
             PageOrientation pageOrientation = PageOrientation.Landscape;
 
