@@ -212,13 +212,13 @@ namespace RenviRo
                     }
                 }
 
-                double nPrintWidht = printWidthPx;
+                double nPrintWidth = printWidthPx;
 
                 // Scale factor that stretches the on-screen label to the printer's dot width.
                 // Example: a thermal printer with PaperWidth 58 gives 58 * 8 = 464 dots; a grid
                 // 232 px wide gives 464 / 232 = 2.0. A zero-width grid makes this a division by
                 // zero and yields infinity.
-                Global.MatrixTransform = nPaperWidth / nPrintWidht;
+                Global.MatrixTransform = nPaperWidth / nPrintWidth;
 
                 SetMatrix(Global.MatrixTransform);
             }
@@ -364,7 +364,7 @@ namespace RenviRo
         /// A false result is treated as overheating; the message runs on its own thread so the
         /// print callback is not blocked.
         /// </summary>
-        private void SerialPortPrintHelper_TransfEventPrintBack(bool isResult, string Tile)
+        private void SerialPortPrintHelper_TransfEventPrintBack(bool isResult, string message)
         {
             if (!isResult)
             {
@@ -600,13 +600,13 @@ namespace RenviRo
 
             this.Dispatcher.Invoke(new Action(() =>
             {
-                MatrixTransform tfro = new MatrixTransform();
+                MatrixTransform transform = new MatrixTransform();
                 // The scale is applied and then reset to identity within the same dispatcher call,
                 // so the editor never shows the enlarged grid between rows.
-                Matrix test = new Matrix(Global.MatrixTransform, 0, 0, Global.MatrixTransform, 0, 0);
+                Matrix scale = new Matrix(Global.MatrixTransform, 0, 0, Global.MatrixTransform, 0, 0);
 
-                tfro.Matrix = test;
-                printGrid.RenderTransform = tfro;
+                transform.Matrix = scale;
+                printGrid.RenderTransform = transform;
 
                 if (Global.printerInfoModel.checkPrinterName.Equals("QY-M3"))
                 {
@@ -636,11 +636,11 @@ namespace RenviRo
                     }
                 }
 
-                MatrixTransform tfro1 = new MatrixTransform();
-                Matrix test1 = new Matrix(1, 0, 0, 1, 0, 0);
+                MatrixTransform resetTransform = new MatrixTransform();
+                Matrix identity = new Matrix(1, 0, 0, 1, 0, 0);
 
-                tfro1.Matrix = test1;
-                printGrid.RenderTransform = tfro1;
+                resetTransform.Matrix = identity;
+                printGrid.RenderTransform = resetTransform;
 
             }));
         }
@@ -838,16 +838,16 @@ namespace RenviRo
         /// 删除时的重绑定表格数据
         /// </summary>
         /// <param name="printGrid"></param>
-        /// <param name="crruUi"></param>
-        private void SetDeleteControl(Grid printGrid, UIElement crruUi)
+        /// <param name="control"></param>
+        private void SetDeleteControl(Grid printGrid, UIElement control)
         {
             // Deleting a bound control also removes its column from the imported table, unless a
             // DataSet (dsSource) is loaded. When no more than one column is left, the table panel
             // is hidden. A snapshot taken before the change is pushed onto the undo stack so the
             // binding can be restored.
-            if (crruUi != null) {
-                if (crruUi is ContentControl) {
-                    ContentControl ccItem = crruUi as ContentControl;
+            if (control != null) {
+                if (control is ContentControl) {
+                    ContentControl ccItem = control as ContentControl;
                     if (ccItem != null && ccItem.Name.Contains("cc_table")) {
                         Grid mainGrid = ccItem.Content as Grid;
 
@@ -867,9 +867,9 @@ namespace RenviRo
                             {
                                 if (item is Grid)
                                 {
-                                    Grid chileGrid = item as Grid;
+                                    Grid childGrid = item as Grid;
 
-                                    foreach (UIElement cItem in chileGrid.Children)
+                                    foreach (UIElement cItem in childGrid.Children)
                                     {
                                         if (cItem is RichTextBox)
                                         {
@@ -972,8 +972,8 @@ namespace RenviRo
                         }
                     }
                 }
-                else if (crruUi is DockPanel && checkControlName.Contains("dp")) {
-                    DockPanel dp = crruUi as DockPanel;
+                else if (control is DockPanel && checkControlName.Contains("dp")) {
+                    DockPanel dp = control as DockPanel;
 
                     RichTextBox rtb = dp.Children[0] as RichTextBox;
 
@@ -1041,7 +1041,7 @@ namespace RenviRo
 
                 // The control is removed from the canvas and its name unregistered last, after the
                 // bindings are cleaned up, because the steps above still look it up by name.
-                printGrid.Children.Remove(crruUi);
+                printGrid.Children.Remove(control);
                 printGrid.UnregisterName(checkControlName);
                 checkControlName = "";
             }
