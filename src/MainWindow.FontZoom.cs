@@ -144,13 +144,13 @@ namespace RenviRo
                         richText.SelectAll();
                         if (type.Equals("1"))
                         {
-                            string oldFotFamily = richText.FontFamily.ToString();
+                            string oldFontFamily = richText.FontFamily.ToString();
                             richText.Selection.ApplyPropertyValue(TextElement.FontFamilyProperty, fontFamily);
                             // The control-level property is also set, so text typed later into the
                             // empty box picks up the new family as well.
                             richText.FontFamily = new FontFamily(fontFamily);
                             //加入撤销区
-                            CommandStack.AddUndo(richText, CommandTypes.TextFontFamily, oldFotFamily, fontFamily);
+                            CommandStack.AddUndo(richText, CommandTypes.TextFontFamily, oldFontFamily, fontFamily);
                         }
                         if (type.Equals("2"))
                         {
@@ -244,7 +244,7 @@ namespace RenviRo
                 double newValue = this.slider.Value + 1;
                 // The scale is read before the null check below. If sliderDic is null, this line
                 // throws before that check is reached.
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 // Setting Value also raises slider_ValueChanged, which applies the same zoom
                 // again.
                 this.slider.Value = newValue;
@@ -254,8 +254,8 @@ namespace RenviRo
                     this.tb_slider.Text = showText;
                 }
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -266,7 +266,7 @@ namespace RenviRo
             if (this.slider.Value > 0)
             {
                 double newValue = this.slider.Value - 1;
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 this.slider.Value = newValue;
                 if (sliderDic != null)
                 {
@@ -274,8 +274,8 @@ namespace RenviRo
                     this.tb_slider.Text = showText;
                 }
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -295,9 +295,9 @@ namespace RenviRo
                 Grid grid = ucAdd.Content as Grid;
                 Grid gridChild = grid.Children[0] as Grid;
                 ScrollViewer sv = gridChild.Children[0] as ScrollViewer;
-                Grid sicanvasTemp = sv.Content as Grid;
+                Grid canvasGrid = sv.Content as Grid;
                 //遍历所有子元素
-                foreach (UIElement element in sicanvasTemp.Children)
+                foreach (UIElement element in canvasGrid.Children)
                 {
                     if (element is Grid)
                     {
@@ -328,12 +328,12 @@ namespace RenviRo
             double newValue = this.slider.Value;
             if (sliderDic != null)
             {
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 String showText = (sliderDic[Convert.ToInt32(newValue)] * 100) + "%";
                 this.tb_slider.Text = showText;
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -379,12 +379,12 @@ namespace RenviRo
             double newValue = this.slider.Value;
             if (sliderDic != null)
             {
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 String showText = (sliderDic[Convert.ToInt32(newValue)] * 100) + "%";
                 this.tb_slider.Text = showText;
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
