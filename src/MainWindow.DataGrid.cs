@@ -132,7 +132,7 @@ namespace RenviRo
                 dataGrid1.ItemsSource = null;
                 // The grid is bound to that string-typed copy, so columns are generated as text
                 // rather than from the source types.
-                DataTable dt = GetDataType(dtSource);
+                DataTable dt = GetStringTable(dtSource);
                 dataGrid1.ItemsSource = dt.DefaultView;
 
                 dataGrid1.AutoGenerateColumns = true;
@@ -171,7 +171,7 @@ namespace RenviRo
         /// ItemArray from a Copy() of the source, so later edits to the grid's view never touch
         /// dtSource.
         /// </summary>
-        private DataTable GetDataType(DataTable dtSource)
+        private DataTable GetStringTable(DataTable dtSource)
         {
             DataTable dtNew = new DataTable();
 
@@ -204,9 +204,9 @@ namespace RenviRo
                 // its own DataRow in dtSource are removed together and the two stay in step.
                 if (dataGrid1.SelectedItems != null && dataGrid1.SelectedItems.Count > 0)
                 {
-                    DataRowView orders1 = dataGrid1.SelectedItems[i] as DataRowView;
-                    dtSource.Rows.RemoveAt(orders1.Row.Table.Rows.IndexOf(orders1.Row));
-                    orders1.Delete();
+                    DataRowView rowView = dataGrid1.SelectedItems[i] as DataRowView;
+                    dtSource.Rows.RemoveAt(rowView.Row.Table.Rows.IndexOf(rowView.Row));
+                    rowView.Delete();
                 }
             }
             // After a delete the counter and the selection both return to the first row.
@@ -366,27 +366,27 @@ namespace RenviRo
                 return;
             }
             string str = SetControlSaveJson();
-            SaveFileDialog sfdSelectFonts = new SaveFileDialog();
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
             // The selected tab's header is offered as the default file name.
-            sfdSelectFonts.FileName = name;
-            sfdSelectFonts.DefaultExt = ".json";
-            sfdSelectFonts.Filter = "RenviRo File (.json)|*.json";
+            saveFileDialog.FileName = name;
+            saveFileDialog.DefaultExt = ".json";
+            saveFileDialog.Filter = "RenviRo File (.json)|*.json";
             //桌面路径   
             string s = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            sfdSelectFonts.InitialDirectory = s;
-            if (sfdSelectFonts.ShowDialog() == true)
+            saveFileDialog.InitialDirectory = s;
+            if (saveFileDialog.ShowDialog() == true)
             {
                 try
                 {
                     // The FileStream is created and closed straight away so the target file exists
                     // and is emptied before WriteAllText fills it.
-                    FileStream file = new FileStream(sfdSelectFonts.FileName, FileMode.Create, FileAccess.ReadWrite);
+                    FileStream file = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.ReadWrite);
                     file.Close();
                     // Parsing into a JObject and serializing again writes the JSON without
                     // indentation. Malformed JSON throws here and is only logged, so the user sees
                     // no message.
                     JObject jsonObject = (JObject)JsonConvert.DeserializeObject(str);
-                    File.WriteAllText(sfdSelectFonts.FileName, JsonConvert.SerializeObject(jsonObject));
+                    File.WriteAllText(saveFileDialog.FileName, JsonConvert.SerializeObject(jsonObject));
                     System.Windows.MessageBox.Show("文件保存成功");
                 }
                 catch (Exception ex)
@@ -666,13 +666,13 @@ namespace RenviRo
                 {
                     if (fe != null)
                     {
-                        Grid fImageControl = fe as Grid;
-                        if (fImageControl != null)
+                        Grid cellGrid = fe as Grid;
+                        if (cellGrid != null)
                         {
-                            gridTable.RegisterName(fImageControl.Name, fImageControl);                            
-                            foreach (FrameworkElement fe2 in fImageControl.Children)
+                            gridTable.RegisterName(cellGrid.Name, cellGrid);                            
+                            foreach (FrameworkElement fe2 in cellGrid.Children)
                             {
-                                fImageControl.RegisterName(fe2.Name, fe2);
+                                cellGrid.RegisterName(fe2.Name, fe2);
                             }
                         }
                     }
@@ -745,8 +745,8 @@ namespace RenviRo
         }
         private void UndoEditRtbProperty(FrameworkElement frameworkElement, CommandInfo commandInfo)
         {
-            double ommMarginLeftOld = double.Parse(commandInfo.Object[0].ToString());
-            double ommMarginTopOld = double.Parse(commandInfo.Object[1].ToString());
+            double translationX = double.Parse(commandInfo.Object[0].ToString());
+            double translationY = double.Parse(commandInfo.Object[1].ToString());
             double rotateOld = double.Parse(commandInfo.Object[2].ToString());
             double rotate = double.Parse(commandInfo.Object[3].ToString());
             // Object[4] must be a boxed bool. The text is also undone only when the original edit
@@ -761,8 +761,8 @@ namespace RenviRo
                     if (rtbDock != null)
                     {
                         rtbDock.Margin = new Thickness(
-                                  rtbDock.Margin.Left - ommMarginLeftOld,
-                                  rtbDock.Margin.Top - ommMarginTopOld,
+                                  rtbDock.Margin.Left - translationX,
+                                  rtbDock.Margin.Top - translationY,
                                   rtbDock.Margin.Right,
                                   rtbDock.Margin.Bottom);
                     }                   
@@ -773,14 +773,14 @@ namespace RenviRo
                         rtb.Undo();
                     }
                     // The redo entry swaps rotate and rotateOld, matching UndoRotate.
-                    CommandStack.AddRedo(frameworkElement, CommandTypes.EditRtbProperty, ommMarginLeftOld, ommMarginTopOld, rotate, rotateOld, isUndo);
+                    CommandStack.AddRedo(frameworkElement, CommandTypes.EditRtbProperty, translationX, translationY, rotate, rotateOld, isUndo);
                 }
             }
         }
         private void UndoEditImageProperty(FrameworkElement frameworkElement, CommandInfo commandInfo)
         {
-            double ommMarginLeftOld = double.Parse(commandInfo.Object[0].ToString());
-            double ommMarginTopOld = double.Parse(commandInfo.Object[1].ToString());
+            double translationX = double.Parse(commandInfo.Object[0].ToString());
+            double translationY = double.Parse(commandInfo.Object[1].ToString());
             double imageWidthOld = double.Parse(commandInfo.Object[2].ToString());
             double imageHeightOld = double.Parse(commandInfo.Object[3].ToString());
             double angleOld = double.Parse(commandInfo.Object[4].ToString());
@@ -794,8 +794,8 @@ namespace RenviRo
                     if (imageContentControl != null)
                     {
                         imageContentControl.Margin = new Thickness(
-                                 imageContentControl.Margin.Left - ommMarginLeftOld,
-                                 imageContentControl.Margin.Top - ommMarginTopOld,
+                                 imageContentControl.Margin.Left - translationX,
+                                 imageContentControl.Margin.Top - translationY,
                                  imageContentControl.Margin.Right,
                                  imageContentControl.Margin.Bottom);
                         imageContentControl.Width = imageContentControl.Width - imageWidthOld;
@@ -803,7 +803,7 @@ namespace RenviRo
                     }
                     RotateTransform rotateTransform = new RotateTransform(angleOld);
                     image.LayoutTransform = rotateTransform;
-                    CommandStack.AddRedo(frameworkElement, CommandTypes.EditImageProperty, ommMarginLeftOld, ommMarginTopOld, imageWidthOld, imageHeightOld, angle, angleOld);
+                    CommandStack.AddRedo(frameworkElement, CommandTypes.EditImageProperty, translationX, translationY, imageWidthOld, imageHeightOld, angle, angleOld);
 
                 }
             }
@@ -814,8 +814,8 @@ namespace RenviRo
         /// </summary>
         private void UndoEditTableProperty(FrameworkElement frameworkElement, FrameworkElement gridTable,CommandInfo commandInfo)
         {
-            double ommMarginLeftOld = double.Parse(commandInfo.Object[0].ToString());
-            double ommMarginTopOld = double.Parse(commandInfo.Object[1].ToString());
+            double translationX = double.Parse(commandInfo.Object[0].ToString());
+            double translationY = double.Parse(commandInfo.Object[1].ToString());
             double imageWidthOld = double.Parse(commandInfo.Object[2].ToString());
             double imageHeightOld = double.Parse(commandInfo.Object[3].ToString());
             double angle = double.Parse(commandInfo.Object[4].ToString());
@@ -836,8 +836,8 @@ namespace RenviRo
                 if (image != null)
                 {
                     image.Margin = new Thickness(
-                                image.Margin.Left - ommMarginLeftOld,
-                                image.Margin.Top - ommMarginTopOld,
+                                image.Margin.Left - translationX,
+                                image.Margin.Top - translationY,
                                 image.Margin.Right,
                                 image.Margin.Bottom);
                     image.Width = image.Width - imageWidthOld;
@@ -889,7 +889,7 @@ namespace RenviRo
                     SetTableLineStyle(tableGrid, tableStyle);
                 }
                 
-                CommandStack.AddRedoTable(frameworkElement, gridTable, CommandTypes.EditTableProperty, ommMarginLeftOld, ommMarginTopOld, imageWidthOld, imageHeightOld, angleOld, angle, WhichCommand, tableRow, tableRowOld, WhichCommandOld, tableCol, tableColOld, tableStyle, tableStyleOld);
+                CommandStack.AddRedoTable(frameworkElement, gridTable, CommandTypes.EditTableProperty, translationX, translationY, imageWidthOld, imageHeightOld, angleOld, angle, WhichCommand, tableRow, tableRowOld, WhichCommandOld, tableCol, tableColOld, tableStyle, tableStyleOld);
             }
         }
         

@@ -538,7 +538,7 @@ namespace RenviRo
             double translationY = double.Parse(commandInfo.Object[1].ToString());
             double rotate = double.Parse(commandInfo.Object[2].ToString());
             double rotateOld = double.Parse(commandInfo.Object[3].ToString());
-            bool isInpuote = (bool)commandInfo.Object[4];
+            bool isRedo = (bool)commandInfo.Object[4];
             if (frameworkElement is System.Windows.Controls.RichTextBox)
             {
                 System.Windows.Controls.RichTextBox richtextBox = frameworkElement as System.Windows.Controls.RichTextBox;
@@ -553,10 +553,10 @@ namespace RenviRo
                     richtextBox.LayoutTransform = rotateTransform;
                     // When the property edit included text input, the box's built-in redo is
                     // replayed as well, so the text and the frame stay in step.
-                    if(isInpuote)
+                    if(isRedo)
                         richtextBox.Redo();
 
-                    CommandStack.AddUndo(frameworkElement, CommandTypes.EditRtbProperty, new object[] { translationX, translationY, rotateOld, rotate,isInpuote});
+                    CommandStack.AddUndo(frameworkElement, CommandTypes.EditRtbProperty, new object[] { translationX, translationY, rotateOld, rotate,isRedo});
                 }
             }
         }
