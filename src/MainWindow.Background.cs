@@ -196,10 +196,10 @@ namespace RenviRo
                         }
                         else if (item is DockPanel)
                         {
-                            var docterx = item as DockPanel;
-                            if (docterx != null)
+                            var dockPanel = item as DockPanel;
+                            if (dockPanel != null)
                             {
-                                RichTextBox rtb = docterx.Children[0] as RichTextBox;
+                                RichTextBox rtb = dockPanel.Children[0] as RichTextBox;
                                 if (rtb != null)
                                 {
                                     rtb.Background = Brushes.Transparent;
@@ -208,7 +208,7 @@ namespace RenviRo
                                     btn_Print.Focus();
                                 }
 
-                                docterx.Background = Brushes.Transparent;
+                                dockPanel.Background = Brushes.Transparent;
                             }
                         }
                         else if (item is ContentControl)

@@ -62,14 +62,14 @@ namespace RenviRo
                 }
                 string controlStr = SetControlSaveJson();
                 StringAndBinaryHelper helper = new StringAndBinaryHelper();
-                string str2 = helper.Encoded(controlStr);
+                string encoded = helper.Encoded(controlStr);
                 GC.Collect();
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.FileName = name;
                 sfd.DefaultExt = ".lbl";
                 sfd.Filter = "RenviRo File (.lbl)|*.lbl";
-                string str3 = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                sfd.InitialDirectory = str3;
+                string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                sfd.InitialDirectory = desktopPath;
                 bool? nullable = sfd.ShowDialog();
                 // ShowDialog returns a nullable bool; only an explicit true (the user confirmed a
                 // path) writes the file.
@@ -77,7 +77,7 @@ namespace RenviRo
                 {
                     try
                     {
-                        SaveFile(str2, sfd.FileName);
+                        SaveFile(encoded, sfd.FileName);
                         Global.isEdit = false;
                         // The tab's Tag holds the saved path. btn_Save_Click checks it to decide
                         // between overwriting and asking for a new path.
@@ -256,11 +256,11 @@ namespace RenviRo
                     StringAndBinaryHelper helper = new StringAndBinaryHelper();
                     // The layout JSON is encoded before writing, and the same encoded form is
                     // written here as in Item_TransfEvent.
-                    string str2 = helper.Encoded(controlStr);
+                    string encoded = helper.Encoded(controlStr);
                     GC.Collect();
                     // Tag holds the path set by an earlier save, so its string form is the file to
                     // overwrite.
-                    SaveFile(str2, tabItem.Tag.ToString());
+                    SaveFile(encoded, tabItem.Tag.ToString());
                     Global.isEdit = false;
 
                     //文件保存成功

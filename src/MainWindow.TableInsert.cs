@@ -206,7 +206,7 @@ namespace RenviRo
                         ////清空选中项
                         GetClearSelect(labelGrid);
 
-                        // Reset so that getCerateTable builds every row and column of the new
+                        // Reset so that CreateTableCells builds every row and column of the new
                         // table from index 0.
                         oldRows = 0;
                         oldCol = 0;
@@ -307,7 +307,7 @@ namespace RenviRo
 
                         // Runs after tabMainGrid is named and registered, because every splitter
                         // and cell name includes tabMainGrid.Name.
-                        getCerateTable(tabMainGrid, insertTableModel.Rows, insertTableModel.Col);
+                        CreateTableCells(tabMainGrid, insertTableModel.Rows, insertTableModel.Col);
                         SetTableLineStyle(tabMainGrid, insertTableModel.LineStyle);
                         checkControlName = contentControl.Name;//记录选中的ContentControl名称，为后续图层判断使用。
 
@@ -386,7 +386,7 @@ namespace RenviRo
         /// <param name="tabMainGrid"></param>
         /// <param name="row"></param>
         /// <param name="col"></param>
-        void getCerateTable(Grid tabMainGrid, int row, int col)
+        void CreateTableCells(Grid tabMainGrid, int row, int col)
         {
             // Row and column definitions interleave content tracks with 1-pixel divider tracks, so
             // n cells need 2n-1 definitions. For example, 3 rows give 5 definitions, with cells at
@@ -800,7 +800,7 @@ namespace RenviRo
                 }
 
 
-                // Follows the same parity rule as getCerateTable. With an odd oldRows such as 5, i
+                // Follows the same parity rule as CreateTableCells. With an odd oldRows such as 5, i
                 // = 6 adds a 1-pixel divider and i = 7 adds a cell row.
                 for (int i = oldRows + 1; i <= newRow; i++)
                 {

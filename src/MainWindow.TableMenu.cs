@@ -122,8 +122,8 @@ namespace RenviRo
                     // Assumes the tab's content is a Grid whose first child is a Grid holding a
                     // ScrollViewer; another layout makes these casts return null and the next
                     // dereference throws.
-                    Grid girdOne = grid.Children[0] as Grid;
-                    ScrollViewer sv = girdOne.Children[0] as ScrollViewer;
+                    Grid gridChild = grid.Children[0] as Grid;
+                    ScrollViewer sv = gridChild.Children[0] as ScrollViewer;
                     Grid sGrid = sv.Content as Grid;
                     foreach (var item in sGrid.Children)
                     {
@@ -189,8 +189,8 @@ namespace RenviRo
                 {
                     UC_AddLable ucAl = (UC_AddLable)UCTabItemWithClose.Content;
                     Grid grid = ucAl.Content as Grid;
-                    Grid girdOne = grid.Children[0] as Grid;
-                    ScrollViewer sv = girdOne.Children[0] as ScrollViewer;
+                    Grid gridChild = grid.Children[0] as Grid;
+                    ScrollViewer sv = gridChild.Children[0] as ScrollViewer;
                     Grid sGrid = sv.Content as Grid;
                     foreach (var item in sGrid.Children)
                     {
