@@ -102,14 +102,14 @@ namespace RenviRo
                         {
 
                             //背景或者icon用png
-                            var testMemoryStream = new System.IO.MemoryStream();
+                            var memoryStream = new System.IO.MemoryStream();
                             var pngPictureEncoder = new PngBitmapEncoder();
                             pngPictureEncoder.Frames.Add(BitmapFrame.Create((BitmapSource)image.Source));
-                            pngPictureEncoder.Save(testMemoryStream);
-                            imageArray = testMemoryStream.ToArray();
+                            pngPictureEncoder.Save(memoryStream);
+                            imageArray = memoryStream.ToArray();
                             strBgImg = Convert.ToBase64String(imageArray);
 
-                            testMemoryStream.Close();
+                            memoryStream.Close();
                         }
                         strBgImg = "data:image/png;base64," + strBgImg;
                         break;
@@ -186,11 +186,11 @@ namespace RenviRo
                         // the print grid converted to mm. No margin or blank offset is added,
                         // unlike the DockPanel and ContentControl branches.
                         Point textPoint = rtbbox.TranslatePoint(new Point(), printGrid);
-                        RotateTransform recttextRotateTansform = rtbbox.LayoutTransform as RotateTransform;
+                        RotateTransform textRotateTransform = rtbbox.LayoutTransform as RotateTransform;
                         double angle = 0;
-                        if (recttextRotateTansform != null)
+                        if (textRotateTransform != null)
                         {
-                            angle = recttextRotateTansform.Angle;
+                            angle = textRotateTransform.Angle;
                         }
 
                         TextRange textRange = new TextRange(rtbbox.Document.ContentStart, rtbbox.Document.ContentEnd);
@@ -336,11 +336,11 @@ namespace RenviRo
                                 Point textPoint = rtbbox.TranslatePoint(new Point(), printGrid);
                                 Point dockpoint = DockPanel.TranslatePoint(new Point(), printGrid);
 
-                                RotateTransform recttextRotateTansform = rtbbox.LayoutTransform as RotateTransform;
+                                RotateTransform textRotateTransform = rtbbox.LayoutTransform as RotateTransform;
                                 double angle = 0;
-                                if (recttextRotateTansform != null)
+                                if (textRotateTransform != null)
                                 {
-                                    angle = recttextRotateTansform.Angle;
+                                    angle = textRotateTransform.Angle;
                                 }
 
                                 double x = 0;
@@ -507,33 +507,33 @@ namespace RenviRo
 
                             // The outer control's rotation is read first. A rotation on the inner
                             // Image or Grid then overrides it.
-                            RotateTransform rectRotateTansform = contentControl.LayoutTransform as RotateTransform;
+                            RotateTransform rectRotateTransform = contentControl.LayoutTransform as RotateTransform;
                             double angle = 0;
-                            if (rectRotateTansform != null)
+                            if (rectRotateTransform != null)
                             {
-                                angle = rectRotateTansform.Angle;
+                                angle = rectRotateTransform.Angle;
                             }
                             if (contentControl.Content is Image)
                             {
                                 Image image = (Image)contentControl.Content;
                                 if (image != null)
                                 {
-                                    rectRotateTansform = image.LayoutTransform as RotateTransform;
-                                    if (rectRotateTansform != null)
+                                    rectRotateTransform = image.LayoutTransform as RotateTransform;
+                                    if (rectRotateTransform != null)
                                     {
-                                        angle = rectRotateTansform.Angle;
+                                        angle = rectRotateTransform.Angle;
                                     }
                                 }
                             }
                             else if (contentControl.Content is Grid)
                             {
-                                Grid grid11 = (Grid)contentControl.Content;
-                                if (grid11 != null)
+                                Grid contentGrid = (Grid)contentControl.Content;
+                                if (contentGrid != null)
                                 {
-                                    rectRotateTansform = grid11.LayoutTransform as RotateTransform;
-                                    if (rectRotateTansform != null)
+                                    rectRotateTransform = contentGrid.LayoutTransform as RotateTransform;
+                                    if (rectRotateTransform != null)
                                     {
-                                        angle = rectRotateTansform.Angle;
+                                        angle = rectRotateTransform.Angle;
                                     }
                                 }
                             }
@@ -569,14 +569,14 @@ namespace RenviRo
                                     {
 
                                         //背景或者icon用png
-                                        var testMemoryStream = new System.IO.MemoryStream();
+                                        var memoryStream = new System.IO.MemoryStream();
                                         var pngPictureEncoder = new PngBitmapEncoder();
                                         pngPictureEncoder.Frames.Add(BitmapFrame.Create((BitmapSource)image.Source));
-                                        pngPictureEncoder.Save(testMemoryStream);
-                                        imageArray = testMemoryStream.ToArray();
+                                        pngPictureEncoder.Save(memoryStream);
+                                        imageArray = memoryStream.ToArray();
                                         strBgImg = Convert.ToBase64String(imageArray);
 
-                                        testMemoryStream.Close();
+                                        memoryStream.Close();
                                     }
 
                                     // The image name's "_"-separated parts choose the type. The
@@ -635,18 +635,18 @@ namespace RenviRo
                             }
                             else if (contentControl.Content is Grid)
                             {
-                                Grid grid11 = (Grid)contentControl.Content;
+                                Grid contentGrid = (Grid)contentControl.Content;
                                 Image image = null;
                                 TextBlock textBlock = null;
                                 // Barcodes that show text live in a Grid whose name contains
                                 // "gridBar". The last Image and the last TextBlock among its
                                 // children are used.
-                                if (grid11 != null)
+                                if (contentGrid != null)
                                 {
                                     //条形码
-                                    if (grid11.Name.Contains("gridBar"))
+                                    if (contentGrid.Name.Contains("gridBar"))
                                     {
-                                        foreach (UIElement element1 in grid11.Children)
+                                        foreach (UIElement element1 in contentGrid.Children)
                                         {
                                             if (element1 is Image)
                                             {
@@ -670,14 +670,14 @@ namespace RenviRo
                                             {
 
                                                 //背景或者icon用png
-                                                var testMemoryStream = new System.IO.MemoryStream();
+                                                var memoryStream = new System.IO.MemoryStream();
                                                 var pngPictureEncoder = new PngBitmapEncoder();
                                                 pngPictureEncoder.Frames.Add(BitmapFrame.Create((BitmapSource)image.Source));
-                                                pngPictureEncoder.Save(testMemoryStream);
-                                                imageArray = testMemoryStream.ToArray();
+                                                pngPictureEncoder.Save(memoryStream);
+                                                imageArray = memoryStream.ToArray();
                                                 strBgImg = Convert.ToBase64String(imageArray);
 
-                                                testMemoryStream.Close();
+                                                memoryStream.Close();
                                             }
 
                                             // Once an Image is found, a TextBlock is also expected
@@ -742,9 +742,9 @@ namespace RenviRo
                                         }
                                     }
                                     //表格类
-                                    else if (grid11.Name.Contains("gridBorder"))
+                                    else if (contentGrid.Name.Contains("gridBorder"))
                                     {
-                                        foreach (object obj in grid11.Children)
+                                        foreach (object obj in contentGrid.Children)
                                         {
                                             if (obj is Grid)
                                             {
