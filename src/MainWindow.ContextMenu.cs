@@ -251,7 +251,7 @@ namespace RenviRo
 
                     DockPanel dockpanel = rtb.Parent as DockPanel;
                     Point dpPoint = dockpanel.TranslatePoint(new Point(), DrawingGrid);
-                    TextPropertyModel tmDem = rtb.Tag as TextPropertyModel;
+                    TextPropertyModel textProperty = rtb.Tag as TextPropertyModel;
 
                     // Text angles are kept on the rich text box, not on its panel.
                     if (rtb.LayoutTransform is RotateTransform)
@@ -282,7 +282,7 @@ namespace RenviRo
                             paperMargin = PaperMargin,
                             isHorizontal = isHorizontal,
                             TimeStamp = dockpanel.Tag.ToString(),
-                            TimeStampFormat = tmDem != null ? tmDem.TimeStampFormat : "" //点击回填，保留上次的时间进制形式
+                            TimeStampFormat = textProperty != null ? textProperty.TimeStampFormat : "" //点击回填，保留上次的时间进制形式
                         };
 
                         TimeStampWindow tsw = new TimeStampWindow(tsm);

@@ -107,7 +107,7 @@ namespace RenviRo
             Grid gridPrint = GetPrintGrid();
             if (gridPrint != null)
             {
-                bool blCk = false;
+                bool haveTable = false;
                 foreach (UIElement selectItem in gridPrint.Children)
                 {
                     if (selectItem != null)
@@ -143,7 +143,7 @@ namespace RenviRo
                         {
                             ContentControl item = selectItem as ContentControl;
                             // A table whose cell is being edited ("tab" in checkRichTextBoxName)
-                            // keeps that name unless it is the main table. Setting blCk stops the
+                            // keeps that name unless it is the main table. Setting haveTable stops the
                             // reset below from clearing it.
                             if (item.Name.Contains("cc_table") && checkRichTextBoxName != null && checkRichTextBoxName.Contains("tab"))
                             {
@@ -151,13 +151,13 @@ namespace RenviRo
                                 {
                                     checkRichTextBoxName = "";
                                 }
-                                blCk = true;
+                                haveTable = true;
                                 btn_Print.Focus();
                             }
                         }
                     }
                 }
-                if (!blCk)
+                if (!haveTable)
                 {
                     checkRichTextBoxName = "";
                 }
@@ -293,14 +293,14 @@ namespace RenviRo
                 // The tab's content is expected to be a ScrollViewer wrapping a Grid. Any other
                 // content makes these casts throw.
                 ScrollViewer whole = (ScrollViewer)tabItem.Content;
-                Grid orginGrid = (Grid)whole.Content;
+                Grid contentGrid = (Grid)whole.Content;
                 # region 直接保存UI
                 // 必须为Grid
                 using (FileStream fs = new FileStream("UI.xml", FileMode.Create))
                 {
                     // XamlWriter.Save writes the whole Grid tree to UI.xml in the working
                     // directory. FileMode.Create replaces the file on each call.
-                    XamlWriter.Save(orginGrid, fs);
+                    XamlWriter.Save(contentGrid, fs);
                     MessageBox.Show("数据已保存");
                 }
                 # endregion

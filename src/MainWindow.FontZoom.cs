@@ -677,7 +677,7 @@ namespace RenviRo
 
         /// <summary>
         /// Cut on a text box that is being edited, or on a text panel whose box holds selected
-        /// text, only copies here. That text case is handled inside GetCopy, where Cut() removes
+        /// text, only copies here. That text case is handled inside CopyToClipboard, where Cut() removes
         /// the selected characters itself. Other elements are copied and then deleted.
         /// </summary>
         private void cm_Cut_Click(object sender, RoutedEventArgs e)
@@ -756,7 +756,7 @@ namespace RenviRo
                     {
                         isCut = true;
                     }
-                    GetCopy(element, isCut);
+                    CopyToClipboard(element, isCut);
                 }
             }
 
@@ -765,7 +765,7 @@ namespace RenviRo
         /// Serialises the clicked element, its ZIndex, its position relative to the print grid, its
         /// rotation and, for text, its bold/italic/underline state as JSON on the system clipboard.
         /// </summary>
-        private void GetCopy(UIElement Element, bool isCut)
+        private void CopyToClipboard(UIElement Element, bool isCut)
         {
             this.PasteNum = 0; //先还原粘贴次数
             Grid grid = this.GetPrintGrid();

@@ -369,12 +369,12 @@ namespace RenviRo
             if (!isResult)
             {
                 // Overheat notice that closes itself after 3000 ms.
-                Thread t = new Thread(new ThreadStart(AutoMsg));//创建线程
+                Thread t = new Thread(new ThreadStart(ShowOverheatMessage));//创建线程
                 t.Start();
             }
         }
 
-        private void AutoMsg()
+        private void ShowOverheatMessage()
         {
             AutoClosedMsgBox.Show("打印机温度过高，请等待......", "提示", 3000);
         }
@@ -740,7 +740,7 @@ namespace RenviRo
                 {
                     if (checkControlName.Contains("cc_table"))
                     {
-                        GetTableCopy(getControl);
+                        CopyTableToClipboard(getControl);
                     }
                     else
                     {
@@ -757,7 +757,7 @@ namespace RenviRo
                             }
                         }
 
-                        GetCopy(getControl, isCut);
+                        CopyToClipboard(getControl, isCut);
                     }
                 }
             }

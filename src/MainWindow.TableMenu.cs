@@ -282,14 +282,14 @@ namespace RenviRo
                     ContentControl findItem = findBox.Parent as ContentControl;
                     if (findItem != null)
                     {
-                        GetTableCopy(findItem);
+                        CopyTableToClipboard(findItem);
                     }
                 }
             }
 
         }
 
-        private void GetTableCopy(UIElement Element)
+        private void CopyTableToClipboard(UIElement Element)
         {
             if (Element != null)
             {
