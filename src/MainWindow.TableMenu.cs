@@ -574,13 +574,13 @@ namespace RenviRo
                 {
                     // The text cell sits two Grids below the ContentControl; these parents supply
                     // the table container and the tab control name.
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
                         // The counts are taken from this table's grid.
-                        newRow = findButtonBox.RowDefinitions.Count;
-                        newCol = findButtonBox.ColumnDefinitions.Count;
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        newRow = tableGrid.RowDefinitions.Count;
+                        newCol = tableGrid.ColumnDefinitions.Count;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -609,7 +609,7 @@ namespace RenviRo
                                 Rotate = rotate,//旋转角度.
                                 isAgin = true,//true为保存，false是添加
                                 ContentControlName = findItem.Name,//控件容器名称
-                                tabControlName = findButtonBox.Name,//所在哪个TabControl
+                                tabControlName = tableGrid.Name,//所在哪个TabControl
                                 OldRows = newRow,//原值
                                 OldCol = newCol,//原值
                                 RichTextBoxName = editablel.Name,
@@ -730,10 +730,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -802,10 +802,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -869,10 +869,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -937,10 +937,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
