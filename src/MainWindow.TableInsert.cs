@@ -243,11 +243,11 @@ namespace RenviRo
                         contentControl.Tag = insertTableModel.LineStyle;
 
 
-                        string name1 = DateTime.Now.ToString("yyyyMMddHHmmss");
+                        string stamp = DateTime.Now.ToString("yyyyMMddHHmmss");
 
                         Grid gridBorder = new Grid()
                         {
-                            Name = "gridBorder" + name1,
+                            Name = "gridBorder" + stamp,
                             Margin = new Thickness(0),
                             Background = Brushes.Transparent,
                             HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -259,7 +259,7 @@ namespace RenviRo
 
                         Rectangle rectangle = new Rectangle()
                         {
-                            Name = "tabBorder" + name1,
+                            Name = "tabBorder" + stamp,
                             Stroke = Brushes.Black,
                             StrokeThickness = 1,
                             Margin = new Thickness(1)
@@ -268,7 +268,7 @@ namespace RenviRo
 
                         Grid tabMainGrid = new Grid()
                         {
-                            Name = "tabMainGrid" + name1,
+                            Name = "tabMainGrid" + stamp,
                             Background = Brushes.White,
                             HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                             VerticalAlignment = System.Windows.VerticalAlignment.Stretch,
@@ -298,11 +298,11 @@ namespace RenviRo
                         // contentControl is attached to labelGrid.
                         labelGrid.RegisterName(name, contentControl);
 
-                        contentControl.RegisterName("gridBorder" + name1, gridBorder);
-                        gridBorder.RegisterName("tabMainGrid" + name1, tabMainGrid);
+                        contentControl.RegisterName("gridBorder" + stamp, gridBorder);
+                        gridBorder.RegisterName("tabMainGrid" + stamp, tabMainGrid);
                         // Added after tabMainGrid so the border rectangle is drawn over the cells.
                         gridBorder.Children.Add(rectangle);
-                        gridBorder.RegisterName("tabBorder" + name1, rectangle);
+                        gridBorder.RegisterName("tabBorder" + stamp, rectangle);
 
 
                         // Runs after tabMainGrid is named and registered, because every splitter
