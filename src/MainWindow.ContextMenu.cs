@@ -118,7 +118,7 @@ namespace RenviRo
                                         Name = panName,
 
                                     };
-                                    dp.Background = (Brush)GenerateRightObliqueLineBrush();
+                                    dp.Background = GenerateRightObliqueLineBrush();
 
                                     dp.PreviewMouseLeftButtonDown += GridWords_MouseLeftButtonDown;
                                     dp.PreviewMouseRightButtonDown += DockPanel_PreviewMouseRightButtonDown;
@@ -172,7 +172,7 @@ namespace RenviRo
                                     GetClearSelect(DrawingGrid);
 
                                     if (rtb != null) {
-                                        dp.Background = (Brush)GenerateRightObliqueLineBrush();
+                                        dp.Background = GenerateRightObliqueLineBrush();
                                         rtb.Background = Brushes.White;
                                     }
                                     checkControlName = dp.Name;//为了选中新建对象
