@@ -720,8 +720,8 @@ namespace RenviRo
                     // A barcode grid turned by anything other than 180 degrees, for example 0 to
                     // 90, swaps the width and height of its container so the container follows the
                     // new orientation.
-                    int cha = (int)Math.Abs(rotateOld - rotate);
-                    if (cha != 180)
+                    int angleDiff = (int)Math.Abs(rotateOld - rotate);
+                    if (angleDiff != 180)
                     {
                         cc.Height = cc.ActualWidth;
                         cc.Width = cc.ActualHeight;
