@@ -62,14 +62,14 @@ namespace RenviRo
                 }
                 string controlStr = SetControlSaveJson();
                 StringAndBinaryHelper helper = new StringAndBinaryHelper();
-                string str2 = helper.Encoded(controlStr);
+                string encoded = helper.Encoded(controlStr);
                 GC.Collect();
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.FileName = name;
                 sfd.DefaultExt = ".lbl";
                 sfd.Filter = "RenviRo File (.lbl)|*.lbl";
-                string str3 = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                sfd.InitialDirectory = str3;
+                string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                sfd.InitialDirectory = desktopPath;
                 bool? nullable = sfd.ShowDialog();
                 // ShowDialog returns a nullable bool; only an explicit true (the user confirmed a
                 // path) writes the file.
@@ -77,7 +77,7 @@ namespace RenviRo
                 {
                     try
                     {
-                        SaveFile(str2, sfd.FileName);
+                        SaveFile(encoded, sfd.FileName);
                         Global.isEdit = false;
                         // The tab's Tag holds the saved path. btn_Save_Click checks it to decide
                         // between overwriting and asking for a new path.
@@ -107,7 +107,7 @@ namespace RenviRo
             Grid gridPrint = GetPrintGrid();
             if (gridPrint != null)
             {
-                bool blCk = false;
+                bool haveTable = false;
                 foreach (UIElement selectItem in gridPrint.Children)
                 {
                     if (selectItem != null)
@@ -143,7 +143,7 @@ namespace RenviRo
                         {
                             ContentControl item = selectItem as ContentControl;
                             // A table whose cell is being edited ("tab" in checkRichTextBoxName)
-                            // keeps that name unless it is the main table. Setting blCk stops the
+                            // keeps that name unless it is the main table. Setting haveTable stops the
                             // reset below from clearing it.
                             if (item.Name.Contains("cc_table") && checkRichTextBoxName != null && checkRichTextBoxName.Contains("tab"))
                             {
@@ -151,13 +151,13 @@ namespace RenviRo
                                 {
                                     checkRichTextBoxName = "";
                                 }
-                                blCk = true;
+                                haveTable = true;
                                 btn_Print.Focus();
                             }
                         }
                     }
                 }
-                if (!blCk)
+                if (!haveTable)
                 {
                     checkRichTextBoxName = "";
                 }
@@ -256,11 +256,11 @@ namespace RenviRo
                     StringAndBinaryHelper helper = new StringAndBinaryHelper();
                     // The layout JSON is encoded before writing, and the same encoded form is
                     // written here as in Item_TransfEvent.
-                    string str2 = helper.Encoded(controlStr);
+                    string encoded = helper.Encoded(controlStr);
                     GC.Collect();
                     // Tag holds the path set by an earlier save, so its string form is the file to
                     // overwrite.
-                    SaveFile(str2, tabItem.Tag.ToString());
+                    SaveFile(encoded, tabItem.Tag.ToString());
                     Global.isEdit = false;
 
                     //文件保存成功
@@ -293,14 +293,14 @@ namespace RenviRo
                 // The tab's content is expected to be a ScrollViewer wrapping a Grid. Any other
                 // content makes these casts throw.
                 ScrollViewer whole = (ScrollViewer)tabItem.Content;
-                Grid orginGrid = (Grid)whole.Content;
+                Grid contentGrid = (Grid)whole.Content;
                 # region 直接保存UI
                 // 必须为Grid
                 using (FileStream fs = new FileStream("UI.xml", FileMode.Create))
                 {
                     // XamlWriter.Save writes the whole Grid tree to UI.xml in the working
                     // directory. FileMode.Create replaces the file on each call.
-                    XamlWriter.Save(orginGrid, fs);
+                    XamlWriter.Save(contentGrid, fs);
                     MessageBox.Show("数据已保存");
                 }
                 # endregion

@@ -122,8 +122,8 @@ namespace RenviRo
                     // Assumes the tab's content is a Grid whose first child is a Grid holding a
                     // ScrollViewer; another layout makes these casts return null and the next
                     // dereference throws.
-                    Grid girdOne = grid.Children[0] as Grid;
-                    ScrollViewer sv = girdOne.Children[0] as ScrollViewer;
+                    Grid gridChild = grid.Children[0] as Grid;
+                    ScrollViewer sv = gridChild.Children[0] as ScrollViewer;
                     Grid sGrid = sv.Content as Grid;
                     foreach (var item in sGrid.Children)
                     {
@@ -189,8 +189,8 @@ namespace RenviRo
                 {
                     UC_AddLable ucAl = (UC_AddLable)UCTabItemWithClose.Content;
                     Grid grid = ucAl.Content as Grid;
-                    Grid girdOne = grid.Children[0] as Grid;
-                    ScrollViewer sv = girdOne.Children[0] as ScrollViewer;
+                    Grid gridChild = grid.Children[0] as Grid;
+                    ScrollViewer sv = gridChild.Children[0] as ScrollViewer;
                     Grid sGrid = sv.Content as Grid;
                     foreach (var item in sGrid.Children)
                     {
@@ -282,14 +282,14 @@ namespace RenviRo
                     ContentControl findItem = findBox.Parent as ContentControl;
                     if (findItem != null)
                     {
-                        GetTableCopy(findItem);
+                        CopyTableToClipboard(findItem);
                     }
                 }
             }
 
         }
 
-        private void GetTableCopy(UIElement Element)
+        private void CopyTableToClipboard(UIElement Element)
         {
             if (Element != null)
             {
@@ -574,13 +574,13 @@ namespace RenviRo
                 {
                     // The text cell sits two Grids below the ContentControl; these parents supply
                     // the table container and the tab control name.
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
                         // The counts are taken from this table's grid.
-                        newRow = findButtonBox.RowDefinitions.Count;
-                        newCol = findButtonBox.ColumnDefinitions.Count;
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        newRow = tableGrid.RowDefinitions.Count;
+                        newCol = tableGrid.ColumnDefinitions.Count;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -609,7 +609,7 @@ namespace RenviRo
                                 Rotate = rotate,//旋转角度.
                                 isAgin = true,//true为保存，false是添加
                                 ContentControlName = findItem.Name,//控件容器名称
-                                tabControlName = findButtonBox.Name,//所在哪个TabControl
+                                tabControlName = tableGrid.Name,//所在哪个TabControl
                                 OldRows = newRow,//原值
                                 OldCol = newCol,//原值
                                 RichTextBoxName = editablel.Name,
@@ -730,10 +730,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -802,10 +802,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -869,10 +869,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;
@@ -937,10 +937,10 @@ namespace RenviRo
                 RichTextBox editablel = targetObject as RichTextBox;
                 if (editablel != null)
                 {
-                    Grid findButtonBox = editablel.Parent as Grid;
-                    if (findButtonBox != null)
+                    Grid tableGrid = editablel.Parent as Grid;
+                    if (tableGrid != null)
                     {
-                        Grid findBox = findButtonBox.Parent as Grid;
+                        Grid findBox = tableGrid.Parent as Grid;
                         if (findBox != null)
                         {
                             ContentControl findItem = findBox.Parent as ContentControl;

@@ -108,7 +108,7 @@ namespace RenviRo
             }
         }
         //加粗
-        private void btn_Blod_Click(object sender, RoutedEventArgs e)
+        private void btn_Bold_Click(object sender, RoutedEventArgs e)
         {
             SetFont("3", "", 0);
         }
@@ -144,13 +144,13 @@ namespace RenviRo
                         richText.SelectAll();
                         if (type.Equals("1"))
                         {
-                            string oldFotFamily = richText.FontFamily.ToString();
+                            string oldFontFamily = richText.FontFamily.ToString();
                             richText.Selection.ApplyPropertyValue(TextElement.FontFamilyProperty, fontFamily);
                             // The control-level property is also set, so text typed later into the
                             // empty box picks up the new family as well.
                             richText.FontFamily = new FontFamily(fontFamily);
                             //加入撤销区
-                            CommandStack.AddUndo(richText, CommandTypes.TextFontFamily, oldFotFamily, fontFamily);
+                            CommandStack.AddUndo(richText, CommandTypes.TextFontFamily, oldFontFamily, fontFamily);
                         }
                         if (type.Equals("2"))
                         {
@@ -244,7 +244,7 @@ namespace RenviRo
                 double newValue = this.slider.Value + 1;
                 // The scale is read before the null check below. If sliderDic is null, this line
                 // throws before that check is reached.
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 // Setting Value also raises slider_ValueChanged, which applies the same zoom
                 // again.
                 this.slider.Value = newValue;
@@ -254,8 +254,8 @@ namespace RenviRo
                     this.tb_slider.Text = showText;
                 }
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -266,7 +266,7 @@ namespace RenviRo
             if (this.slider.Value > 0)
             {
                 double newValue = this.slider.Value - 1;
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 this.slider.Value = newValue;
                 if (sliderDic != null)
                 {
@@ -274,8 +274,8 @@ namespace RenviRo
                     this.tb_slider.Text = showText;
                 }
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -295,9 +295,9 @@ namespace RenviRo
                 Grid grid = ucAdd.Content as Grid;
                 Grid gridChild = grid.Children[0] as Grid;
                 ScrollViewer sv = gridChild.Children[0] as ScrollViewer;
-                Grid sicanvasTemp = sv.Content as Grid;
+                Grid canvasGrid = sv.Content as Grid;
                 //遍历所有子元素
-                foreach (UIElement element in sicanvasTemp.Children)
+                foreach (UIElement element in canvasGrid.Children)
                 {
                     if (element is Grid)
                     {
@@ -328,12 +328,12 @@ namespace RenviRo
             double newValue = this.slider.Value;
             if (sliderDic != null)
             {
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 String showText = (sliderDic[Convert.ToInt32(newValue)] * 100) + "%";
                 this.tb_slider.Text = showText;
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -379,12 +379,12 @@ namespace RenviRo
             double newValue = this.slider.Value;
             if (sliderDic != null)
             {
-                double scle = sliderDic[Convert.ToInt32(newValue)];//缩放率
+                double scale = sliderDic[Convert.ToInt32(newValue)];//缩放率
                 String showText = (sliderDic[Convert.ToInt32(newValue)] * 100) + "%";
                 this.tb_slider.Text = showText;
                 var scaleTransform = new ScaleTransform();
-                scaleTransform.ScaleX = scle;
-                scaleTransform.ScaleY = scle;
+                scaleTransform.ScaleX = scale;
+                scaleTransform.ScaleY = scale;
                 SetPanelZoom(scaleTransform);
             }
         }
@@ -677,7 +677,7 @@ namespace RenviRo
 
         /// <summary>
         /// Cut on a text box that is being edited, or on a text panel whose box holds selected
-        /// text, only copies here. That text case is handled inside GetCopy, where Cut() removes
+        /// text, only copies here. That text case is handled inside CopyToClipboard, where Cut() removes
         /// the selected characters itself. Other elements are copied and then deleted.
         /// </summary>
         private void cm_Cut_Click(object sender, RoutedEventArgs e)
@@ -756,7 +756,7 @@ namespace RenviRo
                     {
                         isCut = true;
                     }
-                    GetCopy(element, isCut);
+                    CopyToClipboard(element, isCut);
                 }
             }
 
@@ -765,7 +765,7 @@ namespace RenviRo
         /// Serialises the clicked element, its ZIndex, its position relative to the print grid, its
         /// rotation and, for text, its bold/italic/underline state as JSON on the system clipboard.
         /// </summary>
-        private void GetCopy(UIElement Element, bool isCut)
+        private void CopyToClipboard(UIElement Element, bool isCut)
         {
             this.PasteNum = 0; //先还原粘贴次数
             Grid grid = this.GetPrintGrid();

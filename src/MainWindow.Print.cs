@@ -212,13 +212,13 @@ namespace RenviRo
                     }
                 }
 
-                double nPrintWidht = printWidthPx;
+                double nPrintWidth = printWidthPx;
 
                 // Scale factor that stretches the on-screen label to the printer's dot width.
                 // Example: a thermal printer with PaperWidth 58 gives 58 * 8 = 464 dots; a grid
                 // 232 px wide gives 464 / 232 = 2.0. A zero-width grid makes this a division by
                 // zero and yields infinity.
-                Global.MatrixTransform = nPaperWidth / nPrintWidht;
+                Global.MatrixTransform = nPaperWidth / nPrintWidth;
 
                 SetMatrix(Global.MatrixTransform);
             }
@@ -301,20 +301,20 @@ namespace RenviRo
                 {
                     // printGrid can be null here if GetPrintGrid returned null above; the helpers
                     // receive it unchecked.
-                    GetPrinterMethod(printGrid, printerName, pageOrientation, myPrinterModel);
+                    PrintLabel(printGrid, printerName, pageOrientation, myPrinterModel);
                 }
                 else
                 {
                     // Batch printing runs off the UI thread, so the SetMatrix(1) that follows can
                     // run before the batch has started; the batch sets its own transform for each
-                    // row in GetBatchPrint. The device is reported idle once the batch has ended.
+                    // row in PrintBatchLabel. The device is reported idle once the batch has ended.
                     Task.Factory.StartNew(SchedulerWork).ContinueWith(t => quinBackstageSelectHelper.UploadDeviceInfo("false"));//开始打印
                     this.SetMatrix(1);
                     return;
                 }
             }
             else {
-                GetPrinterMethod(printGrid, printerName, pageOrientation, myPrinterModel);
+                PrintLabel(printGrid, printerName, pageOrientation, myPrinterModel);
             }
 
             this.SetMatrix(1);
@@ -329,7 +329,7 @@ namespace RenviRo
         /// <param name="printerName"></param>
         /// <param name="pageOrientation"></param>
         /// <param name="printerModel"></param>
-        private void GetPrinterMethod(Grid printGrid, string printerName, PageOrientation pageOrientation, PrinterModel printerModel)
+        private void PrintLabel(Grid printGrid, string printerName, PageOrientation pageOrientation, PrinterModel printerModel)
         {
             if (Global.printerInfoModel.checkPrinterName.Equals("QY-M3"))
             {
@@ -364,17 +364,17 @@ namespace RenviRo
         /// A false result is treated as overheating; the message runs on its own thread so the
         /// print callback is not blocked.
         /// </summary>
-        private void SerialPortPrintHelper_TransfEventPrintBack(bool isResult, string Tile)
+        private void SerialPortPrintHelper_TransfEventPrintBack(bool isResult, string message)
         {
             if (!isResult)
             {
                 // Overheat notice that closes itself after 3000 ms.
-                Thread t = new Thread(new ThreadStart(AutoMsg));//创建线程
+                Thread t = new Thread(new ThreadStart(ShowOverheatMessage));//创建线程
                 t.Start();
             }
         }
 
-        private void AutoMsg()
+        private void ShowOverheatMessage()
         {
             AutoClosedMsgBox.Show("打印机温度过高，请等待......", "提示", 3000);
         }
@@ -417,7 +417,7 @@ namespace RenviRo
                         }));
                     }
 
-                    SetAlterPrintGrid(printGrid);
+                    PrintDataRows(printGrid);
                 }
             }
             else
@@ -432,7 +432,7 @@ namespace RenviRo
                     }));
                 }
 
-                SetAlterPrintGrid(printGrid);
+                PrintDataRows(printGrid);
             }
         }
 
@@ -440,7 +440,7 @@ namespace RenviRo
         /// Runs on a worker thread. Every access to controls goes through Dispatcher.Invoke, and
         /// each row is filled, printed and reset before the next row.
         /// </summary>
-        private void SetAlterPrintGrid(Grid printGrid)
+        private void PrintDataRows(Grid printGrid)
         {
             Image backgroundImage = null;
             // The rows and bindings are copied on the UI thread, so a delete or import during the
@@ -563,7 +563,7 @@ namespace RenviRo
                     }
                 }));
 
-                this.GetBatchPrint(printGrid);
+                this.PrintBatchLabel(printGrid);
 
                 this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -589,7 +589,7 @@ namespace RenviRo
         /// <summary>
         /// 批量打印
         /// </summary>
-        private void GetBatchPrint(Grid printGrid)
+        private void PrintBatchLabel(Grid printGrid)
         {
             PageOrientation pageOrientation = PageOrientation.Landscape;
 
@@ -600,13 +600,13 @@ namespace RenviRo
 
             this.Dispatcher.Invoke(new Action(() =>
             {
-                MatrixTransform tfro = new MatrixTransform();
+                MatrixTransform transform = new MatrixTransform();
                 // The scale is applied and then reset to identity within the same dispatcher call,
                 // so the editor never shows the enlarged grid between rows.
-                Matrix test = new Matrix(Global.MatrixTransform, 0, 0, Global.MatrixTransform, 0, 0);
+                Matrix scale = new Matrix(Global.MatrixTransform, 0, 0, Global.MatrixTransform, 0, 0);
 
-                tfro.Matrix = test;
-                printGrid.RenderTransform = tfro;
+                transform.Matrix = scale;
+                printGrid.RenderTransform = transform;
 
                 if (Global.printerInfoModel.checkPrinterName.Equals("QY-M3"))
                 {
@@ -636,11 +636,11 @@ namespace RenviRo
                     }
                 }
 
-                MatrixTransform tfro1 = new MatrixTransform();
-                Matrix test1 = new Matrix(1, 0, 0, 1, 0, 0);
+                MatrixTransform resetTransform = new MatrixTransform();
+                Matrix identity = new Matrix(1, 0, 0, 1, 0, 0);
 
-                tfro1.Matrix = test1;
-                printGrid.RenderTransform = tfro1;
+                resetTransform.Matrix = identity;
+                printGrid.RenderTransform = resetTransform;
 
             }));
         }
@@ -740,7 +740,7 @@ namespace RenviRo
                 {
                     if (checkControlName.Contains("cc_table"))
                     {
-                        GetTableCopy(getControl);
+                        CopyTableToClipboard(getControl);
                     }
                     else
                     {
@@ -757,13 +757,13 @@ namespace RenviRo
                             }
                         }
 
-                        GetCopy(getControl, isCut);
+                        CopyToClipboard(getControl, isCut);
                     }
                 }
             }
         }
 
-        private void btn_Parse_Click(object sender, RoutedEventArgs e)
+        private void btn_Paste_Click(object sender, RoutedEventArgs e)
         {
             cm_Paste_Click(sender, e);
         }
@@ -838,16 +838,16 @@ namespace RenviRo
         /// 删除时的重绑定表格数据
         /// </summary>
         /// <param name="printGrid"></param>
-        /// <param name="crruUi"></param>
-        private void SetDeleteControl(Grid printGrid, UIElement crruUi)
+        /// <param name="control"></param>
+        private void SetDeleteControl(Grid printGrid, UIElement control)
         {
             // Deleting a bound control also removes its column from the imported table, unless a
             // DataSet (dsSource) is loaded. When no more than one column is left, the table panel
             // is hidden. A snapshot taken before the change is pushed onto the undo stack so the
             // binding can be restored.
-            if (crruUi != null) {
-                if (crruUi is ContentControl) {
-                    ContentControl ccItem = crruUi as ContentControl;
+            if (control != null) {
+                if (control is ContentControl) {
+                    ContentControl ccItem = control as ContentControl;
                     if (ccItem != null && ccItem.Name.Contains("cc_table")) {
                         Grid mainGrid = ccItem.Content as Grid;
 
@@ -867,9 +867,9 @@ namespace RenviRo
                             {
                                 if (item is Grid)
                                 {
-                                    Grid chileGrid = item as Grid;
+                                    Grid childGrid = item as Grid;
 
-                                    foreach (UIElement cItem in chileGrid.Children)
+                                    foreach (UIElement cItem in childGrid.Children)
                                     {
                                         if (cItem is RichTextBox)
                                         {
@@ -972,8 +972,8 @@ namespace RenviRo
                         }
                     }
                 }
-                else if (crruUi is DockPanel && checkControlName.Contains("dp")) {
-                    DockPanel dp = crruUi as DockPanel;
+                else if (control is DockPanel && checkControlName.Contains("dp")) {
+                    DockPanel dp = control as DockPanel;
 
                     RichTextBox rtb = dp.Children[0] as RichTextBox;
 
@@ -1041,7 +1041,7 @@ namespace RenviRo
 
                 // The control is removed from the canvas and its name unregistered last, after the
                 // bindings are cleaned up, because the steps above still look it up by name.
-                printGrid.Children.Remove(crruUi);
+                printGrid.Children.Remove(control);
                 printGrid.UnregisterName(checkControlName);
                 checkControlName = "";
             }

@@ -206,7 +206,7 @@ namespace RenviRo
                         ////清空选中项
                         GetClearSelect(labelGrid);
 
-                        // Reset so that getCerateTable builds every row and column of the new
+                        // Reset so that CreateTableCells builds every row and column of the new
                         // table from index 0.
                         oldRows = 0;
                         oldCol = 0;
@@ -243,11 +243,11 @@ namespace RenviRo
                         contentControl.Tag = insertTableModel.LineStyle;
 
 
-                        string name1 = DateTime.Now.ToString("yyyyMMddHHmmss");
+                        string stamp = DateTime.Now.ToString("yyyyMMddHHmmss");
 
                         Grid gridBorder = new Grid()
                         {
-                            Name = "gridBorder" + name1,
+                            Name = "gridBorder" + stamp,
                             Margin = new Thickness(0),
                             Background = Brushes.Transparent,
                             HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -259,7 +259,7 @@ namespace RenviRo
 
                         Rectangle rectangle = new Rectangle()
                         {
-                            Name = "tabBorder" + name1,
+                            Name = "tabBorder" + stamp,
                             Stroke = Brushes.Black,
                             StrokeThickness = 1,
                             Margin = new Thickness(1)
@@ -268,7 +268,7 @@ namespace RenviRo
 
                         Grid tabMainGrid = new Grid()
                         {
-                            Name = "tabMainGrid" + name1,
+                            Name = "tabMainGrid" + stamp,
                             Background = Brushes.White,
                             HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                             VerticalAlignment = System.Windows.VerticalAlignment.Stretch,
@@ -298,16 +298,16 @@ namespace RenviRo
                         // contentControl is attached to labelGrid.
                         labelGrid.RegisterName(name, contentControl);
 
-                        contentControl.RegisterName("gridBorder" + name1, gridBorder);
-                        gridBorder.RegisterName("tabMainGrid" + name1, tabMainGrid);
+                        contentControl.RegisterName("gridBorder" + stamp, gridBorder);
+                        gridBorder.RegisterName("tabMainGrid" + stamp, tabMainGrid);
                         // Added after tabMainGrid so the border rectangle is drawn over the cells.
                         gridBorder.Children.Add(rectangle);
-                        gridBorder.RegisterName("tabBorder" + name1, rectangle);
+                        gridBorder.RegisterName("tabBorder" + stamp, rectangle);
 
 
                         // Runs after tabMainGrid is named and registered, because every splitter
                         // and cell name includes tabMainGrid.Name.
-                        getCerateTable(tabMainGrid, insertTableModel.Rows, insertTableModel.Col);
+                        CreateTableCells(tabMainGrid, insertTableModel.Rows, insertTableModel.Col);
                         SetTableLineStyle(tabMainGrid, insertTableModel.LineStyle);
                         checkControlName = contentControl.Name;//记录选中的ContentControl名称，为后续图层判断使用。
 
@@ -386,7 +386,7 @@ namespace RenviRo
         /// <param name="tabMainGrid"></param>
         /// <param name="row"></param>
         /// <param name="col"></param>
-        void getCerateTable(Grid tabMainGrid, int row, int col)
+        void CreateTableCells(Grid tabMainGrid, int row, int col)
         {
             // Row and column definitions interleave content tracks with 1-pixel divider tracks, so
             // n cells need 2n-1 definitions. For example, 3 rows give 5 definitions, with cells at
@@ -800,7 +800,7 @@ namespace RenviRo
                 }
 
 
-                // Follows the same parity rule as getCerateTable. With an odd oldRows such as 5, i
+                // Follows the same parity rule as CreateTableCells. With an odd oldRows such as 5, i
                 // = 6 adds a 1-pixel divider and i = 7 adds a cell row.
                 for (int i = oldRows + 1; i <= newRow; i++)
                 {
