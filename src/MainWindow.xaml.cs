@@ -85,7 +85,7 @@ namespace RenviRo
         /// Holds only the selected index of cb_lableWidth as decimal text, so the tape width chosen
         /// last time is restored on the next start.
         /// </summary>
-        private string Url = AppDomain.CurrentDomain.BaseDirectory + @"OtherTools\LableWidth.txt";
+        private string lableWidthFilePath = AppDomain.CurrentDomain.BaseDirectory + @"OtherTools\LableWidth.txt";
         #endregion
 
         #region 标签大小数值变化是否改变当前标签大小
@@ -298,9 +298,9 @@ namespace RenviRo
 
             // Convert.ToInt32 throws FormatException when the file is empty or holds non-numeric
             // text.
-            if (File.Exists(Url))//判断文件是否存在
+            if (File.Exists(lableWidthFilePath))//判断文件是否存在
             {
-                string selectIndex = GetLableWidth();
+                string selectIndex = ReadLableWidthIndex();
 
                 cb_lableWidth.SelectedIndex = Convert.ToInt32(selectIndex);
             }
@@ -308,12 +308,12 @@ namespace RenviRo
             {
                 // This branch runs only when the file does not exist yet. It writes "0", but index
                 // 5 ("24mm") is selected just below. The selection handler then writes "5" back
-                // through SetLableWidth(string).
-                FileStream fs1 = File.Create(Url);//创建文件，创建过程中若文件存在，会删除当前路径的文件，并新建
+                // through SaveLableWidthIndex.
+                FileStream fs1 = File.Create(lableWidthFilePath);//创建文件，创建过程中若文件存在，会删除当前路径的文件，并新建
                 fs1.Close();
                 // The content is only ASCII digits, so writing with Encoding.Default and reading
                 // with UTF8 yields the same text.
-                StreamWriter sw = new StreamWriter(Url, false, Encoding.Default);
+                StreamWriter sw = new StreamWriter(lableWidthFilePath, false, Encoding.Default);
                 sw.Write("0");
                 sw.Close();
                 cb_lableWidth.SelectedIndex = 5;
@@ -353,25 +353,25 @@ namespace RenviRo
             cb_FontSize.Text = lableDefaultFontSizeDic[cb_lableWidth.SelectedIndex].ToString();
             SetPrintGridSize(txt);
             // Persists the new index so the next start restores it.
-            SetLableWidth(cb_lableWidth.SelectedIndex.ToString());
+            SaveLableWidthIndex(cb_lableWidth.SelectedIndex.ToString());
 
         }
-        public string GetLableWidth()
+        public string ReadLableWidthIndex()
         {
-            StreamReader sr = new StreamReader(Url, Encoding.UTF8);
+            StreamReader sr = new StreamReader(lableWidthFilePath, Encoding.UTF8);
             string content = sr.ReadToEnd();
             sr.Close();
             return content;
         }
-        private void SetLableWidth(string selectIndex)
+        private void SaveLableWidthIndex(string selectIndex)
         {
-            StreamReader sr = new StreamReader(Url, Encoding.UTF8);
+            StreamReader sr = new StreamReader(lableWidthFilePath, Encoding.UTF8);
             string content = sr.ReadToEnd();
             sr.Close();
             content = selectIndex;
 
             // Overwrites the whole file with just the index.
-            StreamWriter sw = new StreamWriter(Url, false, Encoding.Default);
+            StreamWriter sw = new StreamWriter(lableWidthFilePath, false, Encoding.Default);
             sw.Write(content);
             sw.Close();
         }
