@@ -290,7 +290,7 @@ namespace RenviRo
                                 // value is then placed to the right of the caption's end.
                                 SetWord(colName, "", top, 0, true, right, bottom);
 
-                                double[] lastPoint = GetLastElePoint2(printGrid);
+                                double[] lastPoint = GetLastTextEndPoint(printGrid);
 
                                 // The preview always shows row 0 of the source table. An empty
                                 // table would throw here, which the caller's row check prevents.
@@ -449,7 +449,7 @@ namespace RenviRo
         /// </summary>
         /// <param name="printGrid"></param>
         /// <returns></returns>
-        private double[] GetLastElePoint2(Grid printGrid)
+        private double[] GetLastTextEndPoint(Grid printGrid)
         {
             // Returns {left, top} for the next element after the last child in the print grid. It
             // also wraps to a new line when the fixed label length is exceeded.

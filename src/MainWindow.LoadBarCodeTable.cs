@@ -332,7 +332,7 @@ namespace RenviRo {
                     // must be ordered by row and column. Its zero-based Row and Col plus one give
                     // the table size.
                     JsonTableModel jsonTableModel = jtList[jtList.Count - 1];
-                    getCerateTableByJson(tabMainGrid, jtList, jsonTableModel.Row + 1, jsonTableModel.Col + 1);
+                    CreateTableByJson(tabMainGrid, jtList, jsonTableModel.Row + 1, jsonTableModel.Col + 1);
                 }
                 // The line style is applied after the cells and splitters exist, because it works
                 // on the children of tabMainGrid.
@@ -371,7 +371,7 @@ namespace RenviRo {
         /// <param name="jtList"></param>
         /// <param name="row"></param>
         /// <param name="col"></param>
-        private void getCerateTableByJson(Grid tabMainGrid, List<JsonTableModel> jtList, int row, int col) {
+        private void CreateTableByJson(Grid tabMainGrid, List<JsonTableModel> jtList, int row, int col) {
             // Builds the table on a doubled grid. Odd track numbers hold cells and even track
             // numbers are 1 px tracks that hold the splitter lines. For example, 3 logical rows
             // give 3 + 2 = 5 row tracks: tracks 1, 3 and 5 are rows 0, 1 and 2, and tracks 2 and 4
