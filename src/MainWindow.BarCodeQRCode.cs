@@ -714,7 +714,7 @@ namespace RenviRo
         /// Wraps the loose parameters in a QRCodeModel so new and re-edited QR codes share one code
         /// path.
         /// </summary>
-        private void SetQRCode(string text, string version, string check, double rotate, bool isColHeader, string colName, bool isAgin, string oldName, double left, double top, double ccWidth, double ccHeight)
+        private void SetQRCode(string text, string version, string check, double rotate, bool isColHeader, string colName, bool isAgain, string oldName, double left, double top, double ccWidth, double ccHeight)
         {
             QRCodeModel model = new QRCodeModel();
             model.Content = text;
@@ -725,7 +725,7 @@ namespace RenviRo
             model.colName = colName;
             model.left = left;
             model.top = top;
-            model.IsAgain = isAgin;
+            model.IsAgain = isAgain;
             model.PreImageName = oldName;
             model.Wlength = ccWidth;
             model.Elength = ccHeight;

@@ -526,7 +526,7 @@ namespace RenviRo
         /// <param name="model"></param>
         /// <param name="isParse"></param>
         /// <param name="pageMargins">当前容器值</param>
-        private void SetWord(JsonDemoModel model, string textTpe, bool isParse = false, double pageMargins=0)
+        private void SetWord(JsonDemoModel model, string textType, bool isParse = false, double pageMargins=0)
         {
             isNewWord = false;
             var r_grid = GetPrintGrid();
@@ -606,7 +606,7 @@ namespace RenviRo
                 Tag = textPropertyModel
             };
             string rtbName = "rtb_" + aCode;
-            if (textTpe.Equals("timeStamp"))
+            if (textType.Equals("timeStamp"))
             {
                 // The timestamp name drops the fractional seconds, so a date stamp with the same
                 // format as one already loaded in this second takes the next free second.
