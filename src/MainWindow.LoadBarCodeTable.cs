@@ -31,7 +31,7 @@ namespace RenviRo {
         /// 创建条码
         /// </summary>
         /// <param name="model"></param>
-        private void SetNewBarCode(JsonDemoModel model, bool isParse = false, double pageMargins = 0) {
+        private void SetNewBarCode(JsonDemoModel model, bool isPaste = false, double pageMargins = 0) {
             // Everything is built into the canvas returned here, and each element's name is
             // registered on it so that it can be found later with FindName.
             Grid printGrid = GetPrintGrid();
@@ -197,7 +197,7 @@ namespace RenviRo {
             // A pasted element is offset by 5 px for each paste so repeated pastes do not stack
             // exactly. The negative right and bottom margins cancel the left and top offsets, so
             // the control keeps its full Width and Height inside the grid.
-            if (isParse) {
+            if (isPaste) {
                 contControl.Margin = new Thickness((model.Left + 5 * PasteNum), (model.Top + 5 * PasteNum), -(contControl.Width + model.Left + 5 * PasteNum), -(contControl.Height + model.Top + 5 * PasteNum));
                 GetClearSelect(printGrid); //取消所有选中状态
                 Selector.SetIsSelected(contControl, true); //将新添加的控件置为选中状态
@@ -264,7 +264,7 @@ namespace RenviRo {
         /// </summary>
         /// <param name="model"></param>
         /// <param name="jtList"></param>
-        private void SetTableByJson(JsonDemoModel model, List<JsonTableModel> jtList, bool isParse = false, double pageMargins = 0) {
+        private void SetTableByJson(JsonDemoModel model, List<JsonTableModel> jtList, bool isPaste = false, double pageMargins = 0) {
             // Builds a table control from saved cell data and places it on the print canvas.
             Grid printGrid = GetPrintGrid();
             if (printGrid != null) {
@@ -339,7 +339,7 @@ namespace RenviRo {
                 SetTableLineStyle(tabMainGrid, Convert.ToInt32(model.WireStyle));
                 contControl.Tag = (model.WireStyle);
                 //写入元素位置
-                if (isParse) {
+                if (isPaste) {
                     
                     double dTop = 0;
                     double dLeft = 0;

@@ -117,7 +117,7 @@ namespace RenviRo
         /// <summary>
         /// 展示控件 如：选择两次相同标签纸时 重新加载JSON
         /// </summary>
-        private void ShowDemo(JsonPageModel jsonPageModel, List<JsonDemoModel> jdmList, List<JsonTableModel> jtList, string filePath, bool isParse = false)
+        private void ShowDemo(JsonPageModel jsonPageModel, List<JsonDemoModel> jdmList, List<JsonTableModel> jtList, string filePath, bool isPaste = false)
         {
 
             #region 页面属性
@@ -155,16 +155,16 @@ namespace RenviRo
                     {
                         if (demo.Type.Equals("text") || demo.Type.Equals("timeStamp"))
                         {
-                            SetWord(demo, demo.Type, isParse, pageMargins);
+                            SetWord(demo, demo.Type, isPaste, pageMargins);
                         }
                        
                         if (demo.Type.Equals("QRCode") || demo.Type.Equals("photo") || demo.Type.Equals("facial"))
                         {
-                            SetAllImage(demo, isParse, pageMargins);
+                            SetAllImage(demo, isPaste, pageMargins);
                         }
                         if (demo.Type.Equals("barCode"))
                         {
-                            SetNewBarCode(demo, isParse, pageMargins);
+                            SetNewBarCode(demo, isPaste, pageMargins);
                         }
                         if (demo.Type.Equals("table"))
                         {
@@ -175,7 +175,7 @@ namespace RenviRo
                                     // Each table gets its own cells, so two tables come back as
                                     // two; this item is not used afterwards.
                                     JsonTableModel itemJson = jtList[jtList.Count - 1];
-                                    SetTableByJson(demo, demo.jtList, isParse);
+                                    SetTableByJson(demo, demo.jtList, isPaste);
                                 }
                             }
                         }
@@ -186,7 +186,7 @@ namespace RenviRo
             }
 
             // Loading a layout leaves it marked unedited; pasting keeps the edit flag as it was.
-            if (!isParse)
+            if (!isPaste)
             {
                 //设到为false
                 Global.isEdit = false;
@@ -524,9 +524,9 @@ namespace RenviRo
         /// 添加文本
         /// </summary>
         /// <param name="model"></param>
-        /// <param name="isParse"></param>
+        /// <param name="isPaste"></param>
         /// <param name="pageMargins">当前容器值</param>
-        private void SetWord(JsonDemoModel model, string textType, bool isParse = false, double pageMargins=0)
+        private void SetWord(JsonDemoModel model, string textType, bool isPaste = false, double pageMargins=0)
         {
             isNewWord = false;
             var r_grid = GetPrintGrid();
@@ -694,7 +694,7 @@ namespace RenviRo
 
             //以下为特别处理 粘贴等
             #region  复制粘贴
-            if (isParse)
+            if (isPaste)
             {
                // When pasting, each paste is offset by 5 px times PasteNum so repeated pastes do
                // not sit exactly on top of one another.
@@ -739,8 +739,8 @@ namespace RenviRo
         /// 添加图片
         /// </summary>
         /// <param name="model"></param>
-        /// <param name="isParse"></param>
-        private void SetAllImage(JsonDemoModel model, bool isParse = false, double pageMargins = 0)
+        /// <param name="isPaste"></param>
+        private void SetAllImage(JsonDemoModel model, bool isPaste = false, double pageMargins = 0)
         {
             Grid r_grid = GetPrintGrid();
             string aCode = "";
@@ -915,7 +915,7 @@ namespace RenviRo
             cc.RegisterName(imgCode, newImage);
 
             //以下为特别处理 粘贴等
-            if (isParse)
+            if (isPaste)
             {
                 // Negative right and bottom margins equal to the element's size plus its offset
                 // keep the pasted element from being clipped by the grid.
