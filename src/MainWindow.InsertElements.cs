@@ -37,7 +37,7 @@ namespace RenviRo
                     {
                         // The deltas stay 0 when the image has no ContentControl parent, so undo
                         // then restores only the rotation.
-                        double a = 0, b = 0, w = 0, e = 0, oldangel = 0;
+                        double moveLeft = 0, moveTop = 0, moveWidth = 0, moveHeight = 0, oldAngle = 0;
 
                         // The image is reloaded only when the file path differs from the one kept
                         // in Tag, and Tag then keeps the new path.
@@ -56,15 +56,15 @@ namespace RenviRo
                         if (cc != null)
                         {
 
-                            // a and b are position deltas, and w and e are size deltas, taken
-                            // before the new values are applied. The undo entry stores these
-                            // differences, not absolute values. For example, moving Left from 10
-                            // to 25 gives a = 15.
-                            a = outerModel.Hlength - cc.Margin.Left;
-                            b = outerModel.Vlength - cc.Margin.Top;
+                            // moveLeft and moveTop are position deltas, and moveWidth and
+                            // moveHeight are size deltas, taken before the new values are applied.
+                            // The undo entry stores these differences, not absolute values. For
+                            // example, moving Left from 10 to 25 gives moveLeft = 15.
+                            moveLeft = outerModel.Hlength - cc.Margin.Left;
+                            moveTop = outerModel.Vlength - cc.Margin.Top;
 
-                            w = outerModel.Wlength - cc.Width;
-                            e = outerModel.Elength - cc.Height;
+                            moveWidth = outerModel.Wlength - cc.Width;
+                            moveHeight = outerModel.Elength - cc.Height;
 
                             cc.Margin = new Thickness(outerModel.Hlength, outerModel.Vlength, cc.Margin.Right, cc.Margin.Bottom);
                             cc.Height = outerModel.Elength;
@@ -74,13 +74,13 @@ namespace RenviRo
                         RotateTransform oldrotate = image1.LayoutTransform as RotateTransform;
                         if (oldrotate != null)
                         {
-                            oldangel = oldrotate.Angle;
+                            oldAngle = oldrotate.Angle;
                         }
                         RotateTransform rotate = new RotateTransform(outerModel.Rotate);
                         image1.LayoutTransform = rotate;
                         // The undo entry records both the old and new angle so the rotation can be
                         // reversed.
-                        CommandStack.AddUndo(image1, CommandTypes.EditImageProperty, a, b, w, e, oldangel, outerModel.Rotate);
+                        CommandStack.AddUndo(image1, CommandTypes.EditImageProperty, moveLeft, moveTop, moveWidth, moveHeight, oldAngle, outerModel.Rotate);
                     }
                 }
                 else
@@ -174,7 +174,7 @@ namespace RenviRo
             {
                 isDragDropInEffect = false;
 
-                double oldangel = 0;
+                double oldAngle = 0;
                 if (sender is Image)
                 {
                     Image image1 = (Image)sender;
@@ -192,7 +192,7 @@ namespace RenviRo
                             RotateTransform oldrotate = grid1.LayoutTransform as RotateTransform;
                             if (oldrotate != null)
                             {
-                                oldangel = oldrotate.Angle;
+                                oldAngle = oldrotate.Angle;
                             }
                             Grid grid2 = GetPrintGrid();
                             // The position is measured relative to the print grid, not taken from
@@ -259,7 +259,7 @@ namespace RenviRo
                                 Wlength = cc.ActualWidth,    //被编辑的Image的宽度高度
                                 Elength = cc.ActualHeight,
                                 IsSaveSize = true, //保存原来的高度，宽度
-                                Rotate = oldangel,
+                                Rotate = oldAngle,
                                 colName = colName,//源数据的列名，用于打印时赋值
                                 dBlank = dBlankPX,
                                 paperMargin = PaperMargin,
@@ -286,7 +286,7 @@ namespace RenviRo
                         RotateTransform oldrotate = image1.LayoutTransform as RotateTransform;
                         if (oldrotate != null)
                         {
-                            oldangel = oldrotate.Angle;
+                            oldAngle = oldrotate.Angle;
                         }
                         // The QR image Tag holds "barType_checkType[_colName]". The column name is
                         // optional, but the first two parts are required.
@@ -310,7 +310,7 @@ namespace RenviRo
                             Wlength = cc.ActualWidth,    //被编辑的Image的宽度高度
                             Elength = cc.ActualHeight,
                             IsSaveSize = true,   //保存原来的高度，宽度
-                            Rotate = oldangel,
+                            Rotate = oldAngle,
                             dBlank = dBlankPX,
                             paperMargin = PaperMargin,
                             isHorizontal = isHorizontal,
@@ -396,14 +396,14 @@ namespace RenviRo
                     string rtbName = "rtb_date_" + stamp.ToString("yyyyMMddHHmmss") + "_" + timeStampModel.SelectIndex;
 
                     DockPanel dockPanel = rtb1.Parent as DockPanel;
-                    double cha = 0, chaV = 0, oldangle = 0;
+                    double moveTop = 0, moveLeft = 0, oldangle = 0;
 
                     if (dockPanel != null)
                     {
                         // The DockPanel margin is stored 5 px less than the dialog values to make
                         // up for the 5 px inner margin of the RichTextBox.
-                        chaV = timeStampModel.Hlength - 5 - dockPanel.Margin.Left;
-                        cha = timeStampModel.Vlength - 5 - dockPanel.Margin.Top;
+                        moveLeft = timeStampModel.Hlength - 5 - dockPanel.Margin.Left;
+                        moveTop = timeStampModel.Vlength - 5 - dockPanel.Margin.Top;
                         dockPanel.Margin = new Thickness(timeStampModel.Hlength - 5, timeStampModel.Vlength - 5, dockPanel.Margin.Right, dockPanel.Margin.Bottom);
                     }
 
@@ -419,7 +419,7 @@ namespace RenviRo
                     // The final flag tells undo whether the content changed as well.
                     if (timeStampModel.StrOldPreview.Equals(timeStampModel.StrPreview))    //如果日期没发生变化，则就直接添加撤销
                     {
-                        CommandStack.AddUndo(rtb1, CommandTypes.EditRtbProperty, chaV, cha, oldangle, timeStampModel.Rotate, false);
+                        CommandStack.AddUndo(rtb1, CommandTypes.EditRtbProperty, moveLeft, moveTop, oldangle, timeStampModel.Rotate, false);
                     }
                     else   //否则要修改了。
                     {
@@ -448,7 +448,7 @@ namespace RenviRo
                             grid1.RegisterName(rtbName, rtb1);
                             grid1.UnregisterName(timeStampModel.ControlName);
                         }
-                        CommandStack.AddUndo(rtb1, CommandTypes.EditRtbProperty, chaV, cha, oldangle, timeStampModel.Rotate, true);
+                        CommandStack.AddUndo(rtb1, CommandTypes.EditRtbProperty, moveLeft, moveTop, oldangle, timeStampModel.Rotate, true);
                     }
                 }
                 else
@@ -586,17 +586,17 @@ namespace RenviRo
                         Image image1 = myGrid.FindName(insertIconModel.ImageName) as Image;
                         if (image1 != null)
                         {
-                            double a = 0, b = 0, w = 0, e = 0, oldangel = 0;
+                            double moveLeft = 0, moveTop = 0, moveWidth = 0, moveHeight = 0, oldAngle = 0;
                             image1.Source = imageSource;
                             ContentControl cc = image1.Parent as ContentControl;
                             if (cc != null)
                             {
 
-                                a = insertIconModel.Hlength - cc.Margin.Left;
-                                b = insertIconModel.Vlength - cc.Margin.Top;
+                                moveLeft = insertIconModel.Hlength - cc.Margin.Left;
+                                moveTop = insertIconModel.Vlength - cc.Margin.Top;
 
-                                w = insertIconModel.Wlength - cc.Width;
-                                e = insertIconModel.Elength - cc.Height;
+                                moveWidth = insertIconModel.Wlength - cc.Width;
+                                moveHeight = insertIconModel.Elength - cc.Height;
 
                                 cc.Margin = new Thickness(insertIconModel.Hlength, insertIconModel.Vlength, cc.Margin.Right, cc.Margin.Bottom);
                                 cc.Height = insertIconModel.Elength;
@@ -606,7 +606,7 @@ namespace RenviRo
                             RotateTransform oldrotate = image1.LayoutTransform as RotateTransform;
                             if (oldrotate != null)
                             {
-                                oldangel = oldrotate.Angle;
+                                oldAngle = oldrotate.Angle;
                             }
 
                             // The Tag stores the icon category as "ClassA_ClassB" so a later
@@ -615,7 +615,7 @@ namespace RenviRo
                             RotateTransform rotate = new RotateTransform(insertIconModel.Rotate);
                             image1.LayoutTransform = rotate;
 
-                            CommandStack.AddUndo(image1, CommandTypes.EditImageProperty, a, b, w, e, oldangel, insertIconModel.Rotate);
+                            CommandStack.AddUndo(image1, CommandTypes.EditImageProperty, moveLeft, moveTop, moveWidth, moveHeight, oldAngle, insertIconModel.Rotate);
                         }
                     }
                     else
@@ -811,12 +811,12 @@ namespace RenviRo
                     // on this to reload its settings.
                     rtbItem.IsReadOnly = true;
                 }
-                // oldSouce keeps a copy of the table as it was before this merge, and the undo
+                // oldSource keeps a copy of the table as it was before this merge, and the undo
                 // entry stores it. It stays null when there was no table before.
-                DataTable oldSouce = null;
+                DataTable oldSource = null;
                 if (dtSource == null)
                 {
-                    oldSouce = null;
+                    oldSource = null;
                     dtSource = sequenceTextModel.DtSource;
                 }
                 else
@@ -824,7 +824,7 @@ namespace RenviRo
                     // The incoming table is copied so that the rows added below do not change the
                     // model's own table.
                     DataTable dtNewSource = sequenceTextModel.DtSource.Copy();
-                    oldSouce = dtSource.Copy();
+                    oldSource = dtSource.Copy();
                     string oldColName = "";
                     // The old column for the selected text box is looked up through importDic.
                     // When it is not mapped, the empty name matches no column and nothing is
@@ -927,17 +927,17 @@ namespace RenviRo
                 cb_CheckSheet.Visibility = System.Windows.Visibility.Hidden;
                 btn_Bind.Visibility = System.Windows.Visibility.Hidden;
                 btn_Find.Visibility = System.Windows.Visibility.Hidden;
-                string sheetName = "";
-                // sheetName is the "C" column name now bound to this control, and it is recorded
+                string boundColName = "";
+                // boundColName is the "C" column name now bound to this control, and it is recorded
                 // for undo.
                 if (importDic != null)
                 {
                     if (importDic.ContainsKey(rtbItem.Name))
                     {
-                        sheetName = importDic[rtbItem.Name];
+                        boundColName = importDic[rtbItem.Name];
                     }
                 }
-                CommandStack.AddSerializeUndo(rtbItem, CommandTypes.AddSerialize, oldSouce, dtSource, rtbItem.Name, sheetName);
+                CommandStack.AddSerializeUndo(rtbItem, CommandTypes.AddSerialize, oldSource, dtSource, rtbItem.Name, boundColName);
             }
         }
         #endregion
