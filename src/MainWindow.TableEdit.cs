@@ -654,10 +654,10 @@ namespace RenviRo
                                     // The spans count splitter rows and columns too. Example: px1
                                     // 0 and px2 2 give RowSpan 3, covering cell row 0, splitter
                                     // row 1 and cell row 2.
-                                    int h = py2 - py1 + 1;
-                                    int w = px2 - px1 + 1;
-                                    Grid.SetRowSpan(rt, w);
-                                    Grid.SetColumnSpan(rt, h);
+                                    int colSpan = py2 - py1 + 1;
+                                    int rowSpan = px2 - px1 + 1;
+                                    Grid.SetRowSpan(rt, rowSpan);
+                                    Grid.SetColumnSpan(rt, colSpan);
                                     Panel.SetZIndex(rt, 100);
                                 }
                             }
