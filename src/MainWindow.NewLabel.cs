@@ -415,8 +415,8 @@ namespace RenviRo
 
             // The new-label panel is sized to the window height minus 110 pixels of surrounding
             // chrome.
-            double haight = this.ActualHeight - 110;
-            NewLableModel model = new NewLableModel() { WHeight = haight };
+            double height = this.ActualHeight - 110;
+            NewLableModel model = new NewLableModel() { WHeight = height };
             UC_NewLable userControl = new UC_NewLable(model);
             // The previous start page is replaced, not left underneath with its buttons live.
             grid_newLabel.Children.Clear();
@@ -647,20 +647,20 @@ namespace RenviRo
                             byte[] b = helper.File2Bytes(url);
                             string Base64Code = Convert.ToBase64String(b);
                             //解码字符串
-                            string path = helper.Decode(Base64Code);
+                            string jsonStr = helper.Decode(Base64Code);
 
                             GC.Collect();
-                            if (!string.IsNullOrEmpty(path))
+                            if (!string.IsNullOrEmpty(jsonStr))
                             {
                                 // Type 4 loads without passing a source path, while type 2 passes
                                 // the file path along with the content.
                                 if (newLableModel.CreateType == "4")
                                 {
-                                    this.SetJsonToControl(path, "");
+                                    this.SetJsonToControl(jsonStr, "");
                                 }
                                 else
                                 {
-                                    this.SetJsonToControl(path, url);
+                                    this.SetJsonToControl(jsonStr, url);
                                 }
 
                                 GC.Collect();
