@@ -52,7 +52,7 @@ namespace RenviRo
                 // same type and width created in quick succession still get distinct names. Every
                 // child name below is derived from this one.
                 string imageName = barCodeModel.BarType + "_" + barCodeModel.BarWidth + "_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
-                bool isContainsTXtBar = false;
+                bool isChineseContent = false;
 
                 string barCodeShowText = barCodeModel.Content;
                 // This matches characters in the CJK ideograph range. Content containing any of
@@ -61,9 +61,9 @@ namespace RenviRo
 
                 if (Regex.IsMatch(barCodeModel.Content, strRegex))
                 {
-                    isContainsTXtBar = true;
+                    isChineseContent = true;
                 }
-                if (!isContainsTXtBar)
+                if (!isChineseContent)
                 {
                     barCodeShowText = GetBarShowText(barCodeModel.BarType.ToString(), barCodeModel.Content, barCodeModel.StarCode);
                 }
@@ -188,7 +188,7 @@ namespace RenviRo
                                     // so the image fills the control.
                                     oldBar.Margin = new Thickness(0, 0, 0, textHeight);
                                     string txText = barCodeModel.Content;
-                                    if (!isContainsTXtBar)
+                                    if (!isChineseContent)
                                     {
                                         txText = GetBarShowText(barCodeModel.BarType.ToString(), barCodeModel.Content, barCodeModel.StarCode);
                                     }
@@ -426,14 +426,14 @@ namespace RenviRo
                     emptyCC.Tag = barCodeModel;
                     grid.Children.Add(emptyCC);
                     grid.RegisterName(ccName, emptyCC);
-                    Grid oldGrid = new Grid()
+                    Grid gridBar = new Grid()
                     {
                         Name = "gridBar_" + imageName,
                         HorizontalAlignment = HorizontalAlignment.Left,
                         VerticalAlignment = VerticalAlignment.Top,
                     };
-                    emptyCC.Content = oldGrid;
-                    grid.RegisterName("gridBar_" + imageName, oldGrid);
+                    emptyCC.Content = gridBar;
+                    grid.RegisterName("gridBar_" + imageName, gridBar);
                     string strBar = "bar_" + imageName;
                     Image bar = new Image();
                     bar.Name = "bar_" + imageName;
@@ -446,7 +446,7 @@ namespace RenviRo
                     bar.MouseLeftButtonDown += Image_MouseLeftButtonDown;
                     bar.PreviewMouseRightButtonDown += Image_PreviewMouseRightButtonDown;
                     bar.ContextMenu = (ContextMenu)this.FindResource("ContextMenu");
-                    oldGrid.Children.Add(bar);
+                    gridBar.Children.Add(bar);
                     grid.RegisterName("bar_" + imageName, bar);
 
                     // The caption is always created, even when hidden, so a later edit can toggle
@@ -486,7 +486,7 @@ namespace RenviRo
                     {
                         textcon.TextAlignment = TextAlignment.Justify;
                     }
-                    oldGrid.Children.Add(textcon);
+                    gridBar.Children.Add(textcon);
                     grid.RegisterName("txBar_" + imageName, textcon);
                     if (barCodeModel.DisplayText)
                     {
@@ -537,7 +537,7 @@ namespace RenviRo
                         if (importDic != null)
                         {
                             importDic.Add(strBar, barCodeModel.colName);//添加对应
-                            oldGrid.Tag = barCodeModel.colName;
+                            gridBar.Tag = barCodeModel.colName;
                         }
                     }
                     // The new control becomes the single selection, and its creation is pushed as
@@ -936,12 +936,12 @@ namespace RenviRo
                 // Label length counts as automatic whenever the length input is disabled. The
                 // current page size, length, margins and orientation are passed to the modal print
                 // settings window, and its changes come back through TransfEvent.
-                bool autoNub = true;
+                bool isAutoLength = true;
                 if (LableLenth.IsEnabled)
                 {
-                    autoNub = false;
+                    isAutoLength = false;
                 }
-                PrinterModel printerModel = new PrinterModel() { PrinterName = Global.printerInfoModel.checkPrinterName, OutputType = "标准", PageSize = cb_lableWidth.SelectedValue.ToString(), LableLength = (double)LableLenth.Value, PageMargins = (int)num_Blank.Value, LabelHorizontal = isHorizontal, IsAutoLenth = autoNub };
+                PrinterModel printerModel = new PrinterModel() { PrinterName = Global.printerInfoModel.checkPrinterName, OutputType = "标准", PageSize = cb_lableWidth.SelectedValue.ToString(), LableLength = (double)LableLenth.Value, PageMargins = (int)num_Blank.Value, LabelHorizontal = isHorizontal, IsAutoLenth = isAutoLength };
                 PrintSetWindow printSetWindow = new PrintSetWindow(printerModel);
                 printSetWindow.Owner = this;
                 printSetWindow.ShowInTaskbar = false;
