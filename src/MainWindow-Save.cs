@@ -42,14 +42,14 @@ namespace RenviRo
                 //返回文件ID与访问路径
                 ObmetiaBackstageSelectHelper obmetiaBackstageSelectHelper = new ObmetiaBackstageSelectHelper();
 
-                // The screenshot is taken between SetMatrix2(3) and SetMatrix2(1). The same factor
-                // 3 is also passed to the capture call, so change the two together. The call with
-                // 1 must stay after the capture.
-                SetMatrix2(3);
+                // The screenshot is taken between SetMatrixKeepBackground(3) and
+                // SetMatrixKeepBackground(1). The same factor 3 is also passed to the capture
+                // call, so change the two together. The call with 1 must stay after the capture.
+                SetMatrixKeepBackground(3);
 
                 System.Drawing.Bitmap bitmap = ControlToImageConverter.CreateNotRanderElementScreenshot(printGrid, false, 3);
 
-                SetMatrix2(1);
+                SetMatrixKeepBackground(1);
                 string filePath = System.AppDomain.CurrentDomain.BaseDirectory + printGrid.Name + ".png";
                 String strScreenShot = "";
                 String strScreenShotUrl = "";

@@ -60,7 +60,7 @@ namespace RenviRo
         /// 设置当前图片的缩小扩大
         /// </summary>
         /// <param name="Multiple"></param>
-        private void SetMatrix2(double Multiple)
+        private void SetMatrixKeepBackground(double Multiple)
         {
             var r_grid = GetPrintGrid();
             this.Dispatcher.Invoke(() =>
