@@ -614,10 +614,10 @@ namespace RenviRo
             {
 
                 // The first Shift click fixes the anchor cell. Later Shift clicks do not clear
-                // isFirstPoint, so each one redraws the block from the same anchor.
-                if (string.IsNullOrEmpty(isFirstPoint))
+                // anchorCellName, so each one redraws the block from the same anchor.
+                if (string.IsNullOrEmpty(anchorCellName))
                 {
-                    isFirstPoint = richTextBox.Name;
+                    anchorCellName = richTextBox.Name;
                     string[] point1 = richTextBox.Name.Split(new char[] { '_' });
                     // x holds the row index and y holds the column index, both parsed from the
                     // cell name.
@@ -699,7 +699,7 @@ namespace RenviRo
             else
             {
                 // A click without Shift drops the anchor and clears all highlighting.
-                isFirstPoint = "";
+                anchorCellName = "";
                 y2 = y1 = x2 = x1 = 0;
 
                 foreach (UIElement ui in gridParent.Children)
@@ -778,9 +778,9 @@ namespace RenviRo
         {
             if (tabMainGrid != null)
             {
-                // isFirstPoint is set while a Shift block selection is under way; that selection
+                // anchorCellName is set while a Shift block selection is under way; that selection
                 // is cleared before rows are added.
-                if (!string.IsNullOrEmpty(isFirstPoint))
+                if (!string.IsNullOrEmpty(anchorCellName))
                 {
                     ClearCheck(tabMainGrid);
                 }

@@ -26,9 +26,9 @@ namespace RenviRo
         {
             if (tabMainGrid != null)
             {
-                // A non-empty isFirstPoint means cells may still carry a highlight. It is cleared
+                // A non-empty anchorCellName means cells may still carry a highlight. It is cleared
                 // before the layout changes.
-                if (!string.IsNullOrEmpty(isFirstPoint))
+                if (!string.IsNullOrEmpty(anchorCellName))
                 {
                     ClearCheck(tabMainGrid);
                 }
@@ -182,7 +182,7 @@ namespace RenviRo
                         //行数大于1行才删除
                         if (printGrid.RowDefinitions.Count > 1)
                         {
-                            if (!string.IsNullOrEmpty(isFirstPoint))
+                            if (!string.IsNullOrEmpty(anchorCellName))
                             {
                                 ClearCheck(printGrid);
                             }
@@ -422,7 +422,7 @@ namespace RenviRo
                         //列数大于1列才删除
                         if (printGrid.ColumnDefinitions.Count > 1)
                         {
-                            if (!string.IsNullOrEmpty(isFirstPoint))
+                            if (!string.IsNullOrEmpty(anchorCellName))
                             {
                                 ClearCheck(printGrid);
                             }
@@ -636,7 +636,7 @@ namespace RenviRo
                         // right-clicked cell. rtb_r only supplies the grid. The first name segment
                         // is px1 (row) and the second is py1 (column).
                         string rtbName = "a_" + Convert.ToInt32(px1) + "_" + Convert.ToInt32(py1) + "_" + printGrid.Name;
-                        if (!string.IsNullOrEmpty(isFirstPoint))
+                        if (!string.IsNullOrEmpty(anchorCellName))
                         {
                             ClearCheck(printGrid);
                         }
@@ -683,7 +683,7 @@ namespace RenviRo
                     {
                         // Split uses the same selected start cell as merge, not the clicked cell.
                         string rtbName = "a_" + Convert.ToInt32(px1) + "_" + Convert.ToInt32(py1) + "_" + printGrid.Name;
-                        if (!string.IsNullOrEmpty(isFirstPoint))
+                        if (!string.IsNullOrEmpty(anchorCellName))
                         {
                             ClearCheck(printGrid);
                         }
@@ -890,8 +890,8 @@ namespace RenviRo
         #region 其他
 
         /// <summary>
-        /// Resets every cell's background to white and empties isFirstPoint. Callers only call this
-        /// when isFirstPoint is non-empty.
+        /// Resets every cell's background to white and empties anchorCellName. Callers only call this
+        /// when anchorCellName is non-empty.
         /// </summary>
         private void ClearCheck(System.Windows.Controls.Grid tabMainGrid)
         {
@@ -905,7 +905,7 @@ namespace RenviRo
                         rtb_l.Background = System.Windows.Media.Brushes.White;
                     }
                 }
-                isFirstPoint = "";
+                anchorCellName = "";
             }
         }
 

@@ -152,7 +152,7 @@ namespace RenviRo
         private int y1 = 0;
         private int x2 = 0;
         private int y2 = 0;
-        private string isFirstPoint = "";
+        private string anchorCellName = "";
         private int px1 = 0, py1 = 0, px2 = 0, py2 = 0;
         #endregion
 
