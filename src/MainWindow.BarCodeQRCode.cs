@@ -75,8 +75,8 @@ namespace RenviRo
                 double textHeight = 10;
 
                 double maxWidth = 1;
-                int minnN = 1;
-                int miMax = 1;
+                int minMultiple = 1;
+                int multiple = 1;
                 // If the caption fits within the scaled image width, one image width is enough.
                 // Otherwise the width becomes the smallest whole multiple of the image width that
                 // covers the caption. Example: image width 100, scale 1, caption 250 gives
@@ -85,12 +85,12 @@ namespace RenviRo
                 {
                     //系统默认宽度
                     maxWidth = imgBar.Width * FontSizeScale;
-                    minnN = miMax = 1;
+                    minMultiple = multiple = 1;
                 }
                 else
                 {
-                    minnN = miMax = Convert.ToInt32(Math.Ceiling(widthTxtBar / (imgBar.Width * FontSizeScale)));
-                    maxWidth = (imgBar.Width * FontSizeScale) * minnN;
+                    minMultiple = multiple = Convert.ToInt32(Math.Ceiling(widthTxtBar / (imgBar.Width * FontSizeScale)));
+                    maxWidth = (imgBar.Width * FontSizeScale) * minMultiple;
                 }
                 if (barCodeModel.IsAgain)
                 {
@@ -339,9 +339,9 @@ namespace RenviRo
                             {
                                 if (barCodeModel.Elength > maxWidth)
                                 {
-                                    int elen = Convert.ToInt32(Math.Round(barCodeModel.Elength / (maxWidth / miMax)));
-                                    moveHeight = elen * (maxWidth / miMax) - oldCC.Height;
-                                    oldCC.Height = elen * (maxWidth / miMax);
+                                    int elen = Convert.ToInt32(Math.Round(barCodeModel.Elength / (maxWidth / multiple)));
+                                    moveHeight = elen * (maxWidth / multiple) - oldCC.Height;
+                                    oldCC.Height = elen * (maxWidth / multiple);
                                 }
                                 else
                                 {
@@ -358,9 +358,9 @@ namespace RenviRo
                                 // Lengths at or below maxWidth are set to maxWidth exactly.
                                 if (barCodeModel.Wlength > maxWidth)
                                 {
-                                    int wlen = Convert.ToInt32(Math.Round(barCodeModel.Wlength / (maxWidth / miMax)));
-                                    moveWidth = wlen * (maxWidth / miMax) - oldCC.Width;
-                                    oldCC.Width = wlen * (maxWidth / miMax);
+                                    int wlen = Convert.ToInt32(Math.Round(barCodeModel.Wlength / (maxWidth / multiple)));
+                                    moveWidth = wlen * (maxWidth / multiple) - oldCC.Width;
+                                    oldCC.Width = wlen * (maxWidth / multiple);
                                 }
                                 else
                                 {
@@ -374,8 +374,8 @@ namespace RenviRo
                             // The model stored in the Tag carries the computed width and multiple
                             // so later resizing can keep to whole multiples.
                             barCodeModel.PointWidth = maxWidth;
-                            barCodeModel.Multiple = minnN;
-                            barCodeModel.MinMultiple = minnN;
+                            barCodeModel.Multiple = minMultiple;
+                            barCodeModel.MinMultiple = minMultiple;
                             oldCC.Tag = barCodeModel;
                             if (newR != 180 && newR != 0)
                             {
@@ -421,8 +421,8 @@ namespace RenviRo
                     // Same bookkeeping as on re-edit: the Tag model carries the base width and
                     // multiple.
                     barCodeModel.PointWidth = maxWidth;
-                    barCodeModel.Multiple = minnN;
-                    barCodeModel.MinMultiple = minnN;
+                    barCodeModel.Multiple = minMultiple;
+                    barCodeModel.MinMultiple = minMultiple;
                     emptyCC.Tag = barCodeModel;
                     grid.Children.Add(emptyCC);
                     grid.RegisterName(ccName, emptyCC);
