@@ -70,7 +70,7 @@ namespace RenviRo
 
                 // The caption width is measured with the same font and size the caption TextBlock
                 // uses, so the control can be widened to fit the whole caption.
-                Size txtBarSize = GetFontSizeWidth(barCodeShowText, new FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18f * FontSizeScale);//测量文本实际宽度
+                Size txtBarSize = GetTextSize(barCodeShowText, new FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18f * FontSizeScale);//测量文本实际宽度
                 double widthTxtBar = txtBarSize.Width;
                 double textHeight = 10;
 
@@ -555,7 +555,7 @@ namespace RenviRo
         /// Returns the rendered size of the text laid out left to right in the current UI culture.
         /// Callers use the width to fit captions.
         /// </summary>
-        public Size GetFontSizeWidth(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
+        public Size GetTextSize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
         {
             FormattedText formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(fontFamily, fontStyle, fontWeight, fontStretch), fontSize, Brushes.Black);
             Size s = new Size(formattedText.Width, formattedText.Height);

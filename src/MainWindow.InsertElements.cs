@@ -116,7 +116,7 @@ namespace RenviRo
         /// the horizontal DPI. For example, at 96 DPI "1" gives 75*96/72 = 100 px. Any other value
         /// returns 0.
         /// </summary>
-        private double SetBarCodeWidth(string strWidth)
+        private double GetBarCodeWidth(string strWidth)
         {
             double width = 0;
             DPI mDpi = new DPI();

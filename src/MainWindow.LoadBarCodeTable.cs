@@ -76,7 +76,7 @@ namespace RenviRo {
             // wide over a bitmap 100 px wide at scale 1 gives Multiple = ceil(2.5) = 3 and
             // PointWidth = 300.
             string sShowText = GetBarShowText(model.QCodeType, model.QrcodeInfo, model.BarCodeStarOrEndCode);
-            System.Windows.Size textSize = GetFontSizeWidth(sShowText, new System.Windows.Media.FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18 * FontSizeScale);
+            System.Windows.Size textSize = GetTextSize(sShowText, new System.Windows.Media.FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18 * FontSizeScale);
             double dTextWidth = textSize.Width;
             double dPointWidth = 1;
             int iMultiple = 1;
