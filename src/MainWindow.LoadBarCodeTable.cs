@@ -291,8 +291,8 @@ namespace RenviRo {
                     // The negative right or bottom margin is half the difference between the tab
                     // area and the label width, which keeps the control from being squeezed by the
                     // grid's stretch layout.
-                    double dHeigth = -((tabControl_1.ActualHeight - dXStep) /2);
-                    contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, pageMargins, dHeigth);
+                    double dHeight = -((tabControl_1.ActualHeight - dXStep) /2);
+                    contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, pageMargins, dHeight);
                 } else {
                     double dIWidth = -((tabControl_1.ActualWidth - dXStep) / 2);
                     contControl.Margin = new Thickness(model.Left - PaperMargin, model.Top - dBlankPX, dIWidth, pageMargins);

@@ -329,7 +329,7 @@ namespace RenviRo
 
             // This gives the pixel length of 1000 mm, used as an upper bound for how far the
             // growing side of the label may stretch.
-            double PxToMm1000 = dpi.GetMmToPx(1000);
+            double maxSizePx = dpi.GetMmToPx(1000);
             Grid GridContentPrintPreview = new Grid()
             {
                 Name = "printPreview" + aCode,
@@ -419,11 +419,11 @@ namespace RenviRo
                 //暂时记录1mm=3.77952755905512
                 r_rec.Width = jsonPageModel.Width-(PaperMargin * 2) + 2 ;//虚线背 高亮显示  1/1
                 r_rec.Height = double.NaN ;//虚线背 高亮显示  1/1
-                r_rec.MaxHeight = PxToMm1000;//虚线背 高亮显示  1/1
+                r_rec.MaxHeight = maxSizePx;//虚线背 高亮显示  1/1
 
                 r_grid.Width = jsonPageModel.Width-(PaperMargin * 2);
                 r_grid.Height = double.NaN;
-                r_grid.MaxHeight = PxToMm1000;
+                r_grid.MaxHeight = maxSizePx;
                 if (!Global.printerInfoModel.supportHeatSensitive)
                 {
                     FontSizeScale = 1;
@@ -434,17 +434,17 @@ namespace RenviRo
                 myGrid.Height = jsonPageModel.Height- (PaperMargin * 2);
                 myGrid.Width = double.NaN;
                 myGrid.MinWidth = jsonPageModel.Width-(dBlankPX*2);
-                myGrid.MaxWidth = PxToMm1000;
+                myGrid.MaxWidth = maxSizePx;
                 GridContentPrintPreview.Height = jsonPageModel.Height;
                 GridContentPrintPreview.Width = double.NaN;
                 //暂时记录1mm=3.77952755905512
                 r_rec.Height = jsonPageModel.Height - (PaperMargin * 2) + 2;//虚线背 高亮显示  1/1
                 r_rec.Width = double.NaN;
-                r_rec.MaxWidth = PxToMm1000;
+                r_rec.MaxWidth = maxSizePx;
 
                 r_grid.Height = jsonPageModel.Height - (PaperMargin * 2);
                 r_grid.Width = double.NaN;
-                r_grid.MaxWidth = PxToMm1000;
+                r_grid.MaxWidth = maxSizePx;
                
                 if (jsonPageModel.SupportHeatSensitive.Equals("true"))
                 {
