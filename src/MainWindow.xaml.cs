@@ -477,13 +477,13 @@ namespace RenviRo
             if (LableLenth.IsEnabled)
             {
                 DPI dpi = new DPI();
-                float r_Number = dpi.Dpi_x;
+                float dpiX = dpi.Dpi_x;
                 if (LableLenth.Value == null)
                 {
                     LableLenth.Value = (double)e.OldValue;
                 }
-                double lenth = (double)LableLenth.Value;
-                double current_width = lenth * r_Number / 25.4;
+                double lengthMm = (double)LableLenth.Value;
+                double lengthPx = lengthMm * dpiX / 25.4;
                 Grid i = GetPrintGrid();
                 if (i != null)
                 {
@@ -492,13 +492,13 @@ namespace RenviRo
                     double defaultWidth = lableDic[cb_lableWidth.SelectedValue.ToString()];
                     if (isHorizontal)
                     {
-                        i.Width = current_width - dBlankPX * 2;
-                        i.MinWidth = current_width - dBlankPX * 2;
+                        i.Width = lengthPx - dBlankPX * 2;
+                        i.MinWidth = lengthPx - dBlankPX * 2;
                     }
                     else
                     {
-                        i.Height = current_width - dBlankPX * 2;
-                        i.MinHeight = current_width - dBlankPX * 2;
+                        i.Height = lengthPx - dBlankPX * 2;
+                        i.MinHeight = lengthPx - dBlankPX * 2;
                     }
                 }
             }
@@ -549,19 +549,19 @@ namespace RenviRo
             if (i != null)
             {
                 DPI dpi = new DPI();
-                int selectVlaue = lableDic[cb_lableWidth.SelectedValue.ToString()];
+                int minLengthMm = lableDic[cb_lableWidth.SelectedValue.ToString()];
                 if (isHorizontal)
                 {
                     // NaN lets the grid size itself to its content. The minimum comes from
                     // lableDic. Example: "24mm" gives a minimum length of 48 mm.
                     i.Width = double.NaN;
 
-                    i.MinWidth = dpi.GetMmToPx(selectVlaue);
+                    i.MinWidth = dpi.GetMmToPx(minLengthMm);
                 }
                 else
                 {
                     i.Height = double.NaN;
-                    i.MinHeight = dpi.GetMmToPx(selectVlaue);
+                    i.MinHeight = dpi.GetMmToPx(minLengthMm);
                 }
             }
         }
@@ -583,10 +583,10 @@ namespace RenviRo
             if (i != null)
             {
                 DPI dpi = new DPI();
-                float r_Number = dpi.Dpi_x;
-                double lenth = LableLenth.Value.Value;
-                double current_width = lenth * r_Number / 25.4;
-                int selectVlaue = lableDic[cb_lableWidth.SelectedValue.ToString()];
+                float dpiX = dpi.Dpi_x;
+                double lengthMm = LableLenth.Value.Value;
+                double lengthPx = lengthMm * dpiX / 25.4;
+                int minLengthMm = lableDic[cb_lableWidth.SelectedValue.ToString()];
                 if (isHorizontal)
                 {
                     // Freezes the size currently rendered as an explicit size, so switching to
@@ -646,13 +646,13 @@ namespace RenviRo
 
         private void SetFontSize()
         {
-            List<string> maininstalledFontCollection = new List<string>()
+            List<string> fontSizeList = new List<string>()
             {
             "14","16","18","20","22","24","26",
                 "28","32","36","40","48","56","64","72","80"
                 ,"88","96","104","112","120","128","136","144"
             };
-            cb_FontSize.ItemsSource = maininstalledFontCollection;
+            cb_FontSize.ItemsSource = fontSizeList;
 
             cb_FontSize.SelectedItem = "22";
         }
