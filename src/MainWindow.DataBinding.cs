@@ -253,21 +253,21 @@ namespace RenviRo
 
                             // The label width item reads like "50mm". The text before the first
                             // 'm' is parsed as millimetres and converted to pixels.
-                            double circleW = Double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0]);
+                            double lableWidthMm = Double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0]);
                             DPI dpi = new DPI();
 
-                            double circleWPx = dpi.GetMmToPx(circleW);
+                            double lableWidthPx = dpi.GetMmToPx(lableWidthMm);
 
                             // The negative outer margin is half of the difference between the tab
                             // control and the label width. It spans the bound text across the
                             // label on the side that matches the orientation.
                             if (isHorizontal)
                             {
-                                bottom = -(tabControl_1.ActualHeight - circleWPx) / 2;
+                                bottom = -(tabControl_1.ActualHeight - lableWidthPx) / 2;
                             }
                             else
                             {
-                                right = -(tabControl_1.ActualWidth - circleWPx) / 2;
+                                right = -(tabControl_1.ActualWidth - lableWidthPx) / 2;
                             }
 
                             // Each already-bound text box moves the new field down 30 px, so

@@ -624,22 +624,22 @@ namespace RenviRo
                         // side minus 4 px. The width is scaled to keep the aspect ratio, so a
                         // 100x50 image on a 200 px side gets width 400.
                         double hCount = 2;
-                        double differ = 0;
+                        double shortSide = 0;
 
                         if (isHorizontal)
                         {
-                            differ = myGrid.ActualHeight;
+                            shortSide = myGrid.ActualHeight;
                         }
                         else
                         {
-                            differ = myGrid.ActualWidth;
+                            shortSide = myGrid.ActualWidth;
                         }
-                        double imageWidth = differ - 4;
+                        double imageWidth = shortSide - 4;
 
                         if (imageSource != null)
                         {
-                            double dOk = differ / imageSource.PixelHeight;
-                            imageWidth = dOk * imageSource.PixelWidth;
+                            double scale = shortSide / imageSource.PixelHeight;
+                            imageWidth = scale * imageSource.PixelWidth;
                         }
 
                         // The icon name uses a timestamp to the second, so an icon added within
@@ -654,7 +654,7 @@ namespace RenviRo
                         ContentControl cc = new ContentControl()
                         {
                             Width = imageWidth,
-                            Height = differ - 4,
+                            Height = shortSide - 4,
                             Name = ccName,
                             Margin = new Thickness(hCount, 2, hCount, 2),
                             HorizontalAlignment = HorizontalAlignment.Left,

@@ -232,13 +232,13 @@ namespace RenviRo
                 SetImportLayout();
 
                 string filename = Global.lblFilePath;
-                StringAndBinaryHelper hope = new StringAndBinaryHelper();
-                byte[] bytes1 = hope.File2Bytes(filename);
+                StringAndBinaryHelper helper = new StringAndBinaryHelper();
+                byte[] bytes1 = helper.File2Bytes(filename);
                 // The raw file bytes are turned into Base64 and passed to Decode. Only a non-empty
                 // result is applied. An empty result leaves the window unchanged and shows no
                 // message.
                 string strSecurity1 = Convert.ToBase64String(bytes1);
-                string strJson1 = hope.Decode(strSecurity1);
+                string strJson1 = helper.Decode(strSecurity1);
                 if (!string.IsNullOrEmpty(strJson1))
                 {
                     //新的Lbl文件
