@@ -375,15 +375,14 @@ namespace RenviRo {
             // Builds the table on a doubled grid. Odd track numbers hold cells and even track
             // numbers are 1 px tracks that hold the splitter lines. For example, 3 logical rows
             // give 3 + 2 = 5 row tracks: tracks 1, 3 and 5 are rows 0, 1 and 2, and tracks 2 and 4
-            // are separators. Despite their names, ecols counts row tracks and erows counts column
-            // tracks.
+            // are separators.
             oldRows = 0;
             oldCol = 0;
-            int ecols = row + (row - 1);
-            newRow = ecols;
-            int erows = col + (col - 1);
-            newCol = erows;          
-            for (int i = oldRows + 1; i <= ecols; i++) {
+            int rowTracks = row + (row - 1);
+            newRow = rowTracks;
+            int colTracks = col + (col - 1);
+            newCol = colTracks;          
+            for (int i = oldRows + 1; i <= rowTracks; i++) {
                 if (i % 2 != 0) {
                     // i / 2 on an odd track maps it back to its logical row. For example, track 3
                     // gives row 1.
@@ -410,7 +409,7 @@ namespace RenviRo {
                 } else
                     tabMainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Pixel) });
             }
-            for (int i = oldCol + 1; i <= erows; i++) {
+            for (int i = oldCol + 1; i <= colTracks; i++) {
                 if (i % 2 != 0) {
                     int jCol = i / 2;
                     // Column widths are taken from the first row alone: the row-0 cell that starts
@@ -436,8 +435,8 @@ namespace RenviRo {
 
             }
             RichTextBox rtb = null;
-            for (int col1 = oldCol; col1 <= erows - 1; col1++) {
-                for (int row1 = oldRows; row1 <= ecols - 1; row1++) {
+            for (int col1 = oldCol; col1 <= colTracks - 1; col1++) {
+                for (int row1 = oldRows; row1 <= rowTracks - 1; row1++) {
                     // Vertical lines are placed once, in row 0 of each odd column track. A row
                     // span of 500 lets each line run through all rows of any table that is
                     // realistically sized.
