@@ -635,7 +635,7 @@ namespace RenviRo
                         // The merge acts on the selected start cell at (px1, py1), not on the
                         // right-clicked cell. rtb_r only supplies the grid. The first name segment
                         // is px1 (row) and the second is py1 (column).
-                        string rtbName = "a_" + Convert.ToInt32(px1) + "_" + Convert.ToInt32(py1) + "_" + printGrid.Name;
+                        string rtbName = "a_" + px1 + "_" + py1 + "_" + printGrid.Name;
                         if (!string.IsNullOrEmpty(anchorCellName))
                         {
                             ClearCheck(printGrid);
@@ -682,7 +682,7 @@ namespace RenviRo
                     if (printGrid != null)
                     {
                         // Split uses the same selected start cell as merge, not the clicked cell.
-                        string rtbName = "a_" + Convert.ToInt32(px1) + "_" + Convert.ToInt32(py1) + "_" + printGrid.Name;
+                        string rtbName = "a_" + px1 + "_" + py1 + "_" + printGrid.Name;
                         if (!string.IsNullOrEmpty(anchorCellName))
                         {
                             ClearCheck(printGrid);
