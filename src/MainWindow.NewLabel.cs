@@ -620,7 +620,6 @@ namespace RenviRo
                         string url = newLableModel.FilePath;//URL
                         // The last five characters choose the load path. A URL shorter than five
                         // characters throws here, and the catch below reports it.
-                        string Ext = url.Substring(url.Length - 5, 5);
                         if (url.Substring(url.Length - 5, 5).Equals(".json"))
                         {
                             // When the model gives no label name, the download goes to a fixed
@@ -837,7 +836,6 @@ namespace RenviRo
                     //写入文件
                     using (StreamWriter sw = new StreamWriter(filePath))
                     {
-                        string cs = sw.ToString();
                         sw.Write(data);
                         sw.Dispose();
                         sw.Close();
