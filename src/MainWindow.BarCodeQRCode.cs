@@ -46,7 +46,7 @@ namespace RenviRo
                 float dpi = dPI.Dpi_y;
                 // Default control height is 30 points converted to device pixels. At 96 dpi this
                 // is 30 * 96 / 72 = 40 px.
-                double plusWidth = 30f * dpi / 72;
+                double defaultHeight = 30f * dpi / 72;
                 Grid grid = GetPrintGrid();
                 // The timestamp goes down to a ten-thousandth of a second, so two codes of the
                 // same type and width created in quick succession still get distinct names. Every
@@ -409,7 +409,7 @@ namespace RenviRo
                     {
                         Margin = new Thickness(barCodeModel.left, barCodeModel.top, 0, 0),
                         Width = maxWidth,
-                        Height = plusWidth,
+                        Height = defaultHeight,
                         Name = ccName,
                         HorizontalAlignment = HorizontalAlignment.Left,
                         VerticalAlignment = VerticalAlignment.Top,

@@ -797,11 +797,11 @@ namespace RenviRo
                 if (LableLenth.IsEnabled)
                 {
                     DPI dpi = new DPI();
-                    float dpimm = dpi.Dpi_x;
-                    double inchW = (double)LableLenth.Value.Value; 
+                    float dpiX = dpi.Dpi_x;
+                    double lengthMm = (double)LableLenth.Value.Value; 
                     // The label length is in millimetres. For example, at 96 dpi, 50 mm gives
                     // about 189 px, minus twice the blank margin.
-                    double pxW = inchW * dpimm / 25.4 - dBlankPX * 2;
+                    double pxW = lengthMm * dpiX / 25.4 - dBlankPX * 2;
 
                     if (currentDock != null)
                     {
