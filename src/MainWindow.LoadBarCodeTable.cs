@@ -36,7 +36,7 @@ namespace RenviRo {
             // registered on it so that it can be found later with FindName.
             Grid printGrid = GetPrintGrid();
             string sGuid = "";
-            string sGridGuid = "";
+            string sImageName = "";
             if (model.Type.Equals("barCode")) {
                 // The name carries the barcode type, the size and a timestamp down to
                 // ten-thousandths of a second. A barcode of the same type and size created within
@@ -46,7 +46,7 @@ namespace RenviRo {
                     stamp = stamp.AddTicks(1000);
                 }
                 sGuid = model.QCodeType + "_" + model.BarSize + "_" + stamp.ToString("yyyyMMddHHmmssffff");
-                sGridGuid = "bar_" + sGuid;
+                sImageName = "bar_" + sGuid;
             }
             string sContentName = "cc_bar_" + sGuid;
             ContentControl contControl = new ContentControl { Width = model.Width, Height = model.Height, Name = sContentName, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(model.Left, model.Top, 0, 0) };
@@ -123,7 +123,7 @@ namespace RenviRo {
             // FindName on the canvas can reach it.
             printGrid.RegisterName("gridBar_" + sGuid, gridBar);
             Image image = new Image();
-            image.Name = sGridGuid;
+            image.Name = sImageName;
             image.Stretch = Stretch.Fill;
             // The image source is chosen in priority order: the ImgCoding image first, then
             // OriginImg, and only when both are empty is the barcode image generated from the
@@ -150,7 +150,7 @@ namespace RenviRo {
             RotateTransform barTransform = new RotateTransform(model.Rotate);
             gridBar.LayoutTransform = barTransform;
             gridBar.Children.Add(image);
-            printGrid.RegisterName(sGridGuid, image);
+            printGrid.RegisterName(sImageName, image);
             //判断条码是否显示文本
             TextBlock txtBar = new TextBlock {
                 Name = "txBar_" + sGuid,

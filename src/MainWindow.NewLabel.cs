@@ -807,7 +807,7 @@ namespace RenviRo
                 zoom = slider.Value;
                 // sliderDic maps the slider step to a scale factor. The same factor, times 100, is
                 // shown as the percentage text.
-                double width = sliderDic[Convert.ToInt32(zoom)];
+                double zoomScale = sliderDic[Convert.ToInt32(zoom)];
                 this.slider.Value = zoom;
                 if (this.sliderDic != null)
                 {
@@ -815,8 +815,8 @@ namespace RenviRo
                     this.tb_slider.Text = tb_text;
                 }
                 ScaleTransform scale = new ScaleTransform();
-                scale.ScaleX = width;
-                scale.ScaleY = width;
+                scale.ScaleX = zoomScale;
+                scale.ScaleY = zoomScale;
                 this.SetPanelZoom(scale);
 
             }
