@@ -85,7 +85,7 @@ namespace RenviRo
         /// Holds only the selected index of cb_lableWidth as decimal text, so the tape width chosen
         /// last time is restored on the next start.
         /// </summary>
-        private string Url = AppDomain.CurrentDomain.BaseDirectory + @"OtherTools\LableWidth.txt";
+        private string lableWidthFilePath = AppDomain.CurrentDomain.BaseDirectory + @"OtherTools\LableWidth.txt";
         #endregion
 
         #region 标签大小数值变化是否改变当前标签大小
@@ -152,7 +152,7 @@ namespace RenviRo
         private int y1 = 0;
         private int x2 = 0;
         private int y2 = 0;
-        private string isFirstPoint = "";
+        private string anchorCellName = "";
         private int px1 = 0, py1 = 0, px2 = 0, py2 = 0;
         #endregion
 
@@ -232,13 +232,13 @@ namespace RenviRo
                 SetImportLayout();
 
                 string filename = Global.lblFilePath;
-                StringAndBinaryHelper hope = new StringAndBinaryHelper();
-                byte[] bytes1 = hope.File2Bytes(filename);
+                StringAndBinaryHelper helper = new StringAndBinaryHelper();
+                byte[] bytes1 = helper.File2Bytes(filename);
                 // The raw file bytes are turned into Base64 and passed to Decode. Only a non-empty
                 // result is applied. An empty result leaves the window unchanged and shows no
                 // message.
                 string strSecurity1 = Convert.ToBase64String(bytes1);
-                string strJson1 = hope.Decode(strSecurity1);
+                string strJson1 = helper.Decode(strSecurity1);
                 if (!string.IsNullOrEmpty(strJson1))
                 {
                     //新的Lbl文件
@@ -298,9 +298,9 @@ namespace RenviRo
 
             // Convert.ToInt32 throws FormatException when the file is empty or holds non-numeric
             // text.
-            if (File.Exists(Url))//判断文件是否存在
+            if (File.Exists(lableWidthFilePath))//判断文件是否存在
             {
-                string selectIndex = GetLableWidth();
+                string selectIndex = ReadLableWidthIndex();
 
                 cb_lableWidth.SelectedIndex = Convert.ToInt32(selectIndex);
             }
@@ -308,12 +308,12 @@ namespace RenviRo
             {
                 // This branch runs only when the file does not exist yet. It writes "0", but index
                 // 5 ("24mm") is selected just below. The selection handler then writes "5" back
-                // through SetLableWidth(string).
-                FileStream fs1 = File.Create(Url);//创建文件，创建过程中若文件存在，会删除当前路径的文件，并新建
+                // through SaveLableWidthIndex.
+                FileStream fs1 = File.Create(lableWidthFilePath);//创建文件，创建过程中若文件存在，会删除当前路径的文件，并新建
                 fs1.Close();
                 // The content is only ASCII digits, so writing with Encoding.Default and reading
                 // with UTF8 yields the same text.
-                StreamWriter sw = new StreamWriter(Url, false, Encoding.Default);
+                StreamWriter sw = new StreamWriter(lableWidthFilePath, false, Encoding.Default);
                 sw.Write("0");
                 sw.Close();
                 cb_lableWidth.SelectedIndex = 5;
@@ -353,25 +353,25 @@ namespace RenviRo
             cb_FontSize.Text = lableDefaultFontSizeDic[cb_lableWidth.SelectedIndex].ToString();
             SetPrintGridSize(txt);
             // Persists the new index so the next start restores it.
-            SetLableWidth(cb_lableWidth.SelectedIndex.ToString());
+            SaveLableWidthIndex(cb_lableWidth.SelectedIndex.ToString());
 
         }
-        public string GetLableWidth()
+        public string ReadLableWidthIndex()
         {
-            StreamReader sr = new StreamReader(Url, Encoding.UTF8);
+            StreamReader sr = new StreamReader(lableWidthFilePath, Encoding.UTF8);
             string content = sr.ReadToEnd();
             sr.Close();
             return content;
         }
-        private void SetLableWidth(string selectIndex)
+        private void SaveLableWidthIndex(string selectIndex)
         {
-            StreamReader sr = new StreamReader(Url, Encoding.UTF8);
+            StreamReader sr = new StreamReader(lableWidthFilePath, Encoding.UTF8);
             string content = sr.ReadToEnd();
             sr.Close();
             content = selectIndex;
 
             // Overwrites the whole file with just the index.
-            StreamWriter sw = new StreamWriter(Url, false, Encoding.Default);
+            StreamWriter sw = new StreamWriter(lableWidthFilePath, false, Encoding.Default);
             sw.Write(content);
             sw.Close();
         }
@@ -477,13 +477,13 @@ namespace RenviRo
             if (LableLenth.IsEnabled)
             {
                 DPI dpi = new DPI();
-                float r_Number = dpi.Dpi_x;
+                float dpiX = dpi.Dpi_x;
                 if (LableLenth.Value == null)
                 {
                     LableLenth.Value = (double)e.OldValue;
                 }
-                double lenth = (double)LableLenth.Value;
-                double current_width = lenth * r_Number / 25.4;
+                double lengthMm = (double)LableLenth.Value;
+                double lengthPx = lengthMm * dpiX / 25.4;
                 Grid i = GetPrintGrid();
                 if (i != null)
                 {
@@ -492,13 +492,13 @@ namespace RenviRo
                     double defaultWidth = lableDic[cb_lableWidth.SelectedValue.ToString()];
                     if (isHorizontal)
                     {
-                        i.Width = current_width - dBlankPX * 2;
-                        i.MinWidth = current_width - dBlankPX * 2;
+                        i.Width = lengthPx - dBlankPX * 2;
+                        i.MinWidth = lengthPx - dBlankPX * 2;
                     }
                     else
                     {
-                        i.Height = current_width - dBlankPX * 2;
-                        i.MinHeight = current_width - dBlankPX * 2;
+                        i.Height = lengthPx - dBlankPX * 2;
+                        i.MinHeight = lengthPx - dBlankPX * 2;
                     }
                 }
             }
@@ -549,19 +549,19 @@ namespace RenviRo
             if (i != null)
             {
                 DPI dpi = new DPI();
-                int selectVlaue = lableDic[cb_lableWidth.SelectedValue.ToString()];
+                int minLengthMm = lableDic[cb_lableWidth.SelectedValue.ToString()];
                 if (isHorizontal)
                 {
                     // NaN lets the grid size itself to its content. The minimum comes from
                     // lableDic. Example: "24mm" gives a minimum length of 48 mm.
                     i.Width = double.NaN;
 
-                    i.MinWidth = dpi.GetMmToPx(selectVlaue);
+                    i.MinWidth = dpi.GetMmToPx(minLengthMm);
                 }
                 else
                 {
                     i.Height = double.NaN;
-                    i.MinHeight = dpi.GetMmToPx(selectVlaue);
+                    i.MinHeight = dpi.GetMmToPx(minLengthMm);
                 }
             }
         }
@@ -583,10 +583,10 @@ namespace RenviRo
             if (i != null)
             {
                 DPI dpi = new DPI();
-                float r_Number = dpi.Dpi_x;
-                double lenth = LableLenth.Value.Value;
-                double current_width = lenth * r_Number / 25.4;
-                int selectVlaue = lableDic[cb_lableWidth.SelectedValue.ToString()];
+                float dpiX = dpi.Dpi_x;
+                double lengthMm = LableLenth.Value.Value;
+                double lengthPx = lengthMm * dpiX / 25.4;
+                int minLengthMm = lableDic[cb_lableWidth.SelectedValue.ToString()];
                 if (isHorizontal)
                 {
                     // Freezes the size currently rendered as an explicit size, so switching to
@@ -646,13 +646,13 @@ namespace RenviRo
 
         private void SetFontSize()
         {
-            List<string> maininstalledFontCollection = new List<string>()
+            List<string> fontSizeList = new List<string>()
             {
             "14","16","18","20","22","24","26",
                 "28","32","36","40","48","56","64","72","80"
                 ,"88","96","104","112","120","128","136","144"
             };
-            cb_FontSize.ItemsSource = maininstalledFontCollection;
+            cb_FontSize.ItemsSource = fontSizeList;
 
             cb_FontSize.SelectedItem = "22";
         }

@@ -253,21 +253,21 @@ namespace RenviRo
 
                             // The label width item reads like "50mm". The text before the first
                             // 'm' is parsed as millimetres and converted to pixels.
-                            double circleW = Double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0]);
+                            double lableWidthMm = Double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0]);
                             DPI dpi = new DPI();
 
-                            double circleWPx = dpi.GetMmToPx(circleW);
+                            double lableWidthPx = dpi.GetMmToPx(lableWidthMm);
 
                             // The negative outer margin is half of the difference between the tab
                             // control and the label width. It spans the bound text across the
                             // label on the side that matches the orientation.
                             if (isHorizontal)
                             {
-                                bottom = -(tabControl_1.ActualHeight - circleWPx) / 2;
+                                bottom = -(tabControl_1.ActualHeight - lableWidthPx) / 2;
                             }
                             else
                             {
-                                right = -(tabControl_1.ActualWidth - circleWPx) / 2;
+                                right = -(tabControl_1.ActualWidth - lableWidthPx) / 2;
                             }
 
                             // Each already-bound text box moves the new field down 30 px, so
@@ -290,7 +290,7 @@ namespace RenviRo
                                 // value is then placed to the right of the caption's end.
                                 SetWord(colName, "", top, 0, true, right, bottom);
 
-                                double[] lastPoint = GetLastElePoint2(printGrid);
+                                double[] lastPoint = GetLastTextEndPoint(printGrid);
 
                                 // The preview always shows row 0 of the source table. An empty
                                 // table would throw here, which the caller's row check prevents.
@@ -449,7 +449,7 @@ namespace RenviRo
         /// </summary>
         /// <param name="printGrid"></param>
         /// <returns></returns>
-        private double[] GetLastElePoint2(Grid printGrid)
+        private double[] GetLastTextEndPoint(Grid printGrid)
         {
             // Returns {left, top} for the next element after the last child in the print grid. It
             // also wraps to a new line when the fixed label length is exceeded.
@@ -797,11 +797,11 @@ namespace RenviRo
                 if (LableLenth.IsEnabled)
                 {
                     DPI dpi = new DPI();
-                    float dpimm = dpi.Dpi_x;
-                    double inchW = (double)LableLenth.Value.Value; 
+                    float dpiX = dpi.Dpi_x;
+                    double lengthMm = (double)LableLenth.Value.Value; 
                     // The label length is in millimetres. For example, at 96 dpi, 50 mm gives
                     // about 189 px, minus twice the blank margin.
-                    double pxW = inchW * dpimm / 25.4 - dBlankPX * 2;
+                    double pxW = lengthMm * dpiX / 25.4 - dBlankPX * 2;
 
                     if (currentDock != null)
                     {

@@ -31,12 +31,12 @@ namespace RenviRo {
         /// 创建条码
         /// </summary>
         /// <param name="model"></param>
-        private void SetNewBarCode(JsonDemoModel model, bool isParse = false, double pageMargins = 0) {
+        private void SetNewBarCode(JsonDemoModel model, bool isPaste = false, double pageMargins = 0) {
             // Everything is built into the canvas returned here, and each element's name is
             // registered on it so that it can be found later with FindName.
             Grid printGrid = GetPrintGrid();
             string sGuid = "";
-            string sGridGuid = "";
+            string sImageName = "";
             if (model.Type.Equals("barCode")) {
                 // The name carries the barcode type, the size and a timestamp down to
                 // ten-thousandths of a second. A barcode of the same type and size created within
@@ -46,7 +46,7 @@ namespace RenviRo {
                     stamp = stamp.AddTicks(1000);
                 }
                 sGuid = model.QCodeType + "_" + model.BarSize + "_" + stamp.ToString("yyyyMMddHHmmssffff");
-                sGridGuid = "bar_" + sGuid;
+                sImageName = "bar_" + sGuid;
             }
             string sContentName = "cc_bar_" + sGuid;
             ContentControl contControl = new ContentControl { Width = model.Width, Height = model.Height, Name = sContentName, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(model.Left, model.Top, 0, 0) };
@@ -76,7 +76,7 @@ namespace RenviRo {
             // wide over a bitmap 100 px wide at scale 1 gives Multiple = ceil(2.5) = 3 and
             // PointWidth = 300.
             string sShowText = GetBarShowText(model.QCodeType, model.QrcodeInfo, model.BarCodeStarOrEndCode);
-            System.Windows.Size textSize = GetFontSizeWidth(sShowText, new System.Windows.Media.FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18 * FontSizeScale);
+            System.Windows.Size textSize = GetTextSize(sShowText, new System.Windows.Media.FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18 * FontSizeScale);
             double dTextWidth = textSize.Width;
             double dPointWidth = 1;
             int iMultiple = 1;
@@ -123,7 +123,7 @@ namespace RenviRo {
             // FindName on the canvas can reach it.
             printGrid.RegisterName("gridBar_" + sGuid, gridBar);
             Image image = new Image();
-            image.Name = sGridGuid;
+            image.Name = sImageName;
             image.Stretch = Stretch.Fill;
             // The image source is chosen in priority order: the ImgCoding image first, then
             // OriginImg, and only when both are empty is the barcode image generated from the
@@ -150,7 +150,7 @@ namespace RenviRo {
             RotateTransform barTransform = new RotateTransform(model.Rotate);
             gridBar.LayoutTransform = barTransform;
             gridBar.Children.Add(image);
-            printGrid.RegisterName(sGridGuid, image);
+            printGrid.RegisterName(sImageName, image);
             //判断条码是否显示文本
             TextBlock txtBar = new TextBlock {
                 Name = "txBar_" + sGuid,
@@ -197,7 +197,7 @@ namespace RenviRo {
             // A pasted element is offset by 5 px for each paste so repeated pastes do not stack
             // exactly. The negative right and bottom margins cancel the left and top offsets, so
             // the control keeps its full Width and Height inside the grid.
-            if (isParse) {
+            if (isPaste) {
                 contControl.Margin = new Thickness((model.Left + 5 * PasteNum), (model.Top + 5 * PasteNum), -(contControl.Width + model.Left + 5 * PasteNum), -(contControl.Height + model.Top + 5 * PasteNum));
                 GetClearSelect(printGrid); //取消所有选中状态
                 Selector.SetIsSelected(contControl, true); //将新添加的控件置为选中状态
@@ -264,7 +264,7 @@ namespace RenviRo {
         /// </summary>
         /// <param name="model"></param>
         /// <param name="jtList"></param>
-        private void SetTableByJson(JsonDemoModel model, List<JsonTableModel> jtList, bool isParse = false, double pageMargins = 0) {
+        private void SetTableByJson(JsonDemoModel model, List<JsonTableModel> jtList, bool isPaste = false, double pageMargins = 0) {
             // Builds a table control from saved cell data and places it on the print canvas.
             Grid printGrid = GetPrintGrid();
             if (printGrid != null) {
@@ -291,8 +291,8 @@ namespace RenviRo {
                     // The negative right or bottom margin is half the difference between the tab
                     // area and the label width, which keeps the control from being squeezed by the
                     // grid's stretch layout.
-                    double dHeigth = -((tabControl_1.ActualHeight - dXStep) /2);
-                    contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, pageMargins, dHeigth);
+                    double dHeight = -((tabControl_1.ActualHeight - dXStep) /2);
+                    contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, pageMargins, dHeight);
                 } else {
                     double dIWidth = -((tabControl_1.ActualWidth - dXStep) / 2);
                     contControl.Margin = new Thickness(model.Left - PaperMargin, model.Top - dBlankPX, dIWidth, pageMargins);
@@ -332,14 +332,14 @@ namespace RenviRo {
                     // must be ordered by row and column. Its zero-based Row and Col plus one give
                     // the table size.
                     JsonTableModel jsonTableModel = jtList[jtList.Count - 1];
-                    getCerateTableByJson(tabMainGrid, jtList, jsonTableModel.Row + 1, jsonTableModel.Col + 1);
+                    CreateTableByJson(tabMainGrid, jtList, jsonTableModel.Row + 1, jsonTableModel.Col + 1);
                 }
                 // The line style is applied after the cells and splitters exist, because it works
                 // on the children of tabMainGrid.
                 SetTableLineStyle(tabMainGrid, Convert.ToInt32(model.WireStyle));
                 contControl.Tag = (model.WireStyle);
                 //写入元素位置
-                if (isParse) {
+                if (isPaste) {
                     
                     double dTop = 0;
                     double dLeft = 0;
@@ -371,19 +371,18 @@ namespace RenviRo {
         /// <param name="jtList"></param>
         /// <param name="row"></param>
         /// <param name="col"></param>
-        private void getCerateTableByJson(Grid tabMainGrid, List<JsonTableModel> jtList, int row, int col) {
+        private void CreateTableByJson(Grid tabMainGrid, List<JsonTableModel> jtList, int row, int col) {
             // Builds the table on a doubled grid. Odd track numbers hold cells and even track
             // numbers are 1 px tracks that hold the splitter lines. For example, 3 logical rows
             // give 3 + 2 = 5 row tracks: tracks 1, 3 and 5 are rows 0, 1 and 2, and tracks 2 and 4
-            // are separators. Despite their names, ecols counts row tracks and erows counts column
-            // tracks.
+            // are separators.
             oldRows = 0;
             oldCol = 0;
-            int ecols = row + (row - 1);
-            newRow = ecols;
-            int erows = col + (col - 1);
-            newCol = erows;          
-            for (int i = oldRows + 1; i <= ecols; i++) {
+            int rowTracks = row + (row - 1);
+            newRow = rowTracks;
+            int colTracks = col + (col - 1);
+            newCol = colTracks;          
+            for (int i = oldRows + 1; i <= rowTracks; i++) {
                 if (i % 2 != 0) {
                     // i / 2 on an odd track maps it back to its logical row. For example, track 3
                     // gives row 1.
@@ -410,7 +409,7 @@ namespace RenviRo {
                 } else
                     tabMainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Pixel) });
             }
-            for (int i = oldCol + 1; i <= erows; i++) {
+            for (int i = oldCol + 1; i <= colTracks; i++) {
                 if (i % 2 != 0) {
                     int jCol = i / 2;
                     // Column widths are taken from the first row alone: the row-0 cell that starts
@@ -436,8 +435,8 @@ namespace RenviRo {
 
             }
             RichTextBox rtb = null;
-            for (int col1 = oldCol; col1 <= erows - 1; col1++) {
-                for (int row1 = oldRows; row1 <= ecols - 1; row1++) {
+            for (int col1 = oldCol; col1 <= colTracks - 1; col1++) {
+                for (int row1 = oldRows; row1 <= rowTracks - 1; row1++) {
                     // Vertical lines are placed once, in row 0 of each odd column track. A row
                     // span of 500 lets each line run through all rows of any table that is
                     // realistically sized.

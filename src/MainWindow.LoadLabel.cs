@@ -60,7 +60,7 @@ namespace RenviRo
         /// 设置当前图片的缩小扩大
         /// </summary>
         /// <param name="Multiple"></param>
-        private void SetMatrix2(double Multiple)
+        private void SetMatrixKeepBackground(double Multiple)
         {
             var r_grid = GetPrintGrid();
             this.Dispatcher.Invoke(() =>
@@ -117,7 +117,7 @@ namespace RenviRo
         /// <summary>
         /// 展示控件 如：选择两次相同标签纸时 重新加载JSON
         /// </summary>
-        private void ShowDemo(JsonPageModel jsonPageModel, List<JsonDemoModel> jdmList, List<JsonTableModel> jtList, string filePath, bool isParse = false)
+        private void ShowDemo(JsonPageModel jsonPageModel, List<JsonDemoModel> jdmList, List<JsonTableModel> jtList, string filePath, bool isPaste = false)
         {
 
             #region 页面属性
@@ -155,16 +155,16 @@ namespace RenviRo
                     {
                         if (demo.Type.Equals("text") || demo.Type.Equals("timeStamp"))
                         {
-                            SetWord(demo, demo.Type, isParse, pageMargins);
+                            SetWord(demo, demo.Type, isPaste, pageMargins);
                         }
                        
                         if (demo.Type.Equals("QRCode") || demo.Type.Equals("photo") || demo.Type.Equals("facial"))
                         {
-                            SetAllImage(demo, isParse, pageMargins);
+                            SetAllImage(demo, isPaste, pageMargins);
                         }
                         if (demo.Type.Equals("barCode"))
                         {
-                            SetNewBarCode(demo, isParse, pageMargins);
+                            SetNewBarCode(demo, isPaste, pageMargins);
                         }
                         if (demo.Type.Equals("table"))
                         {
@@ -175,7 +175,7 @@ namespace RenviRo
                                     // Each table gets its own cells, so two tables come back as
                                     // two; this item is not used afterwards.
                                     JsonTableModel itemJson = jtList[jtList.Count - 1];
-                                    SetTableByJson(demo, demo.jtList, isParse);
+                                    SetTableByJson(demo, demo.jtList, isPaste);
                                 }
                             }
                         }
@@ -186,7 +186,7 @@ namespace RenviRo
             }
 
             // Loading a layout leaves it marked unedited; pasting keeps the edit flag as it was.
-            if (!isParse)
+            if (!isPaste)
             {
                 //设到为false
                 Global.isEdit = false;
@@ -329,7 +329,7 @@ namespace RenviRo
 
             // This gives the pixel length of 1000 mm, used as an upper bound for how far the
             // growing side of the label may stretch.
-            double PxToMm1000 = dpi.GetMmToPx(1000);
+            double maxSizePx = dpi.GetMmToPx(1000);
             Grid GridContentPrintPreview = new Grid()
             {
                 Name = "printPreview" + aCode,
@@ -419,11 +419,11 @@ namespace RenviRo
                 //暂时记录1mm=3.77952755905512
                 r_rec.Width = jsonPageModel.Width-(PaperMargin * 2) + 2 ;//虚线背 高亮显示  1/1
                 r_rec.Height = double.NaN ;//虚线背 高亮显示  1/1
-                r_rec.MaxHeight = PxToMm1000;//虚线背 高亮显示  1/1
+                r_rec.MaxHeight = maxSizePx;//虚线背 高亮显示  1/1
 
                 r_grid.Width = jsonPageModel.Width-(PaperMargin * 2);
                 r_grid.Height = double.NaN;
-                r_grid.MaxHeight = PxToMm1000;
+                r_grid.MaxHeight = maxSizePx;
                 if (!Global.printerInfoModel.supportHeatSensitive)
                 {
                     FontSizeScale = 1;
@@ -434,17 +434,17 @@ namespace RenviRo
                 myGrid.Height = jsonPageModel.Height- (PaperMargin * 2);
                 myGrid.Width = double.NaN;
                 myGrid.MinWidth = jsonPageModel.Width-(dBlankPX*2);
-                myGrid.MaxWidth = PxToMm1000;
+                myGrid.MaxWidth = maxSizePx;
                 GridContentPrintPreview.Height = jsonPageModel.Height;
                 GridContentPrintPreview.Width = double.NaN;
                 //暂时记录1mm=3.77952755905512
                 r_rec.Height = jsonPageModel.Height - (PaperMargin * 2) + 2;//虚线背 高亮显示  1/1
                 r_rec.Width = double.NaN;
-                r_rec.MaxWidth = PxToMm1000;
+                r_rec.MaxWidth = maxSizePx;
 
                 r_grid.Height = jsonPageModel.Height - (PaperMargin * 2);
                 r_grid.Width = double.NaN;
-                r_grid.MaxWidth = PxToMm1000;
+                r_grid.MaxWidth = maxSizePx;
                
                 if (jsonPageModel.SupportHeatSensitive.Equals("true"))
                 {
@@ -524,9 +524,9 @@ namespace RenviRo
         /// 添加文本
         /// </summary>
         /// <param name="model"></param>
-        /// <param name="isParse"></param>
+        /// <param name="isPaste"></param>
         /// <param name="pageMargins">当前容器值</param>
-        private void SetWord(JsonDemoModel model, string textTpe, bool isParse = false, double pageMargins=0)
+        private void SetWord(JsonDemoModel model, string textType, bool isPaste = false, double pageMargins=0)
         {
             isNewWord = false;
             var r_grid = GetPrintGrid();
@@ -606,7 +606,7 @@ namespace RenviRo
                 Tag = textPropertyModel
             };
             string rtbName = "rtb_" + aCode;
-            if (textTpe.Equals("timeStamp"))
+            if (textType.Equals("timeStamp"))
             {
                 // The timestamp name drops the fractional seconds, so a date stamp with the same
                 // format as one already loaded in this second takes the next free second.
@@ -694,7 +694,7 @@ namespace RenviRo
 
             //以下为特别处理 粘贴等
             #region  复制粘贴
-            if (isParse)
+            if (isPaste)
             {
                // When pasting, each paste is offset by 5 px times PasteNum so repeated pastes do
                // not sit exactly on top of one another.
@@ -739,8 +739,8 @@ namespace RenviRo
         /// 添加图片
         /// </summary>
         /// <param name="model"></param>
-        /// <param name="isParse"></param>
-        private void SetAllImage(JsonDemoModel model, bool isParse = false, double pageMargins = 0)
+        /// <param name="isPaste"></param>
+        private void SetAllImage(JsonDemoModel model, bool isPaste = false, double pageMargins = 0)
         {
             Grid r_grid = GetPrintGrid();
             string aCode = "";
@@ -915,7 +915,7 @@ namespace RenviRo
             cc.RegisterName(imgCode, newImage);
 
             //以下为特别处理 粘贴等
-            if (isParse)
+            if (isPaste)
             {
                 // Negative right and bottom margins equal to the element's size plus its offset
                 // keep the pasted element from being clipped by the grid.

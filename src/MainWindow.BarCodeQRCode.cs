@@ -46,13 +46,13 @@ namespace RenviRo
                 float dpi = dPI.Dpi_y;
                 // Default control height is 30 points converted to device pixels. At 96 dpi this
                 // is 30 * 96 / 72 = 40 px.
-                double plusWidth = 30f * dpi / 72;
+                double defaultHeight = 30f * dpi / 72;
                 Grid grid = GetPrintGrid();
                 // The timestamp goes down to a ten-thousandth of a second, so two codes of the
                 // same type and width created in quick succession still get distinct names. Every
                 // child name below is derived from this one.
                 string imageName = barCodeModel.BarType + "_" + barCodeModel.BarWidth + "_" + DateTime.Now.ToString("yyyyMMddHHmmssffff");
-                bool isContainsTXtBar = false;
+                bool isChineseContent = false;
 
                 string barCodeShowText = barCodeModel.Content;
                 // This matches characters in the CJK ideograph range. Content containing any of
@@ -61,22 +61,22 @@ namespace RenviRo
 
                 if (Regex.IsMatch(barCodeModel.Content, strRegex))
                 {
-                    isContainsTXtBar = true;
+                    isChineseContent = true;
                 }
-                if (!isContainsTXtBar)
+                if (!isChineseContent)
                 {
                     barCodeShowText = GetBarShowText(barCodeModel.BarType.ToString(), barCodeModel.Content, barCodeModel.StarCode);
                 }
 
                 // The caption width is measured with the same font and size the caption TextBlock
                 // uses, so the control can be widened to fit the whole caption.
-                Size txtBarSize = GetFontSizeWidth(barCodeShowText, new FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18f * FontSizeScale);//测量文本实际宽度
+                Size txtBarSize = GetTextSize(barCodeShowText, new FontFamily("黑体"), FontStyles.Normal, FontWeights.Normal, FontStretches.Normal, 18f * FontSizeScale);//测量文本实际宽度
                 double widthTxtBar = txtBarSize.Width;
                 double textHeight = 10;
 
                 double maxWidth = 1;
-                int minnN = 1;
-                int miMax = 1;
+                int minMultiple = 1;
+                int multiple = 1;
                 // If the caption fits within the scaled image width, one image width is enough.
                 // Otherwise the width becomes the smallest whole multiple of the image width that
                 // covers the caption. Example: image width 100, scale 1, caption 250 gives
@@ -85,12 +85,12 @@ namespace RenviRo
                 {
                     //系统默认宽度
                     maxWidth = imgBar.Width * FontSizeScale;
-                    minnN = miMax = 1;
+                    minMultiple = multiple = 1;
                 }
                 else
                 {
-                    minnN = miMax = Convert.ToInt32(Math.Ceiling(widthTxtBar / (imgBar.Width * FontSizeScale)));
-                    maxWidth = (imgBar.Width * FontSizeScale) * minnN;
+                    minMultiple = multiple = Convert.ToInt32(Math.Ceiling(widthTxtBar / (imgBar.Width * FontSizeScale)));
+                    maxWidth = (imgBar.Width * FontSizeScale) * minMultiple;
                 }
                 if (barCodeModel.IsAgain)
                 {
@@ -188,7 +188,7 @@ namespace RenviRo
                                     // so the image fills the control.
                                     oldBar.Margin = new Thickness(0, 0, 0, textHeight);
                                     string txText = barCodeModel.Content;
-                                    if (!isContainsTXtBar)
+                                    if (!isChineseContent)
                                     {
                                         txText = GetBarShowText(barCodeModel.BarType.ToString(), barCodeModel.Content, barCodeModel.StarCode);
                                     }
@@ -339,9 +339,9 @@ namespace RenviRo
                             {
                                 if (barCodeModel.Elength > maxWidth)
                                 {
-                                    int elen = Convert.ToInt32(Math.Round(barCodeModel.Elength / (maxWidth / miMax)));
-                                    moveHeight = elen * (maxWidth / miMax) - oldCC.Height;
-                                    oldCC.Height = elen * (maxWidth / miMax);
+                                    int elen = Convert.ToInt32(Math.Round(barCodeModel.Elength / (maxWidth / multiple)));
+                                    moveHeight = elen * (maxWidth / multiple) - oldCC.Height;
+                                    oldCC.Height = elen * (maxWidth / multiple);
                                 }
                                 else
                                 {
@@ -358,9 +358,9 @@ namespace RenviRo
                                 // Lengths at or below maxWidth are set to maxWidth exactly.
                                 if (barCodeModel.Wlength > maxWidth)
                                 {
-                                    int wlen = Convert.ToInt32(Math.Round(barCodeModel.Wlength / (maxWidth / miMax)));
-                                    moveWidth = wlen * (maxWidth / miMax) - oldCC.Width;
-                                    oldCC.Width = wlen * (maxWidth / miMax);
+                                    int wlen = Convert.ToInt32(Math.Round(barCodeModel.Wlength / (maxWidth / multiple)));
+                                    moveWidth = wlen * (maxWidth / multiple) - oldCC.Width;
+                                    oldCC.Width = wlen * (maxWidth / multiple);
                                 }
                                 else
                                 {
@@ -374,8 +374,8 @@ namespace RenviRo
                             // The model stored in the Tag carries the computed width and multiple
                             // so later resizing can keep to whole multiples.
                             barCodeModel.PointWidth = maxWidth;
-                            barCodeModel.Multiple = minnN;
-                            barCodeModel.MinMultiple = minnN;
+                            barCodeModel.Multiple = minMultiple;
+                            barCodeModel.MinMultiple = minMultiple;
                             oldCC.Tag = barCodeModel;
                             if (newR != 180 && newR != 0)
                             {
@@ -409,7 +409,7 @@ namespace RenviRo
                     {
                         Margin = new Thickness(barCodeModel.left, barCodeModel.top, 0, 0),
                         Width = maxWidth,
-                        Height = plusWidth,
+                        Height = defaultHeight,
                         Name = ccName,
                         HorizontalAlignment = HorizontalAlignment.Left,
                         VerticalAlignment = VerticalAlignment.Top,
@@ -421,19 +421,19 @@ namespace RenviRo
                     // Same bookkeeping as on re-edit: the Tag model carries the base width and
                     // multiple.
                     barCodeModel.PointWidth = maxWidth;
-                    barCodeModel.Multiple = minnN;
-                    barCodeModel.MinMultiple = minnN;
+                    barCodeModel.Multiple = minMultiple;
+                    barCodeModel.MinMultiple = minMultiple;
                     emptyCC.Tag = barCodeModel;
                     grid.Children.Add(emptyCC);
                     grid.RegisterName(ccName, emptyCC);
-                    Grid oldGrid = new Grid()
+                    Grid gridBar = new Grid()
                     {
                         Name = "gridBar_" + imageName,
                         HorizontalAlignment = HorizontalAlignment.Left,
                         VerticalAlignment = VerticalAlignment.Top,
                     };
-                    emptyCC.Content = oldGrid;
-                    grid.RegisterName("gridBar_" + imageName, oldGrid);
+                    emptyCC.Content = gridBar;
+                    grid.RegisterName("gridBar_" + imageName, gridBar);
                     string strBar = "bar_" + imageName;
                     Image bar = new Image();
                     bar.Name = "bar_" + imageName;
@@ -446,7 +446,7 @@ namespace RenviRo
                     bar.MouseLeftButtonDown += Image_MouseLeftButtonDown;
                     bar.PreviewMouseRightButtonDown += Image_PreviewMouseRightButtonDown;
                     bar.ContextMenu = (ContextMenu)this.FindResource("ContextMenu");
-                    oldGrid.Children.Add(bar);
+                    gridBar.Children.Add(bar);
                     grid.RegisterName("bar_" + imageName, bar);
 
                     // The caption is always created, even when hidden, so a later edit can toggle
@@ -486,7 +486,7 @@ namespace RenviRo
                     {
                         textcon.TextAlignment = TextAlignment.Justify;
                     }
-                    oldGrid.Children.Add(textcon);
+                    gridBar.Children.Add(textcon);
                     grid.RegisterName("txBar_" + imageName, textcon);
                     if (barCodeModel.DisplayText)
                     {
@@ -537,7 +537,7 @@ namespace RenviRo
                         if (importDic != null)
                         {
                             importDic.Add(strBar, barCodeModel.colName);//添加对应
-                            oldGrid.Tag = barCodeModel.colName;
+                            gridBar.Tag = barCodeModel.colName;
                         }
                     }
                     // The new control becomes the single selection, and its creation is pushed as
@@ -555,7 +555,7 @@ namespace RenviRo
         /// Returns the rendered size of the text laid out left to right in the current UI culture.
         /// Callers use the width to fit captions.
         /// </summary>
-        public Size GetFontSizeWidth(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
+        public Size GetTextSize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
         {
             FormattedText formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(fontFamily, fontStyle, fontWeight, fontStretch), fontSize, Brushes.Black);
             Size s = new Size(formattedText.Width, formattedText.Height);
@@ -714,7 +714,7 @@ namespace RenviRo
         /// Wraps the loose parameters in a QRCodeModel so new and re-edited QR codes share one code
         /// path.
         /// </summary>
-        private void SetQRCode(string text, string version, string check, double rotate, bool isColHeader, string colName, bool isAgin, string oldName, double left, double top, double ccWidth, double ccHeight)
+        private void SetQRCode(string text, string version, string check, double rotate, bool isColHeader, string colName, bool isAgain, string oldName, double left, double top, double ccWidth, double ccHeight)
         {
             QRCodeModel model = new QRCodeModel();
             model.Content = text;
@@ -725,7 +725,7 @@ namespace RenviRo
             model.colName = colName;
             model.left = left;
             model.top = top;
-            model.IsAgain = isAgin;
+            model.IsAgain = isAgain;
             model.PreImageName = oldName;
             model.Wlength = ccWidth;
             model.Elength = ccHeight;
@@ -936,12 +936,12 @@ namespace RenviRo
                 // Label length counts as automatic whenever the length input is disabled. The
                 // current page size, length, margins and orientation are passed to the modal print
                 // settings window, and its changes come back through TransfEvent.
-                bool autoNub = true;
+                bool isAutoLength = true;
                 if (LableLenth.IsEnabled)
                 {
-                    autoNub = false;
+                    isAutoLength = false;
                 }
-                PrinterModel printerModel = new PrinterModel() { PrinterName = Global.printerInfoModel.checkPrinterName, OutputType = "标准", PageSize = cb_lableWidth.SelectedValue.ToString(), LableLength = (double)LableLenth.Value, PageMargins = (int)num_Blank.Value, LabelHorizontal = isHorizontal, IsAutoLenth = autoNub };
+                PrinterModel printerModel = new PrinterModel() { PrinterName = Global.printerInfoModel.checkPrinterName, OutputType = "标准", PageSize = cb_lableWidth.SelectedValue.ToString(), LableLength = (double)LableLenth.Value, PageMargins = (int)num_Blank.Value, LabelHorizontal = isHorizontal, IsAutoLenth = isAutoLength };
                 PrintSetWindow printSetWindow = new PrintSetWindow(printerModel);
                 printSetWindow.Owner = this;
                 printSetWindow.ShowInTaskbar = false;

@@ -415,8 +415,8 @@ namespace RenviRo
 
             // The new-label panel is sized to the window height minus 110 pixels of surrounding
             // chrome.
-            double haight = this.ActualHeight - 110;
-            NewLableModel model = new NewLableModel() { WHeight = haight };
+            double height = this.ActualHeight - 110;
+            NewLableModel model = new NewLableModel() { WHeight = height };
             UC_NewLable userControl = new UC_NewLable(model);
             // The previous start page is replaced, not left underneath with its buttons live.
             grid_newLabel.Children.Clear();
@@ -620,7 +620,6 @@ namespace RenviRo
                         string url = newLableModel.FilePath;//URL
                         // The last five characters choose the load path. A URL shorter than five
                         // characters throws here, and the catch below reports it.
-                        string Ext = url.Substring(url.Length - 5, 5);
                         if (url.Substring(url.Length - 5, 5).Equals(".json"))
                         {
                             // When the model gives no label name, the download goes to a fixed
@@ -647,20 +646,20 @@ namespace RenviRo
                             byte[] b = helper.File2Bytes(url);
                             string Base64Code = Convert.ToBase64String(b);
                             //解码字符串
-                            string path = helper.Decode(Base64Code);
+                            string jsonStr = helper.Decode(Base64Code);
 
                             GC.Collect();
-                            if (!string.IsNullOrEmpty(path))
+                            if (!string.IsNullOrEmpty(jsonStr))
                             {
                                 // Type 4 loads without passing a source path, while type 2 passes
                                 // the file path along with the content.
                                 if (newLableModel.CreateType == "4")
                                 {
-                                    this.SetJsonToControl(path, "");
+                                    this.SetJsonToControl(jsonStr, "");
                                 }
                                 else
                                 {
-                                    this.SetJsonToControl(path, url);
+                                    this.SetJsonToControl(jsonStr, url);
                                 }
 
                                 GC.Collect();
@@ -808,7 +807,7 @@ namespace RenviRo
                 zoom = slider.Value;
                 // sliderDic maps the slider step to a scale factor. The same factor, times 100, is
                 // shown as the percentage text.
-                double width = sliderDic[Convert.ToInt32(zoom)];
+                double zoomScale = sliderDic[Convert.ToInt32(zoom)];
                 this.slider.Value = zoom;
                 if (this.sliderDic != null)
                 {
@@ -816,8 +815,8 @@ namespace RenviRo
                     this.tb_slider.Text = tb_text;
                 }
                 ScaleTransform scale = new ScaleTransform();
-                scale.ScaleX = width;
-                scale.ScaleY = width;
+                scale.ScaleX = zoomScale;
+                scale.ScaleY = zoomScale;
                 this.SetPanelZoom(scale);
 
             }
@@ -837,7 +836,6 @@ namespace RenviRo
                     //写入文件
                     using (StreamWriter sw = new StreamWriter(filePath))
                     {
-                        string cs = sw.ToString();
                         sw.Write(data);
                         sw.Dispose();
                         sw.Close();

@@ -26,9 +26,9 @@ namespace RenviRo
         {
             if (tabMainGrid != null)
             {
-                // A non-empty isFirstPoint means cells may still carry a highlight. It is cleared
+                // A non-empty anchorCellName means cells may still carry a highlight. It is cleared
                 // before the layout changes.
-                if (!string.IsNullOrEmpty(isFirstPoint))
+                if (!string.IsNullOrEmpty(anchorCellName))
                 {
                     ClearCheck(tabMainGrid);
                 }
@@ -182,7 +182,7 @@ namespace RenviRo
                         //行数大于1行才删除
                         if (printGrid.RowDefinitions.Count > 1)
                         {
-                            if (!string.IsNullOrEmpty(isFirstPoint))
+                            if (!string.IsNullOrEmpty(anchorCellName))
                             {
                                 ClearCheck(printGrid);
                             }
@@ -422,7 +422,7 @@ namespace RenviRo
                         //列数大于1列才删除
                         if (printGrid.ColumnDefinitions.Count > 1)
                         {
-                            if (!string.IsNullOrEmpty(isFirstPoint))
+                            if (!string.IsNullOrEmpty(anchorCellName))
                             {
                                 ClearCheck(printGrid);
                             }
@@ -635,8 +635,8 @@ namespace RenviRo
                         // The merge acts on the selected start cell at (px1, py1), not on the
                         // right-clicked cell. rtb_r only supplies the grid. The first name segment
                         // is px1 (row) and the second is py1 (column).
-                        string rtbName = "a_" + Convert.ToInt32(px1) + "_" + Convert.ToInt32(py1) + "_" + printGrid.Name;
-                        if (!string.IsNullOrEmpty(isFirstPoint))
+                        string rtbName = "a_" + px1 + "_" + py1 + "_" + printGrid.Name;
+                        if (!string.IsNullOrEmpty(anchorCellName))
                         {
                             ClearCheck(printGrid);
                         }
@@ -654,10 +654,10 @@ namespace RenviRo
                                     // The spans count splitter rows and columns too. Example: px1
                                     // 0 and px2 2 give RowSpan 3, covering cell row 0, splitter
                                     // row 1 and cell row 2.
-                                    int h = py2 - py1 + 1;
-                                    int w = px2 - px1 + 1;
-                                    Grid.SetRowSpan(rt, w);
-                                    Grid.SetColumnSpan(rt, h);
+                                    int colSpan = py2 - py1 + 1;
+                                    int rowSpan = px2 - px1 + 1;
+                                    Grid.SetRowSpan(rt, rowSpan);
+                                    Grid.SetColumnSpan(rt, colSpan);
                                     Panel.SetZIndex(rt, 100);
                                 }
                             }
@@ -682,8 +682,8 @@ namespace RenviRo
                     if (printGrid != null)
                     {
                         // Split uses the same selected start cell as merge, not the clicked cell.
-                        string rtbName = "a_" + Convert.ToInt32(px1) + "_" + Convert.ToInt32(py1) + "_" + printGrid.Name;
-                        if (!string.IsNullOrEmpty(isFirstPoint))
+                        string rtbName = "a_" + px1 + "_" + py1 + "_" + printGrid.Name;
+                        if (!string.IsNullOrEmpty(anchorCellName))
                         {
                             ClearCheck(printGrid);
                         }
@@ -890,8 +890,8 @@ namespace RenviRo
         #region 其他
 
         /// <summary>
-        /// Resets every cell's background to white and empties isFirstPoint. Callers only call this
-        /// when isFirstPoint is non-empty.
+        /// Resets every cell's background to white and empties anchorCellName. Callers only call this
+        /// when anchorCellName is non-empty.
         /// </summary>
         private void ClearCheck(System.Windows.Controls.Grid tabMainGrid)
         {
@@ -905,7 +905,7 @@ namespace RenviRo
                         rtb_l.Background = System.Windows.Media.Brushes.White;
                     }
                 }
-                isFirstPoint = "";
+                anchorCellName = "";
             }
         }
 
