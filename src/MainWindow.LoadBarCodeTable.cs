@@ -219,8 +219,7 @@ namespace RenviRo {
             string input = dataURL.Substring(dataURL.IndexOf(",") + 1);
             System.Drawing.Bitmap bmp = null;
             try {
-                string origStr = input;
-                byte[] arr = Convert.FromBase64String(origStr);
+                byte[] arr = Convert.FromBase64String(input);
                 MemoryStream ms = new MemoryStream(arr);
                 System.Drawing.Bitmap bmp1 = new System.Drawing.Bitmap(ms);
                 // A bitmap reads its stream as long as it lives, so a copy is kept before closing.
