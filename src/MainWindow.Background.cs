@@ -173,7 +173,7 @@ namespace RenviRo
         /// 清除所有已选定的控件
         /// </summary>
         /// <param name="printGrid"></param>
-        private void GetClearSelect(Grid printGrid)
+        private void ClearSelection(Grid printGrid)
         {
             if (printGrid != null)
             {

@@ -397,7 +397,7 @@ namespace RenviRo
                 }
                 else
                 {
-                    GetClearSelect(grid);
+                    ClearSelection(grid);
                     if (isInvalid)
                     {
                         // For a placeholder image the name gets a second prefix and timestamp
@@ -857,7 +857,7 @@ namespace RenviRo
                 }
                 else
                 {
-                    GetClearSelect(grid);
+                    ClearSelection(grid);
                     double minWidth = 0;
                     // The QR code is sized to the grid's cross-axis extent (height when
                     // horizontal, width otherwise) minus 4, so a 2-pixel margin on each side keeps

@@ -169,7 +169,7 @@ namespace RenviRo
 
                                     // Clears the old selection before the new panel becomes the
                                     // selected control.
-                                    GetClearSelect(DrawingGrid);
+                                    ClearSelection(DrawingGrid);
 
                                     if (rtb != null) {
                                         dp.Background = GenerateRightObliqueLineBrush();

@@ -550,7 +550,7 @@ namespace RenviRo
             if (printGrid == null)
                 return;
 
-            GetClearSelect(printGrid);
+            ClearSelection(printGrid);
 
             // The 1 ms sleep keeps the timestamp, which has a resolution of 0.1 ms, from repeating
             // between calls. Repeated names would make RegisterName throw.

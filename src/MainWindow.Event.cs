@@ -228,7 +228,7 @@ namespace RenviRo
             Grid gridPrint = GetPrintGrid();
             if (gridPrint != null)
             {
-                GetClearSelect(gridPrint);
+                ClearSelection(gridPrint);
             }
         }
 

@@ -426,7 +426,7 @@ namespace RenviRo
                     Grid grid = this.GetPrintGrid();
                     if (grid != null)
                     {
-                        this.GetClearSelect(grid);
+                        this.ClearSelection(grid);
                         //计算等比缩放的图片宽度
                         double height = 0;
                         // The element height matches the label's short dimension. When landscape,

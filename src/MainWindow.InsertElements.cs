@@ -453,7 +453,7 @@ namespace RenviRo
                 }
                 else
                 {
-                    GetClearSelect(grid1);
+                    ClearSelection(grid1);
                     // The DockPanel name uses a timestamp down to sub-second precision to avoid
                     // name clashes when adding items quickly.
                     string newName = System.DateTime.Now.ToString("yyyyMMddHHmmssffff");
@@ -578,7 +578,7 @@ namespace RenviRo
                 Grid myGrid = GetPrintGrid();
                 if (myGrid != null)
                 {
-                    GetClearSelect(myGrid);
+                    ClearSelection(myGrid);
                     // When re-editing, the existing image is updated in place and an undo entry
                     // records the deltas. Otherwise a new item is created.
                     if (insertIconModel.isAgin == true)

@@ -199,7 +199,7 @@ namespace RenviRo {
             // the control keeps its full Width and Height inside the grid.
             if (isPaste) {
                 contControl.Margin = new Thickness((model.Left + 5 * PasteNum), (model.Top + 5 * PasteNum), -(contControl.Width + model.Left + 5 * PasteNum), -(contControl.Height + model.Top + 5 * PasteNum));
-                GetClearSelect(printGrid); //取消所有选中状态
+                ClearSelection(printGrid); //取消所有选中状态
                 Selector.SetIsSelected(contControl, true); //将新添加的控件置为选中状态
                 checkControlName = contControl.Name;
             }
@@ -351,7 +351,7 @@ namespace RenviRo {
                         dLeft = pageMargins;
                     }
                     contControl.Margin = new Thickness((contControl.Margin.Left + 5 * PasteNum), (contControl.Margin.Top + 5 * PasteNum), -(contControl.Margin.Left + 5 * PasteNum + contControl.Width), -(contControl.Margin.Top + 5 * PasteNum + contControl.Height));
-                    GetClearSelect(printGrid); //取消所有选中状态
+                    ClearSelection(printGrid); //取消所有选中状态
                     Selector.SetIsSelected(contControl, true); //将新添加的控件置为选中状态
                     checkControlName = contControl.Name;
                 }

@@ -703,7 +703,7 @@ namespace RenviRo
                rtb.Width = rtb.Document.GetFormattedText().WidthIncludingTrailingWhitespace + 16;
                parentDockPanel.Margin = new Thickness(model.Left + 5 * PasteNum, model.Top + 5 * PasteNum, rtb.Width+(model.Left + 5 * PasteNum)+ 20- maxContrSize, model.Top + 5 * PasteNum + 20- maxContrSize);
                
-                GetClearSelect(r_grid);
+                ClearSelection(r_grid);
                 if (rtb != null)
                 {
                     parentDockPanel.Background = GenerateRightObliqueLineBrush();
@@ -920,7 +920,7 @@ namespace RenviRo
                 // Negative right and bottom margins equal to the element's size plus its offset
                 // keep the pasted element from being clipped by the grid.
                 cc.Margin = new Thickness(model.Left + 5 * PasteNum, model.Top + 5 * PasteNum, -(cc.Width + model.Left + 5 * PasteNum), -(cc.Height + model.Top + 5 * PasteNum));
-                GetClearSelect(r_grid);
+                ClearSelection(r_grid);
                 System.Windows.Controls.Primitives.Selector.SetIsSelected(cc, true);
                 checkControlName = cc.Name;
             }

@@ -37,7 +37,7 @@ namespace RenviRo
                     MessageBox.Show("没有找到可用打印机");
                 }
                 else {
-                    GetClearSelect(printGrid);
+                    ClearSelection(printGrid);
                     checkControlName = "";
                     checkRichTextBoxName = "";
 

@@ -204,7 +204,7 @@ namespace RenviRo
                     else
                     {
                         ////清空选中项
-                        GetClearSelect(labelGrid);
+                        ClearSelection(labelGrid);
 
                         // Reset so that CreateTableCells builds every row and column of the new
                         // table from index 0.
