@@ -251,7 +251,7 @@ namespace RenviRo
         ///  清除when空行
         /// </summary>
         /// <param name="rtb"></param>
-        private void SetAlterText(RichTextBox rtb)
+        private void RemoveBoundColumn(RichTextBox rtb)
         {
             // Drops the spreadsheet column bound to this text box. When at most one column
             // remains, the data grid is hidden and its row is given back to the layout.

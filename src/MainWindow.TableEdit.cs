@@ -229,7 +229,7 @@ namespace RenviRo
                                             System.Windows.Controls.RichTextBox rtb_l = printGrid.Children[i] as System.Windows.Controls.RichTextBox;
                                             if (rtb_l != null)
                                             {
-                                                SetAlterText(rtb_l);
+                                                RemoveBoundColumn(rtb_l);
                                                 // The name is unregistered before the cell leaves
                                                 // the grid. Otherwise it stays taken in the name
                                                 // scope, and RegisterName with the same coordinates
@@ -265,7 +265,7 @@ namespace RenviRo
                                             System.Windows.Controls.RichTextBox rtb_l = printGrid.Children[i] as System.Windows.Controls.RichTextBox;
                                             if (rtb_l != null)
                                             {
-                                                SetAlterText(rtb_l);
+                                                RemoveBoundColumn(rtb_l);
                                                 rtb_l.UnregisterName(rtb_l.Name);
                                             }
                                             printGrid.Children.Remove(printGrid.Children[i]);
@@ -464,7 +464,7 @@ namespace RenviRo
                                             System.Windows.Controls.RichTextBox rtb_l = printGrid.Children[i] as System.Windows.Controls.RichTextBox;
                                             if (rtb_l != null)
                                             {
-                                                SetAlterText(rtb_l);
+                                                RemoveBoundColumn(rtb_l);
                                                 rtb_l.UnregisterName(rtb_l.Name);
                                             }
                                             printGrid.Children.Remove(printGrid.Children[i]);
@@ -495,7 +495,7 @@ namespace RenviRo
                                             System.Windows.Controls.RichTextBox rtb_l = printGrid.Children[i] as System.Windows.Controls.RichTextBox;
                                             if (rtb_l != null)
                                             {
-                                                SetAlterText(rtb_l);
+                                                RemoveBoundColumn(rtb_l);
                                                 rtb_l.UnregisterName(rtb_l.Name);
                                             }
                                             printGrid.Children.Remove(printGrid.Children[i]);
