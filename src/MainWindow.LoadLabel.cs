@@ -314,7 +314,7 @@ namespace RenviRo
                 PaperMarginsHelper paperMargins = new PaperMarginsHelper();
                 // In fixed-width mode the margin is recomputed from the selected width, replacing
                 // the value ShowDemo assigned before calling SetNew.
-                PaperMargin = paperMargins.GetPaperMargin(cb_lableWidth.SelectedValue.ToString(), HEP);
+                PaperMargin = paperMargins.GetPaperMargin(cb_lableWidth.SelectedValue.ToString(), dotPitchMm);
 
                 g_Left.Visibility = Visibility.Visible;//空白高度
                 g_Center.Visibility = Visibility.Visible;//支持热敏上、下左、右

@@ -517,7 +517,7 @@ namespace RenviRo
                         this.dBlankPX = (this.num_Blank.Value.Value * px) / 25.4;
                         string lableWidthStr = cb_lableWidth.SelectedValue.ToString();
                         PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
-                        this.PaperMargin = paperMarginsHelper.GetPaperMargin(lableWidthStr, HEP);
+                        this.PaperMargin = paperMarginsHelper.GetPaperMargin(lableWidthStr, dotPitchMm);
                         g_Left.Visibility = Visibility.Visible;
                         g_Center.Visibility = Visibility.Visible;
                         Grid.SetColumnSpan(g_Right, 1);

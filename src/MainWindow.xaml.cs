@@ -94,9 +94,9 @@ namespace RenviRo
         /// </summary>
         private bool isKeyboard = false;
         /// <summary>
-        /// 每毫米对应的像素值
+        /// 打印头的点距(毫米)
         /// </summary>
-        private double HEP = 0.141;
+        private double dotPitchMm = 0.141;
 
         //标签框最大为4000,防止标签宽太过大
         private double maxContrSize = 4000;
@@ -349,7 +349,7 @@ namespace RenviRo
             // Assumes an item is selected. SelectedValue is null when the index is -1.
             string txt = cb_lableWidth.SelectedValue.ToString();
             PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
-            PaperMargin = paperMarginsHelper.GetPaperMargin(txt, HEP);
+            PaperMargin = paperMarginsHelper.GetPaperMargin(txt, dotPitchMm);
             cb_FontSize.Text = lableDefaultFontSizeDic[cb_lableWidth.SelectedIndex].ToString();
             SetPrintGridSize(txt);
             // Persists the new index so the next start restores it.

@@ -9,7 +9,7 @@ namespace RenviRo.Tools
     {
         /// <summary>
         /// 各宽度标签带上打印头能打到的点数(宽度取自 MainWindow.xaml.cs SetLableWidth 的 lableDic,
-        /// 按宽度文字 'm' 前的数字取,"24mm(线缆用)" 同 24mm;点距为 MainWindow 传入的 HEP = 0.141mm)
+        /// 按宽度文字 'm' 前的数字取,"24mm(线缆用)" 同 24mm;点距为 MainWindow 传入的 dotPitchMm = 0.141mm)
         /// </summary>
         private static readonly Dictionary<double, int> headDots = new Dictionary<double, int>
         {
@@ -19,14 +19,14 @@ namespace RenviRo.Tools
         /// <summary>
         /// 一侧边距(px):(带宽 - 可打印宽度) / 2
         /// </summary>
-        public double GetPaperMargin(string widthText, double HEP)
+        public double GetPaperMargin(string widthText, double dotPitchMm)
         {
             double width = GetWidth(widthText);
-            return new DPI().GetMmToPx((width - headDots[width] * HEP) / 2);
+            return new DPI().GetMmToPx((width - headDots[width] * dotPitchMm) / 2);
         }
 
         /// <summary>
-        /// 可打印宽度的打印点数(点距 HEP):MainWindow.Print.cs 用它除以画布像素宽得出打印缩放,P3100Helper 按它出图
+        /// 可打印宽度的打印点数(点距 dotPitchMm):MainWindow.Print.cs 用它除以画布像素宽得出打印缩放,P3100Helper 按它出图
         /// </summary>
         public int GetByteLength(string widthText)
         {
