@@ -365,7 +365,7 @@ namespace RenviRo
             {
                 return;
             }
-            string str = SetControlSaveJson();
+            string str = GetControlSaveJson();
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             // The selected tab's header is offered as the default file name.
             saveFileDialog.FileName = name;

@@ -128,7 +128,7 @@ namespace RenviRo
             Dictionary<string, string> controlDic = GetControlDic();
             if (controlDic.Count > 0 && dtSource.Rows.Count > 0)
             {
-                BindingDataOpenWindow bindingWindow = new BindingDataOpenWindow(new BindingDataModel() { json = SetControlSaveJson(), controlDic = controlDic, dtSource = dtSource });
+                BindingDataOpenWindow bindingWindow = new BindingDataOpenWindow(new BindingDataModel() { json = GetControlSaveJson(), controlDic = controlDic, dtSource = dtSource });
                 bindingWindow.Owner = this;
                 bindingWindow.ShowInTaskbar = false;
                 bindingWindow.TransfEvent += model => importDic = model.bindingDic ?? importDic;

@@ -60,7 +60,7 @@ namespace RenviRo
                 {
                     name = tabItem.Header.ToString();
                 }
-                string controlStr = SetControlSaveJson();
+                string controlStr = GetControlSaveJson();
                 StringAndBinaryHelper helper = new StringAndBinaryHelper();
                 string encoded = helper.Encoded(controlStr);
                 GC.Collect();
@@ -252,7 +252,7 @@ namespace RenviRo
             {
                 try
                 {
-                    string controlStr = SetControlSaveJson();
+                    string controlStr = GetControlSaveJson();
                     StringAndBinaryHelper helper = new StringAndBinaryHelper();
                     // The layout JSON is encoded before writing, and the same encoded form is
                     // written here as in Item_TransfEvent.

@@ -30,7 +30,7 @@ namespace RenviRo
         /// 获取画布生成字符串json
         /// </summary>
         /// <returns></returns>
-        private string SetControlSaveJson()
+        private string GetControlSaveJson()
         {
             Grid grid = GetPrintPreviewGrid();
             Grid printGrid = GetPrintGrid();

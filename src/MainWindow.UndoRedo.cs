@@ -1061,7 +1061,7 @@ namespace RenviRo
             // deselection above.
             checkControlName = "";
             checkRichTextBoxName = "";
-            string saveJson = SetControlSaveJson();
+            string saveJson = GetControlSaveJson();
             // The modal upload window receives the design JSON and the tab title, and the handler
             // blocks until it closes.
             UploadWindow uploadWindow = new UploadWindow(saveJson, tabHeader);

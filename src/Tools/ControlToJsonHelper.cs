@@ -11,7 +11,7 @@ using System.Windows.Media.Imaging;
 namespace RenviRo.Tools
 {
     /// <summary>
-    /// 标签 json(MainWindow.Save.cs SetControlSaveJson 的格式)与控件模型互转
+    /// 标签 json(MainWindow.Save.cs GetControlSaveJson 的格式)与控件模型互转
     /// 文件里的位置、大小是 mm,模型里是 px(ShowDemo 按 px 摆放)
     /// </summary>
     public static class ControlToJsonHelper

@@ -21,7 +21,7 @@ public class CoreTests
         File.Delete(path);
     }
 
-    // 与 MainWindow.Save.cs SetControlSaveJson 写出的格式相同(裸布尔、字符串字号、未转义的键空格)
+    // 与 MainWindow.Save.cs GetControlSaveJson 写出的格式相同(裸布尔、字符串字号、未转义的键空格)
     const string Label = @"{'data':{ 'timestamp':'', 'screenshot':'data:image/png;base64,','screenshotUrl':'','textInfo':{'textContent': '文本内容','textControl': '文本内容pc用','fontSize' : 28,'fontId':'','fontName': '','fontUrl': 'font云端预留','fontAli': 'center','isBold': false,'isItalic': false,'isUnderLine': false,'fontSpacing':0.1,'lineSpacing':2,'autoWrap':true,'deleteLine':false},'bgImage': {'imgUrl':'','imageCoding':'data:image/png;base64,QUJD','id':''},'pageStyle':{'height': 12,'width':40,'padding_bottom':1.5,'padding_top':1.5,'padding_left':2,'padding_right':2,'printDirection':'0','supportHeatSensitive':'false','lableDirection':'horizontal','paperType':'0'},'content':[
 {'location': {'x': 5,'height': 4,'centerY': 0,'alpha': 1,'width': 10,'scale': 0,'centerX': 0,'rotate': 90,'y': 2},'metaData': { 'type':'timeStamp','textInfo':{'textContent': 'a<br/>b','fontSize' : '12','fontId':'','fontName': '宋体','fontUrl': 'u','fontAli': 'Center','isBold': true,'isItalic': false,'isUnderLine': false,'fontSpacing':0,'lineSpacing':1,'autoWrap':true,'deleteLine':false,'textControl':'e1xydGY=','fontSizeMm' : '3'},'imageId':'','controlName':'rtb_date_20240101_2','timestampText':'yyyy年','timestampSelectIndex':'2','timestampFormat':'' },'index':3},
 {'location': {'x': 1,'height': 8,'centerY': 0,'alpha': 1,'width': 8,'scale': 0,'centerX': 0,'rotate': 0,'y': 1},'metaData': { 'type':'QRCode','imgCoding':'data:image/png;base64,','qrcodeInfo':'http://a','qrCodeType':'0','checkType':'1','controlName':'qr_0_1_2024'},'index':1},
