@@ -67,22 +67,22 @@ namespace RenviRo
             }
             else if (targetObject is DockPanel)
             {
-                RichTextBox editablel = null;
+                RichTextBox editable = null;
                 DockPanel dPanel = targetObject as DockPanel;
                 // Only the first child of the DockPanel is rotated, and only when it is a
                 // RichTextBox; any other first child leaves the click without effect.
-                editablel = dPanel.Children[0] as RichTextBox;
-                if (editablel != null)
+                editable = dPanel.Children[0] as RichTextBox;
+                if (editable != null)
                 {
-                    RotateTransform currentRotate = editablel.LayoutTransform as RotateTransform;
+                    RotateTransform currentRotate = editable.LayoutTransform as RotateTransform;
                     if (currentRotate != null)
                     {
                         angle = currentRotate.Angle;
                         if ((int)angle == 270) return;
                     }
                     RotateTransform newRotate = new RotateTransform(270);
-                    editablel.LayoutTransform = newRotate;
-                    CommandStack.AddUndo(editablel, CommandTypes.Rotate, angle, 270);
+                    editable.LayoutTransform = newRotate;
+                    CommandStack.AddUndo(editable, CommandTypes.Rotate, angle, 270);
                 }
             }
             else//文字的情况
@@ -235,8 +235,8 @@ namespace RenviRo
             if (targetObject is RichTextBox) //文本复制不管了
             {
 
-                RichTextBox editablel = targetObject as RichTextBox;
-                if (editablel != null)
+                RichTextBox editable = targetObject as RichTextBox;
+                if (editable != null)
                 {
                     bool isCut = false;
                     MenuItem item = e.Source as MenuItem;
@@ -261,15 +261,15 @@ namespace RenviRo
                     }
                     // Text is only cut or copied when the box under the menu is the one last
                     // recorded in checkRichTextBoxName and still has focus.
-                    if (checkRichTextBoxName == editablel.Name && editablel.IsFocused)
+                    if (checkRichTextBoxName == editable.Name && editable.IsFocused)
                     {
                         if (isCut)
                         {
-                            editablel.Cut();
+                            editable.Cut();
                         }
                         else
                         {
-                            editablel.Copy();
+                            editable.Copy();
                         }
                     }
                 }
@@ -569,12 +569,12 @@ namespace RenviRo
 
             if (targetObject is RichTextBox) //文本编辑
             {
-                RichTextBox editablel = targetObject as RichTextBox;
-                if (editablel != null)
+                RichTextBox editable = targetObject as RichTextBox;
+                if (editable != null)
                 {
                     // The text cell sits two Grids below the ContentControl; these parents supply
                     // the table container and the tab control name.
-                    Grid tableGrid = editablel.Parent as Grid;
+                    Grid tableGrid = editable.Parent as Grid;
                     if (tableGrid != null)
                     {
                         // The counts are taken from this table's grid.
@@ -612,7 +612,7 @@ namespace RenviRo
                                 tabControlName = tableGrid.Name,//所在哪个TabControl
                                 OldRows = newRow,//原值
                                 OldCol = newCol,//原值
-                                RichTextBoxName = editablel.Name,
+                                RichTextBoxName = editable.Name,
                                 dBlank = dBlankPX,//回调参数包含像素/厘米，开始进行的时候，会将参数回置为当0，
                                 paperMargin = PaperMargin,
                                 isHorizontal = isHorizontal
@@ -727,10 +727,10 @@ namespace RenviRo
 
             if (targetObject is RichTextBox) //旋转文本
             {
-                RichTextBox editablel = targetObject as RichTextBox;
-                if (editablel != null)
+                RichTextBox editable = targetObject as RichTextBox;
+                if (editable != null)
                 {
-                    Grid tableGrid = editablel.Parent as Grid;
+                    Grid tableGrid = editable.Parent as Grid;
                     if (tableGrid != null)
                     {
                         Grid findBox = tableGrid.Parent as Grid;
@@ -799,10 +799,10 @@ namespace RenviRo
 
             if (targetObject is RichTextBox) //旋转文本
             {
-                RichTextBox editablel = targetObject as RichTextBox;
-                if (editablel != null)
+                RichTextBox editable = targetObject as RichTextBox;
+                if (editable != null)
                 {
-                    Grid tableGrid = editablel.Parent as Grid;
+                    Grid tableGrid = editable.Parent as Grid;
                     if (tableGrid != null)
                     {
                         Grid findBox = tableGrid.Parent as Grid;
@@ -866,10 +866,10 @@ namespace RenviRo
 
             if (targetObject is RichTextBox) //旋转文本
             {
-                RichTextBox editablel = targetObject as RichTextBox;
-                if (editablel != null)
+                RichTextBox editable = targetObject as RichTextBox;
+                if (editable != null)
                 {
-                    Grid tableGrid = editablel.Parent as Grid;
+                    Grid tableGrid = editable.Parent as Grid;
                     if (tableGrid != null)
                     {
                         Grid findBox = tableGrid.Parent as Grid;
@@ -934,10 +934,10 @@ namespace RenviRo
 
             if (targetObject is RichTextBox) //旋转文本
             {
-                RichTextBox editablel = targetObject as RichTextBox;
-                if (editablel != null)
+                RichTextBox editable = targetObject as RichTextBox;
+                if (editable != null)
                 {
-                    Grid tableGrid = editablel.Parent as Grid;
+                    Grid tableGrid = editable.Parent as Grid;
                     if (tableGrid != null)
                     {
                         Grid findBox = tableGrid.Parent as Grid;
