@@ -18,7 +18,7 @@ namespace RenviRo
     /// </summary>
     public partial class MainWindow : Window
     {
-        private void GetBarCode(BarCodeModel barCodeModel)
+        private void DrawBarCode(BarCodeModel barCodeModel)
         {
             if (barCodeModel!=null)
             {
@@ -729,9 +729,9 @@ namespace RenviRo
             model.PreImageName = oldName;
             model.Wlength = ccWidth;
             model.Elength = ccHeight;
-            GetQRCode(model);
+            DrawQRCode(model);
         }
-        private void GetQRCode(QRCodeModel qRCodeModel)
+        private void DrawQRCode(QRCodeModel qRCodeModel)
         {
             if (qRCodeModel!=null)
             {

@@ -1178,7 +1178,7 @@ namespace RenviRo
         /// <param name="_barCodeModel"></param>
         private void SetImportBarCode(BarCodeModel _barCodeModel)
         {
-            GetBarCode(_barCodeModel);
+            DrawBarCode(_barCodeModel);
         }
     }
 }

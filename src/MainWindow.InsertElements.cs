@@ -143,9 +143,9 @@ namespace RenviRo
             if (barCodeModel != null)
             {
                 // Both the new-barcode and re-edit paths come through here, and each marks the
-                // barcode as not bound to a data column before GetBarCode.
+                // barcode as not bound to a data column before DrawBarCode.
                 barCodeModel.isColName = false;
-                GetBarCode(barCodeModel);
+                DrawBarCode(barCodeModel);
             }
         }
         #endregion
@@ -354,7 +354,7 @@ namespace RenviRo
             if (qRCodeModel != null)
             {
                 qRCodeModel.isColName = false;
-                GetQRCode(qRCodeModel);
+                DrawQRCode(qRCodeModel);
             }
         }
 
