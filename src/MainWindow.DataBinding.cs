@@ -486,7 +486,7 @@ namespace RenviRo
                     if (LableLenth.IsEnabled)
                     {
                         DPI dpi = new DPI();
-                        double width = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX;
+                        double width = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX;
 
                         if (left >= width)
                         {
@@ -517,7 +517,7 @@ namespace RenviRo
                     if (LableLenth.IsEnabled)
                     {
                         DPI dpi = new DPI();
-                        double width = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX;
+                        double width = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX;
                         if (top >= width)
                         {
                             top = 0;
@@ -798,7 +798,7 @@ namespace RenviRo
                 {
                     DPI dpi = new DPI();
                     float dpiX = dpi.Dpi_x;
-                    double lengthMm = (double)LableLenth.Value.Value; 
+                    double lengthMm = LableLenth.Value.Value; 
                     // The label length is in millimetres. For example, at 96 dpi, 50 mm gives
                     // about 189 px, minus twice the blank margin.
                     double pxW = lengthMm * dpiX / 25.4 - dBlankPX * 2;

@@ -597,7 +597,7 @@ namespace RenviRo {
                     }
                     if (LableLenth.IsEnabled) {
                         DPI dpi = new DPI();
-                        double dMaxWidth = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX * 2;
+                        double dMaxWidth = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX * 2;
                         if (left >= dMaxWidth) {
                             left = 0;
                             top = top + frmEle.ActualHeight + 7;
@@ -616,7 +616,7 @@ namespace RenviRo {
                     }
                     if (LableLenth.IsEnabled) {
                         DPI dpi = new DPI();
-                        double dMaxWidth = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX;
+                        double dMaxWidth = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX;
                         if (top >= dMaxWidth) {
                             top = 0;
                             left = left + frmEle.ActualWidth + 7;

@@ -468,7 +468,7 @@ namespace RenviRo
                     Grid grid = parentGrid.Children[0] as Grid;
                     ScrollViewer sv = grid.Children[0] as ScrollViewer;
                     Grid gridP = sv.Content as Grid;
-                    Grid g = new Grid() { Name = "printP" + time, Background = (SolidColorBrush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#aaaab1")), HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
+                    Grid g = new Grid() { Name = "printP" + time, Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#aaaab1")), HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
                     g.PreviewMouseLeftButtonDown += GridContent_PreviewMouseLeftButtonDown;
                     g.MouseWheel += new MouseWheelEventHandler(GridP_MouseWheel);
                     gridP.Children.Add(g);

@@ -436,7 +436,7 @@ namespace RenviRo
                         Grid gridMain = (grid.Children[0] as Grid);
                         // Inner length equals total length minus both blanks. Example: 50 mm at 96
                         // dpi ≈ 189 px, and 189 - 2 * 7.56 ≈ 173.9 px.
-                        gridMain.Width = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX * 2;
+                        gridMain.Width = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX * 2;
                         gridMain.MinWidth = 10;
                     }
                     else
@@ -453,7 +453,7 @@ namespace RenviRo
                     if (LableLenth.IsEnabled)
                     {
                         Grid gridMain = (grid.Children[0] as Grid);
-                        gridMain.Height = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX * 2;
+                        gridMain.Height = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX * 2;
                         gridMain.MinHeight = 10;
                     }
                     else
