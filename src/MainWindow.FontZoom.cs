@@ -638,11 +638,11 @@ namespace RenviRo
             if (gridPrint != null)
             {
                 string selectedValue = cb_lableWidth.SelectedValue.ToString();
-                double lalbeWidth = double.Parse(selectedValue.Split('m')[0]);
-                double lalbeHeigth = double.Parse(LableLenth.Value.ToString());
+                double widthMm = double.Parse(selectedValue.Split('m')[0]);
+                double lengthMm = double.Parse(LableLenth.Value.ToString());
                 DPI dpi = new DPI();
-                double width = dpi.GetMmToPx(lalbeHeigth);
-                double heigth = dpi.GetMmToPx(lalbeWidth);
+                double lengthPx = dpi.GetMmToPx(lengthMm);
+                double widthPx = dpi.GetMmToPx(widthMm);
                 Grid gridParent = gridPrint.Parent as Grid;
                 // In portrait the label width becomes the fixed Width and the length becomes
                 // MinHeight. Height stays NaN (Auto) so the area can grow with its content.
@@ -650,25 +650,25 @@ namespace RenviRo
                 {
                     //竖向
                     gridParent.MinWidth = 0;
-                    gridParent.Width = heigth;
+                    gridParent.Width = widthPx;
                     gridParent.Height = double.NaN;
-                    gridParent.MinHeight = width;
-                    gridPrint.Width = heigth;
+                    gridParent.MinHeight = lengthPx;
+                    gridPrint.Width = widthPx;
                     gridPrint.MinWidth = 0;
                     gridPrint.Height = double.NaN;
-                    gridPrint.MinHeight = width;
+                    gridPrint.MinHeight = lengthPx;
                 }
                 else
                 {
                     //横向
                     gridParent.MinHeight = 0;
-                    gridParent.Height = heigth;
+                    gridParent.Height = widthPx;
                     gridParent.Width = double.NaN;
-                    gridParent.MinWidth = width;
+                    gridParent.MinWidth = lengthPx;
                     gridPrint.MinHeight = 0;
-                    gridPrint.Height = heigth;
+                    gridPrint.Height = widthPx;
                     gridPrint.Width = double.NaN;
-                    gridPrint.MinWidth = width;
+                    gridPrint.MinWidth = lengthPx;
                 }
             }
         }
