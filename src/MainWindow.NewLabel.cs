@@ -524,7 +524,7 @@ namespace RenviRo
                         Grid.SetColumn(g_Right, 2);
                     }
                     // 1000 mm is the largest size the growing side of the label may reach.
-                    double mmpx = dpi.GetMmToPx(1000);//添加最大高宽
+                    double maxSizePx = dpi.GetMmToPx(1000);//添加最大高宽
                     Grid g1 = new Grid() { Name = "printPreview" + time, Background = Brushes.White, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(70, 70, 0, 0) };
                     g.Children.Add(g1);
                     g.RegisterName(g1.Name, g1);
@@ -579,15 +579,15 @@ namespace RenviRo
                         g3.Width = dpiL - (PaperMargin * 2);
                         g3.Height = double.NaN;
                         g3.MinHeight = dpiW;
-                        g3.MaxHeight = mmpx;
+                        g3.MaxHeight = maxSizePx;
                         border.Margin = new Thickness(PaperMargin - 1, dBlankPX - 1, PaperMargin - 1, dBlankPX - 1);
                         border.Width = dpiL - (PaperMargin * 2) + 2;
                         border.Height = double.NaN;
-                        border.MaxHeight = mmpx;
+                        border.MaxHeight = maxSizePx;
                         g2.Margin = new Thickness(PaperMargin, dBlankPX, PaperMargin, dBlankPX);
                         g2.Width = dpiL - (PaperMargin * 2);
                         g2.Height = double.NaN;
-                        g2.MaxHeight = mmpx;
+                        g2.MaxHeight = maxSizePx;
                         g1.Width = dpiL;
                         g1.Height = double.NaN;
                         // The font scale is the label length in pixels divided by eight times the
@@ -599,13 +599,13 @@ namespace RenviRo
                         g3.Height = dpiL - (PaperMargin * 2);
                         g3.Width = double.NaN;
                         g3.MinWidth = dpiW;
-                        g3.MaxWidth = mmpx;
+                        g3.MaxWidth = maxSizePx;
                         border.Height = dpiL - (PaperMargin * 2) + 2;
                         border.Width = double.NaN;
-                        border.MaxWidth = mmpx;
+                        border.MaxWidth = maxSizePx;
                         g2.Height = dpiL - (PaperMargin * 2);
                         g2.Width = double.NaN;
-                        g2.MaxWidth = mmpx;
+                        g2.MaxWidth = maxSizePx;
                         g1.Height = dpiL;
                         g1.Width = double.NaN;
                         FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
