@@ -286,15 +286,15 @@ namespace RenviRo {
                 // The label width text is expected in the form "50mm". The part before the first
                 // 'm' is parsed as millimetres. Any other format makes double.Parse throw.
                 double dTabWidth = double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0], CultureInfo.InvariantCulture);
-                double dXStep = dpi.GetMmToPx(dTabWidth);
+                double lableWidthPx = dpi.GetMmToPx(dTabWidth);
                 if (isHorizontal) {
                     // The negative right or bottom margin is half the difference between the tab
                     // area and the label width, which keeps the control from being squeezed by the
                     // grid's stretch layout.
-                    double dHeight = -((tabControl_1.ActualHeight - dXStep) /2);
+                    double dHeight = -((tabControl_1.ActualHeight - lableWidthPx) /2);
                     contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, pageMargins, dHeight);
                 } else {
-                    double dIWidth = -((tabControl_1.ActualWidth - dXStep) / 2);
+                    double dIWidth = -((tabControl_1.ActualWidth - lableWidthPx) / 2);
                     contControl.Margin = new Thickness(model.Left - PaperMargin, model.Top - dBlankPX, dIWidth, pageMargins);
                 }
                 string sOuterGridGuid = stamp.ToString("yyyyMMddHHmmssffff");
@@ -345,9 +345,9 @@ namespace RenviRo {
                     double dLeft = 0;
                     if (isHorizontal) {
                         dTop = pageMargins;
-                        dLeft = -((tabControl_1.ActualHeight - dXStep) / 2);
+                        dLeft = -((tabControl_1.ActualHeight - lableWidthPx) / 2);
                     } else {
-                        dTop = -((tabControl_1.ActualWidth - dXStep) / 2);
+                        dTop = -((tabControl_1.ActualWidth - lableWidthPx) / 2);
                         dLeft = pageMargins;
                     }
                     contControl.Margin = new Thickness((contControl.Margin.Left + 5 * PasteNum), (contControl.Margin.Top + 5 * PasteNum), -(contControl.Margin.Left + 5 * PasteNum + contControl.Width), -(contControl.Margin.Top + 5 * PasteNum + contControl.Height));
