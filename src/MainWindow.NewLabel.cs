@@ -874,7 +874,7 @@ namespace RenviRo
         /// <param name="e"></param>
         private void Grid_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            bool isCopy = false;
+            bool canPaste = false;
             ContextMenu c = (ContextMenu)FindResource("ContextMenu");
             //3. 从剪切板上获取数据
             try
@@ -884,18 +884,18 @@ namespace RenviRo
                 // clipboard holds no text.
                 if (ido.GetDataPresent(DataFormats.Text))
                 {
-                    string ss = (String)ido.GetData(DataFormats.UnicodeText);
-                    if (ss != null)
+                    string clipText = (String)ido.GetData(DataFormats.UnicodeText);
+                    if (clipText != null)
                     {
-                        isCopy = true;
+                        canPaste = true;
                     }
                 }
                 else
                 {
                     if (ido.GetDataPresent(DataFormats.FileDrop))
                     {
-                        string sss = ((Array)ido.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
-                        isCopy = true;
+                        string firstFile = ((Array)ido.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
+                        canPaste = true;
                     }
                 }
             }
@@ -907,7 +907,7 @@ namespace RenviRo
             // other item is disabled until SetContextMenuIsEnable turns them all back on.
             foreach (MenuItem item in c.Items)
             {
-                if (isCopy && item.Header.ToString().Contains("粘贴"))
+                if (canPaste && item.Header.ToString().Contains("粘贴"))
                 {
                     item.IsEnabled = true;
                 }
