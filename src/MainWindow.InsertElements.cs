@@ -529,14 +529,14 @@ namespace RenviRo
                     // Negative margins keep the panel from stretching the grid beyond the paper.
                     if (isHorizontal)
                     {
-                        double va4Width = -((tabControl_1.ActualHeight - paperWidth) / 2.0);
+                        double farMargin = -((tabControl_1.ActualHeight - paperWidth) / 2.0);
 
-                        dp.Margin = new Thickness(hMargin, vMargin, -(hMargin + rtb.Width + 10), va4Width);
+                        dp.Margin = new Thickness(hMargin, vMargin, -(hMargin + rtb.Width + 10), farMargin);
                     }
                     else
                     {
-                        double va4Width = -((tabControl_1.ActualWidth - paperWidth) / 2.0);
-                        dp.Margin = new Thickness(hMargin, vMargin, va4Width, -(hMargin + rtb.Width + 10));
+                        double farMargin = -((tabControl_1.ActualWidth - paperWidth) / 2.0);
+                        dp.Margin = new Thickness(hMargin, vMargin, farMargin, -(hMargin + rtb.Width + 10));
                     }
                     rtb.ContextMenu = this.FindResource("ContextMenu") as ContextMenu;
                     dp.Children.Add(rtb);
