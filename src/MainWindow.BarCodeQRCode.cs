@@ -558,8 +558,7 @@ namespace RenviRo
         public Size GetTextSize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
         {
             FormattedText formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(fontFamily, fontStyle, fontWeight, fontStretch), fontSize, Brushes.Black);
-            Size s = new Size(formattedText.Width, formattedText.Height);
-            return s;
+            return new Size(formattedText.Width, formattedText.Height);
         }
         /// <summary>
         /// 获取条码显示文本

@@ -863,8 +863,7 @@ namespace RenviRo
             Random r = new Random();
             // Three random digits are used, giving a value from 000 to 999.
             string ran = r.Next(10).ToString() + r.Next(10).ToString() + r.Next(10).ToString();
-            string u2 = uri + ch + "random=" + ran;
-            return u2;
+            return uri + ch + "random=" + ran;
         }
 
         /// <summary>

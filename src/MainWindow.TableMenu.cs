@@ -137,8 +137,7 @@ namespace RenviRo
                                 Grid g = (Grid)sg;
                                 if (g != null)
                                 {
-                                    Grid _grid = g;
-                                    foreach (var subGrid in _grid.Children)
+                                    foreach (var subGrid in g.Children)
                                     {
                                         if (subGrid != null)
                                         {
@@ -152,8 +151,7 @@ namespace RenviRo
                                                     {
                                                         if (tabGrid is Grid)
                                                         {
-                                                            Grid tGrid = (Grid)tabGrid;
-                                                            return tGrid;
+                                                            return (Grid)tabGrid;
                                                         }
                                                     }
                                                 }
@@ -202,8 +200,7 @@ namespace RenviRo
                                 Grid g = (Grid)sg;
                                 if (g != null)
                                 {
-                                    Grid _grid = g;
-                                    return _grid;
+                                    return g;
                                 }
                             }
                         }
