@@ -552,7 +552,7 @@ namespace RenviRo
         /// BitmapImage with StreamSource needs the stream open during EndInit. CacheOption OnLoad
         /// decodes right away, so the stream can be disposed when the using block ends.
         /// </summary>
-        private BitmapImage BitmapToBitmapImage2(System.Drawing.Bitmap bitmap)
+        private BitmapImage BitmapToBitmapImageUnchecked(System.Drawing.Bitmap bitmap)
         {
             BitmapImage bitmapImage = new BitmapImage();
             using (MemoryStream ms = new MemoryStream())
