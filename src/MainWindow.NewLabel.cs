@@ -630,7 +630,7 @@ namespace RenviRo
                                 fileName = newLableModel.lableName;
                             }
                             string json = AppDomain.CurrentDomain.BaseDirectory + "Template\\" + fileName;
-                            GetWebJsonFile(url, json);
+                            DownloadWebJsonFile(url, json);
                             string stm = File.ReadAllText(json, Encoding.UTF8);
                             if (!string.IsNullOrEmpty(stm))
                             {
@@ -821,7 +821,7 @@ namespace RenviRo
 
             }
         }
-        private void GetWebJsonFile(string url, string filePath)
+        private void DownloadWebJsonFile(string url, string filePath)
         {
             try
             {
@@ -830,8 +830,8 @@ namespace RenviRo
                     web.Proxy.Credentials = CredentialCache.DefaultCredentials;
                     web.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
                     web.Credentials = CredentialCache.DefaultCredentials;
-                    string url2 = GetRandomUri(url, "?");
-                    byte[] datas = web.DownloadData(url2);
+                    string randomUrl = GetRandomUri(url, "?");
+                    byte[] datas = web.DownloadData(randomUrl);
                     string data = Encoding.UTF8.GetString(datas);
                     //写入文件
                     using (StreamWriter sw = new StreamWriter(filePath))
