@@ -103,8 +103,8 @@ namespace RenviRo
                         // The control, grid, image and caption names all share one suffix and
                         // differ only in prefix. Swapping "bar" for the other prefix turns the
                         // image name "bar_X" into "cc_bar_X", "gridBar_X" or "txBar_X".
-                        string oldContorlName = barCodeModel.PreImageName.Replace("bar", "cc_bar");
-                        ContentControl oldCC = grid.FindName(oldContorlName) as ContentControl;
+                        string oldControlName = barCodeModel.PreImageName.Replace("bar", "cc_bar");
+                        ContentControl oldCC = grid.FindName(oldControlName) as ContentControl;
                         if (oldCC != null)
                         {
                             Boolean IsDisplay = true;       //字段属性 = true 显示条码文本
@@ -141,7 +141,7 @@ namespace RenviRo
                                 oldBar.Source = imgBar;
                                 oldBar.Stretch = Stretch.Fill;
                                 grid.RegisterName("cc_bar_" + imageName, oldCC);
-                                grid.UnregisterName(oldContorlName);
+                                grid.UnregisterName(oldControlName);
                                 // The image and caption names are registered in the
                                 // ContentControl's own scope as well as in the grid's, so the
                                 // editor can find them from the selected control.
