@@ -477,10 +477,10 @@ namespace RenviRo
                     #region
                     string str = cb_lableWidth.SelectedValue.ToString();
                     double lableWidth = double.Parse(str.Split('m')[0]);
-                    double lableL = double.Parse(this.LableLenth.Value.ToString());
+                    double lengthMm = double.Parse(this.LableLenth.Value.ToString());
                     DPI dpi = new DPI();
-                    double dpiW = dpi.GetMmToPx(lableL);
-                    double dpiL = dpi.GetMmToPx(lableWidth);
+                    double lengthPx = dpi.GetMmToPx(lengthMm);
+                    double widthPx = dpi.GetMmToPx(lableWidth);
                     // Thermal labels print edge to edge, so the margins are zero and the size
                     // comes from the model rather than the paper list.
                     if (newLableModel.SupportHeatSensitive == true)
@@ -495,8 +495,8 @@ namespace RenviRo
                         this.dBlankPX = 0;
 
                         // One extra pixel is added to the thermal label width.
-                        dpiW = dpi.GetMmToPx(newLableModel.LableWidth) + 1;
-                        dpiL = dpi.GetMmToPx(newLableModel.LableHeigth);
+                        lengthPx = dpi.GetMmToPx(newLableModel.LableWidth) + 1;
+                        widthPx = dpi.GetMmToPx(newLableModel.LableHeigth);
 
                         this.LableLenth.IsEnabled = true;
                         cb_FixedLength.IsChecked = true;
@@ -576,39 +576,39 @@ namespace RenviRo
                     // two.
                     if (!isHorizontal)
                     {
-                        g3.Width = dpiL - (PaperMargin * 2);
+                        g3.Width = widthPx - (PaperMargin * 2);
                         g3.Height = double.NaN;
-                        g3.MinHeight = dpiW;
+                        g3.MinHeight = lengthPx;
                         g3.MaxHeight = maxSizePx;
                         border.Margin = new Thickness(PaperMargin - 1, dBlankPX - 1, PaperMargin - 1, dBlankPX - 1);
-                        border.Width = dpiL - (PaperMargin * 2) + 2;
+                        border.Width = widthPx - (PaperMargin * 2) + 2;
                         border.Height = double.NaN;
                         border.MaxHeight = maxSizePx;
                         g2.Margin = new Thickness(PaperMargin, dBlankPX, PaperMargin, dBlankPX);
-                        g2.Width = dpiL - (PaperMargin * 2);
+                        g2.Width = widthPx - (PaperMargin * 2);
                         g2.Height = double.NaN;
                         g2.MaxHeight = maxSizePx;
-                        g1.Width = dpiL;
+                        g1.Width = widthPx;
                         g1.Height = double.NaN;
                         // The font scale is the label length in pixels divided by eight times the
                         // printer paper width; only thermal paper has a paper width, tape keeps 1.
-                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
+                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? lengthPx / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
                     }
                     else
                     {
-                        g3.Height = dpiL - (PaperMargin * 2);
+                        g3.Height = widthPx - (PaperMargin * 2);
                         g3.Width = double.NaN;
-                        g3.MinWidth = dpiW;
+                        g3.MinWidth = lengthPx;
                         g3.MaxWidth = maxSizePx;
-                        border.Height = dpiL - (PaperMargin * 2) + 2;
+                        border.Height = widthPx - (PaperMargin * 2) + 2;
                         border.Width = double.NaN;
                         border.MaxWidth = maxSizePx;
-                        g2.Height = dpiL - (PaperMargin * 2);
+                        g2.Height = widthPx - (PaperMargin * 2);
                         g2.Width = double.NaN;
                         g2.MaxWidth = maxSizePx;
-                        g1.Height = dpiL;
+                        g1.Height = widthPx;
                         g1.Width = double.NaN;
-                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
+                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? lengthPx / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
                     }
                     #endregion
                     grid_newLabel.Visibility = Visibility.Hidden;
