@@ -42,11 +42,11 @@ namespace RenviRo
                     // Even columns hold cells. Each gets a star width equal to its current pixel
                     // width, so existing columns keep their proportions when columns are added.
                     // maxW ends as the width of the last cell column, and new cells copy it.
-                    var R = tabMainGrid.ColumnDefinitions[i];
+                    var C = tabMainGrid.ColumnDefinitions[i];
 
                     if (i % 2 == 0)
                     {
-                        R.Width = new GridLength(tabMainGrid.ColumnDefinitions[i].ActualWidth, GridUnitType.Star);
+                        C.Width = new GridLength(tabMainGrid.ColumnDefinitions[i].ActualWidth, GridUnitType.Star);
                         maxW = tabMainGrid.ColumnDefinitions[i].ActualWidth;
                     }
                 }
