@@ -68,7 +68,7 @@ namespace RenviRo
         private double PaperMargin = 0;
 
         /// <summary>
-        /// 要勾选或取消勾选的条码值
+        /// 全选时选中的控件名
         /// </summary>
         private List<string> checkAllList = null;
 
