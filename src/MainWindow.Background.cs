@@ -246,9 +246,9 @@ namespace RenviRo
         }
         #endregion
 
-        #region 清除when空行
+        #region 删除绑定的数据列
         /// <summary>
-        ///  清除when空行
+        ///  删除绑定的数据列
         /// </summary>
         /// <param name="rtb"></param>
         private void RemoveBoundColumn(RichTextBox rtb)
