@@ -668,17 +668,17 @@ namespace RenviRo
                     richTextBox.FontStyle = System.Windows.FontStyles.Italic;
                 }
 
-                bool isU = false;
+                bool isUnderline = false;
                 if (richTextBox.Selection.GetPropertyValue(Inline.TextDecorationsProperty) == System.Windows.TextDecorations.Underline)
                 {
                     //下划线
-                    isU = true;
+                    isUnderline = true;
                 }
 
                 // "<br/>" in the imported cell text becomes a line break.
                 richTextBox.Document = new FlowDocument(new Paragraph(new Run(text.Replace("<br/>", "\r\n"))));
 
-                if (isU)
+                if (isUnderline)
                 {
                     richTextBox.SelectAll();
                     richTextBox.Selection.ApplyPropertyValue(TextBlock.TextDecorationsProperty, System.Windows.TextDecorations.Underline);
