@@ -687,9 +687,9 @@ namespace RenviRo {
             isDragDropInEffect = false;
             RichTextBox rtb = sender as RichTextBox;
             if (rtb != null) {
-                DockPanel drop = rtb.Parent as DockPanel;
-                if (drop != null) {
-                    checkControlName = drop.Name;
+                DockPanel dockPanel = rtb.Parent as DockPanel;
+                if (dockPanel != null) {
+                    checkControlName = dockPanel.Name;
                     // Clicking a single text box ends any multi-selection. The list is set to
                     // null, not only cleared.
                     if (checkAllList != null) {
@@ -698,7 +698,7 @@ namespace RenviRo {
                     }
                     // The hatched background on the DockPanel marks the selected box, and the text
                     // box's own white background keeps the text readable over it.
-                    drop.Background = GenerateRightObliqueLineBrush();
+                    dockPanel.Background = GenerateRightObliqueLineBrush();
                     rtb.Background = (Brushes.White);
                 }
             }
