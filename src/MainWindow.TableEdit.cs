@@ -297,7 +297,7 @@ namespace RenviRo
                                 int rowNum = Grid.GetRow(printGrid.Children[i]);
                                 if (rowNum > rowIndex)
                                 {
-                                    int rr = rowNum - 2;
+                                    int shiftedRow = rowNum - 2;
                                     if (printGrid.Children[i] is System.Windows.Controls.RichTextBox)
                                     {
                                         System.Windows.Controls.RichTextBox rtb_l = printGrid.Children[i] as System.Windows.Controls.RichTextBox;
@@ -307,8 +307,8 @@ namespace RenviRo
                                         // The name is rebuilt from its first four '_' parts. A
                                         // grid name is therefore expected to contain no '_', or
                                         // its tail is dropped here.
-                                        string newRtbName = arr[0] + "_" + rr + "_" + arr[2] + "_" + arr[3];
-                                        Grid.SetRow(rtb_l, rr);
+                                        string newRtbName = arr[0] + "_" + shiftedRow + "_" + arr[2] + "_" + arr[3];
+                                        Grid.SetRow(rtb_l, shiftedRow);
                                         rtb_l.Name = newRtbName;
                                         printGrid.RegisterName(newRtbName, rtb_l);
 
@@ -328,8 +328,8 @@ namespace RenviRo
                                         string rtbName = gp.Name;
                                         gp.UnregisterName(rtbName);
                                         string[] arr = rtbName.Split('_');
-                                        string newRtbName = arr[0] + "_" + rr + "_" + arr[2] + "_" + arr[3];
-                                        Grid.SetRow(gp, rr);
+                                        string newRtbName = arr[0] + "_" + shiftedRow + "_" + arr[2] + "_" + arr[3];
+                                        Grid.SetRow(gp, shiftedRow);
                                         gp.Name = newRtbName;
                                         printGrid.RegisterName(newRtbName, gp);
                                     }
@@ -525,15 +525,15 @@ namespace RenviRo
                                 int colNum = Grid.GetColumn(printGrid.Children[i]);
                                 if (colNum > colIndex)
                                 {
-                                    int cc = colNum - 2;
+                                    int shiftedCol = colNum - 2;
                                     if (printGrid.Children[i] is System.Windows.Controls.RichTextBox)
                                     {
                                         System.Windows.Controls.RichTextBox rtb_l = printGrid.Children[i] as System.Windows.Controls.RichTextBox;
                                         string rtbName = rtb_l.Name;
                                         rtb_l.UnregisterName(rtbName);
                                         string[] arr = rtbName.Split('_');
-                                        string newRtbName = arr[0] + "_" + arr[1] + "_" + cc + "_" + arr[3];
-                                        Grid.SetColumn(rtb_l, cc);
+                                        string newRtbName = arr[0] + "_" + arr[1] + "_" + shiftedCol + "_" + arr[3];
+                                        Grid.SetColumn(rtb_l, shiftedCol);
                                         rtb_l.Name = newRtbName;
                                         printGrid.RegisterName(newRtbName, rtb_l);
 
@@ -551,8 +551,8 @@ namespace RenviRo
                                         string rtbName = gp.Name;
                                         gp.UnregisterName(rtbName);
                                         string[] arr = rtbName.Split('_');
-                                        string newRtbName = arr[0] + "_" + arr[1] + "_" + cc + "_" + arr[3];
-                                        Grid.SetColumn(gp, cc);
+                                        string newRtbName = arr[0] + "_" + arr[1] + "_" + shiftedCol + "_" + arr[3];
+                                        Grid.SetColumn(gp, shiftedCol);
                                         gp.Name = newRtbName;
                                         printGrid.RegisterName(newRtbName, gp);
                                     }
