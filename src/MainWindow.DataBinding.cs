@@ -25,7 +25,7 @@ namespace RenviRo
     /// </summary>
     public partial class MainWindow : Window
     {
-        public void SetFocus(string strSelect)
+        public void FindNext(string strSelect)
         {
             // The first call, or the first call after a wrap-around, starts the search at the top
             // and scrolls the grid back to offset 0.
@@ -111,7 +111,7 @@ namespace RenviRo
                         // restarts from row 0, unless this pass already started at row 0.
                         if (!isFullPass)
                         {
-                            SetFocus(strSelect);
+                            FindNext(strSelect);
                         }
                     }
                 }

@@ -91,7 +91,7 @@ namespace RenviRo
         //查找导入数据
         private void btn_Find_Click(object sender, RoutedEventArgs e)
         {
-            SetFocus(txt_CheckTab.Text);
+            FindNext(txt_CheckTab.Text);
         }
 
         /// <summary>
