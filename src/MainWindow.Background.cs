@@ -173,7 +173,7 @@ namespace RenviRo
         /// 清除所有已选定的控件
         /// </summary>
         /// <param name="printGrid"></param>
-        private void GetClearSelect(Grid printGrid)
+        private void ClearSelection(Grid printGrid)
         {
             if (printGrid != null)
             {
@@ -246,12 +246,12 @@ namespace RenviRo
         }
         #endregion
 
-        #region 清除when空行
+        #region 删除绑定的数据列
         /// <summary>
-        ///  清除when空行
+        ///  删除绑定的数据列
         /// </summary>
         /// <param name="rtb"></param>
-        private void SetAlterText(RichTextBox rtb)
+        private void RemoveBoundColumn(RichTextBox rtb)
         {
             // Drops the spreadsheet column bound to this text box. When at most one column
             // remains, the data grid is hidden and its row is given back to the layout.

@@ -18,7 +18,7 @@ namespace RenviRo
     /// </summary>
     public partial class MainWindow : Window
     {
-        private void GetBarCode(BarCodeModel barCodeModel)
+        private void DrawBarCode(BarCodeModel barCodeModel)
         {
             if (barCodeModel!=null)
             {
@@ -103,8 +103,8 @@ namespace RenviRo
                         // The control, grid, image and caption names all share one suffix and
                         // differ only in prefix. Swapping "bar" for the other prefix turns the
                         // image name "bar_X" into "cc_bar_X", "gridBar_X" or "txBar_X".
-                        string oldContorlName = barCodeModel.PreImageName.Replace("bar", "cc_bar");
-                        ContentControl oldCC = grid.FindName(oldContorlName) as ContentControl;
+                        string oldControlName = barCodeModel.PreImageName.Replace("bar", "cc_bar");
+                        ContentControl oldCC = grid.FindName(oldControlName) as ContentControl;
                         if (oldCC != null)
                         {
                             Boolean IsDisplay = true;       //字段属性 = true 显示条码文本
@@ -141,7 +141,7 @@ namespace RenviRo
                                 oldBar.Source = imgBar;
                                 oldBar.Stretch = Stretch.Fill;
                                 grid.RegisterName("cc_bar_" + imageName, oldCC);
-                                grid.UnregisterName(oldContorlName);
+                                grid.UnregisterName(oldControlName);
                                 // The image and caption names are registered in the
                                 // ContentControl's own scope as well as in the grid's, so the
                                 // editor can find them from the selected control.
@@ -397,7 +397,7 @@ namespace RenviRo
                 }
                 else
                 {
-                    GetClearSelect(grid);
+                    ClearSelection(grid);
                     if (isInvalid)
                     {
                         // For a placeholder image the name gets a second prefix and timestamp
@@ -558,8 +558,7 @@ namespace RenviRo
         public Size GetTextSize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize)
         {
             FormattedText formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(fontFamily, fontStyle, fontWeight, fontStretch), fontSize, Brushes.Black);
-            Size s = new Size(formattedText.Width, formattedText.Height);
-            return s;
+            return new Size(formattedText.Width, formattedText.Height);
         }
         /// <summary>
         /// 获取条码显示文本
@@ -729,9 +728,9 @@ namespace RenviRo
             model.PreImageName = oldName;
             model.Wlength = ccWidth;
             model.Elength = ccHeight;
-            GetQRCode(model);
+            DrawQRCode(model);
         }
-        private void GetQRCode(QRCodeModel qRCodeModel)
+        private void DrawQRCode(QRCodeModel qRCodeModel)
         {
             if (qRCodeModel!=null)
             {
@@ -857,7 +856,7 @@ namespace RenviRo
                 }
                 else
                 {
-                    GetClearSelect(grid);
+                    ClearSelection(grid);
                     double minWidth = 0;
                     // The QR code is sized to the grid's cross-axis extent (height when
                     // horizontal, width otherwise) minus 4, so a 2-pixel margin on each side keeps

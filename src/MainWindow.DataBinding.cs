@@ -25,7 +25,7 @@ namespace RenviRo
     /// </summary>
     public partial class MainWindow : Window
     {
-        public void SetFocus(string strSelect)
+        public void FindNext(string strSelect)
         {
             // The first call, or the first call after a wrap-around, starts the search at the top
             // and scrolls the grid back to offset 0.
@@ -111,7 +111,7 @@ namespace RenviRo
                         // restarts from row 0, unless this pass already started at row 0.
                         if (!isFullPass)
                         {
-                            SetFocus(strSelect);
+                            FindNext(strSelect);
                         }
                     }
                 }
@@ -486,7 +486,7 @@ namespace RenviRo
                     if (LableLenth.IsEnabled)
                     {
                         DPI dpi = new DPI();
-                        double width = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX;
+                        double width = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX;
 
                         if (left >= width)
                         {
@@ -517,7 +517,7 @@ namespace RenviRo
                     if (LableLenth.IsEnabled)
                     {
                         DPI dpi = new DPI();
-                        double width = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX;
+                        double width = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX;
                         if (top >= width)
                         {
                             top = 0;
@@ -550,7 +550,7 @@ namespace RenviRo
             if (printGrid == null)
                 return;
 
-            GetClearSelect(printGrid);
+            ClearSelection(printGrid);
 
             // The 1 ms sleep keeps the timestamp, which has a resolution of 0.1 ms, from repeating
             // between calls. Repeated names would make RegisterName throw.
@@ -798,7 +798,7 @@ namespace RenviRo
                 {
                     DPI dpi = new DPI();
                     float dpiX = dpi.Dpi_x;
-                    double lengthMm = (double)LableLenth.Value.Value; 
+                    double lengthMm = LableLenth.Value.Value; 
                     // The label length is in millimetres. For example, at 96 dpi, 50 mm gives
                     // about 189 px, minus twice the blank margin.
                     double pxW = lengthMm * dpiX / 25.4 - dBlankPX * 2;
@@ -1178,7 +1178,7 @@ namespace RenviRo
         /// <param name="_barCodeModel"></param>
         private void SetImportBarCode(BarCodeModel _barCodeModel)
         {
-            GetBarCode(_barCodeModel);
+            DrawBarCode(_barCodeModel);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace RenviRo
         //查找导入数据
         private void btn_Find_Click(object sender, RoutedEventArgs e)
         {
-            SetFocus(txt_CheckTab.Text);
+            FindNext(txt_CheckTab.Text);
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace RenviRo
             Dictionary<string, string> controlDic = GetControlDic();
             if (controlDic.Count > 0 && dtSource.Rows.Count > 0)
             {
-                BindingDataOpenWindow bindingWindow = new BindingDataOpenWindow(new BindingDataModel() { json = SetControlSaveJson(), controlDic = controlDic, dtSource = dtSource });
+                BindingDataOpenWindow bindingWindow = new BindingDataOpenWindow(new BindingDataModel() { json = GetControlSaveJson(), controlDic = controlDic, dtSource = dtSource });
                 bindingWindow.Owner = this;
                 bindingWindow.ShowInTaskbar = false;
                 bindingWindow.TransfEvent += model => importDic = model.bindingDic ?? importDic;

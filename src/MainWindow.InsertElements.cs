@@ -143,9 +143,9 @@ namespace RenviRo
             if (barCodeModel != null)
             {
                 // Both the new-barcode and re-edit paths come through here, and each marks the
-                // barcode as not bound to a data column before GetBarCode.
+                // barcode as not bound to a data column before DrawBarCode.
                 barCodeModel.isColName = false;
-                GetBarCode(barCodeModel);
+                DrawBarCode(barCodeModel);
             }
         }
         #endregion
@@ -354,7 +354,7 @@ namespace RenviRo
             if (qRCodeModel != null)
             {
                 qRCodeModel.isColName = false;
-                GetQRCode(qRCodeModel);
+                DrawQRCode(qRCodeModel);
             }
         }
 
@@ -453,7 +453,7 @@ namespace RenviRo
                 }
                 else
                 {
-                    GetClearSelect(grid1);
+                    ClearSelection(grid1);
                     // The DockPanel name uses a timestamp down to sub-second precision to avoid
                     // name clashes when adding items quickly.
                     string newName = System.DateTime.Now.ToString("yyyyMMddHHmmssffff");
@@ -529,14 +529,14 @@ namespace RenviRo
                     // Negative margins keep the panel from stretching the grid beyond the paper.
                     if (isHorizontal)
                     {
-                        double va4Width = -((tabControl_1.ActualHeight - paperWidth) / 2.0);
+                        double farMargin = -((tabControl_1.ActualHeight - paperWidth) / 2.0);
 
-                        dp.Margin = new Thickness(hMargin, vMargin, -(hMargin + rtb.Width + 10), va4Width);
+                        dp.Margin = new Thickness(hMargin, vMargin, -(hMargin + rtb.Width + 10), farMargin);
                     }
                     else
                     {
-                        double va4Width = -((tabControl_1.ActualWidth - paperWidth) / 2.0);
-                        dp.Margin = new Thickness(hMargin, vMargin, va4Width, -(hMargin + rtb.Width + 10));
+                        double farMargin = -((tabControl_1.ActualWidth - paperWidth) / 2.0);
+                        dp.Margin = new Thickness(hMargin, vMargin, farMargin, -(hMargin + rtb.Width + 10));
                     }
                     rtb.ContextMenu = this.FindResource("ContextMenu") as ContextMenu;
                     dp.Children.Add(rtb);
@@ -578,7 +578,7 @@ namespace RenviRo
                 Grid myGrid = GetPrintGrid();
                 if (myGrid != null)
                 {
-                    GetClearSelect(myGrid);
+                    ClearSelection(myGrid);
                     // When re-editing, the existing image is updated in place and an undo entry
                     // records the deltas. Otherwise a new item is created.
                     if (insertIconModel.isAgin == true)

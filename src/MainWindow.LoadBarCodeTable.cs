@@ -199,7 +199,7 @@ namespace RenviRo {
             // the control keeps its full Width and Height inside the grid.
             if (isPaste) {
                 contControl.Margin = new Thickness((model.Left + 5 * PasteNum), (model.Top + 5 * PasteNum), -(contControl.Width + model.Left + 5 * PasteNum), -(contControl.Height + model.Top + 5 * PasteNum));
-                GetClearSelect(printGrid); //取消所有选中状态
+                ClearSelection(printGrid); //取消所有选中状态
                 Selector.SetIsSelected(contControl, true); //将新添加的控件置为选中状态
                 checkControlName = contControl.Name;
             }
@@ -285,15 +285,15 @@ namespace RenviRo {
                 // The label width text is expected in the form "50mm". The part before the first
                 // 'm' is parsed as millimetres. Any other format makes double.Parse throw.
                 double dTabWidth = double.Parse(cb_lableWidth.SelectedValue.ToString().Split('m')[0], CultureInfo.InvariantCulture);
-                double dXStep = dpi.GetMmToPx(dTabWidth);
+                double lableWidthPx = dpi.GetMmToPx(dTabWidth);
                 if (isHorizontal) {
                     // The negative right or bottom margin is half the difference between the tab
                     // area and the label width, which keeps the control from being squeezed by the
                     // grid's stretch layout.
-                    double dHeight = -((tabControl_1.ActualHeight - dXStep) /2);
+                    double dHeight = -((tabControl_1.ActualHeight - lableWidthPx) /2);
                     contControl.Margin = new Thickness(model.Left - dBlankPX, model.Top - PaperMargin, pageMargins, dHeight);
                 } else {
-                    double dIWidth = -((tabControl_1.ActualWidth - dXStep) / 2);
+                    double dIWidth = -((tabControl_1.ActualWidth - lableWidthPx) / 2);
                     contControl.Margin = new Thickness(model.Left - PaperMargin, model.Top - dBlankPX, dIWidth, pageMargins);
                 }
                 string sOuterGridGuid = stamp.ToString("yyyyMMddHHmmssffff");
@@ -344,13 +344,13 @@ namespace RenviRo {
                     double dLeft = 0;
                     if (isHorizontal) {
                         dTop = pageMargins;
-                        dLeft = -((tabControl_1.ActualHeight - dXStep) / 2);
+                        dLeft = -((tabControl_1.ActualHeight - lableWidthPx) / 2);
                     } else {
-                        dTop = -((tabControl_1.ActualWidth - dXStep) / 2);
+                        dTop = -((tabControl_1.ActualWidth - lableWidthPx) / 2);
                         dLeft = pageMargins;
                     }
                     contControl.Margin = new Thickness((contControl.Margin.Left + 5 * PasteNum), (contControl.Margin.Top + 5 * PasteNum), -(contControl.Margin.Left + 5 * PasteNum + contControl.Width), -(contControl.Margin.Top + 5 * PasteNum + contControl.Height));
-                    GetClearSelect(printGrid); //取消所有选中状态
+                    ClearSelection(printGrid); //取消所有选中状态
                     Selector.SetIsSelected(contControl, true); //将新添加的控件置为选中状态
                     checkControlName = contControl.Name;
                 }
@@ -596,7 +596,7 @@ namespace RenviRo {
                     }
                     if (LableLenth.IsEnabled) {
                         DPI dpi = new DPI();
-                        double dMaxWidth = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX * 2;
+                        double dMaxWidth = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX * 2;
                         if (left >= dMaxWidth) {
                             left = 0;
                             top = top + frmEle.ActualHeight + 7;
@@ -615,7 +615,7 @@ namespace RenviRo {
                     }
                     if (LableLenth.IsEnabled) {
                         DPI dpi = new DPI();
-                        double dMaxWidth = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX;
+                        double dMaxWidth = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX;
                         if (top >= dMaxWidth) {
                             top = 0;
                             left = left + frmEle.ActualWidth + 7;
@@ -686,9 +686,9 @@ namespace RenviRo {
             isDragDropInEffect = false;
             RichTextBox rtb = sender as RichTextBox;
             if (rtb != null) {
-                DockPanel drop = rtb.Parent as DockPanel;
-                if (drop != null) {
-                    checkControlName = drop.Name;
+                DockPanel dockPanel = rtb.Parent as DockPanel;
+                if (dockPanel != null) {
+                    checkControlName = dockPanel.Name;
                     // Clicking a single text box ends any multi-selection. The list is set to
                     // null, not only cleared.
                     if (checkAllList != null) {
@@ -697,7 +697,7 @@ namespace RenviRo {
                     }
                     // The hatched background on the DockPanel marks the selected box, and the text
                     // box's own white background keeps the text readable over it.
-                    drop.Background = GenerateRightObliqueLineBrush();
+                    dockPanel.Background = GenerateRightObliqueLineBrush();
                     rtb.Background = (Brushes.White);
                 }
             }

@@ -468,7 +468,7 @@ namespace RenviRo
                     Grid grid = parentGrid.Children[0] as Grid;
                     ScrollViewer sv = grid.Children[0] as ScrollViewer;
                     Grid gridP = sv.Content as Grid;
-                    Grid g = new Grid() { Name = "printP" + time, Background = (SolidColorBrush)new SolidColorBrush((Color)ColorConverter.ConvertFromString("#aaaab1")), HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
+                    Grid g = new Grid() { Name = "printP" + time, Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#aaaab1")), HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
                     g.PreviewMouseLeftButtonDown += GridContent_PreviewMouseLeftButtonDown;
                     g.MouseWheel += new MouseWheelEventHandler(GridP_MouseWheel);
                     gridP.Children.Add(g);
@@ -477,10 +477,10 @@ namespace RenviRo
                     #region
                     string str = cb_lableWidth.SelectedValue.ToString();
                     double lableWidth = double.Parse(str.Split('m')[0]);
-                    double lableL = double.Parse(this.LableLenth.Value.ToString());
+                    double lengthMm = double.Parse(this.LableLenth.Value.ToString());
                     DPI dpi = new DPI();
-                    double dpiW = dpi.GetMmToPx(lableL);
-                    double dpiL = dpi.GetMmToPx(lableWidth);
+                    double lengthPx = dpi.GetMmToPx(lengthMm);
+                    double widthPx = dpi.GetMmToPx(lableWidth);
                     // Thermal labels print edge to edge, so the margins are zero and the size
                     // comes from the model rather than the paper list.
                     if (newLableModel.SupportHeatSensitive == true)
@@ -495,8 +495,8 @@ namespace RenviRo
                         this.dBlankPX = 0;
 
                         // One extra pixel is added to the thermal label width.
-                        dpiW = dpi.GetMmToPx(newLableModel.LableWidth) + 1;
-                        dpiL = dpi.GetMmToPx(newLableModel.LableHeigth);
+                        lengthPx = dpi.GetMmToPx(newLableModel.LableWidth) + 1;
+                        widthPx = dpi.GetMmToPx(newLableModel.LableHeigth);
 
                         this.LableLenth.IsEnabled = true;
                         cb_FixedLength.IsChecked = true;
@@ -517,14 +517,14 @@ namespace RenviRo
                         this.dBlankPX = (this.num_Blank.Value.Value * px) / 25.4;
                         string lableWidthStr = cb_lableWidth.SelectedValue.ToString();
                         PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
-                        this.PaperMargin = paperMarginsHelper.GetPaperMargin(lableWidthStr, HEP);
+                        this.PaperMargin = paperMarginsHelper.GetPaperMargin(lableWidthStr, dotPitchMm);
                         g_Left.Visibility = Visibility.Visible;
                         g_Center.Visibility = Visibility.Visible;
                         Grid.SetColumnSpan(g_Right, 1);
                         Grid.SetColumn(g_Right, 2);
                     }
                     // 1000 mm is the largest size the growing side of the label may reach.
-                    double mmpx = dpi.GetMmToPx(1000);//添加最大高宽
+                    double maxSizePx = dpi.GetMmToPx(1000);//添加最大高宽
                     Grid g1 = new Grid() { Name = "printPreview" + time, Background = Brushes.White, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(70, 70, 0, 0) };
                     g.Children.Add(g1);
                     g.RegisterName(g1.Name, g1);
@@ -576,39 +576,39 @@ namespace RenviRo
                     // two.
                     if (!isHorizontal)
                     {
-                        g3.Width = dpiL - (PaperMargin * 2);
+                        g3.Width = widthPx - (PaperMargin * 2);
                         g3.Height = double.NaN;
-                        g3.MinHeight = dpiW;
-                        g3.MaxHeight = mmpx;
+                        g3.MinHeight = lengthPx;
+                        g3.MaxHeight = maxSizePx;
                         border.Margin = new Thickness(PaperMargin - 1, dBlankPX - 1, PaperMargin - 1, dBlankPX - 1);
-                        border.Width = dpiL - (PaperMargin * 2) + 2;
+                        border.Width = widthPx - (PaperMargin * 2) + 2;
                         border.Height = double.NaN;
-                        border.MaxHeight = mmpx;
+                        border.MaxHeight = maxSizePx;
                         g2.Margin = new Thickness(PaperMargin, dBlankPX, PaperMargin, dBlankPX);
-                        g2.Width = dpiL - (PaperMargin * 2);
+                        g2.Width = widthPx - (PaperMargin * 2);
                         g2.Height = double.NaN;
-                        g2.MaxHeight = mmpx;
-                        g1.Width = dpiL;
+                        g2.MaxHeight = maxSizePx;
+                        g1.Width = widthPx;
                         g1.Height = double.NaN;
                         // The font scale is the label length in pixels divided by eight times the
                         // printer paper width; only thermal paper has a paper width, tape keeps 1.
-                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
+                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? lengthPx / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
                     }
                     else
                     {
-                        g3.Height = dpiL - (PaperMargin * 2);
+                        g3.Height = widthPx - (PaperMargin * 2);
                         g3.Width = double.NaN;
-                        g3.MinWidth = dpiW;
-                        g3.MaxWidth = mmpx;
-                        border.Height = dpiL - (PaperMargin * 2) + 2;
+                        g3.MinWidth = lengthPx;
+                        g3.MaxWidth = maxSizePx;
+                        border.Height = widthPx - (PaperMargin * 2) + 2;
                         border.Width = double.NaN;
-                        border.MaxWidth = mmpx;
-                        g2.Height = dpiL - (PaperMargin * 2);
+                        border.MaxWidth = maxSizePx;
+                        g2.Height = widthPx - (PaperMargin * 2);
                         g2.Width = double.NaN;
-                        g2.MaxWidth = mmpx;
-                        g1.Height = dpiL;
+                        g2.MaxWidth = maxSizePx;
+                        g1.Height = widthPx;
                         g1.Width = double.NaN;
-                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? dpiW / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
+                        FontSizeScale = Global.printerInfoModel.supportHeatSensitive ? lengthPx / (Global.printerInfoModel.PaperWidth * 8.0) : 1;
                     }
                     #endregion
                     grid_newLabel.Visibility = Visibility.Hidden;
@@ -630,7 +630,7 @@ namespace RenviRo
                                 fileName = newLableModel.lableName;
                             }
                             string json = AppDomain.CurrentDomain.BaseDirectory + "Template\\" + fileName;
-                            GetWebJsonFile(url, json);
+                            DownloadWebJsonFile(url, json);
                             string stm = File.ReadAllText(json, Encoding.UTF8);
                             if (!string.IsNullOrEmpty(stm))
                             {
@@ -821,7 +821,7 @@ namespace RenviRo
 
             }
         }
-        private void GetWebJsonFile(string url, string filePath)
+        private void DownloadWebJsonFile(string url, string filePath)
         {
             try
             {
@@ -830,8 +830,8 @@ namespace RenviRo
                     web.Proxy.Credentials = CredentialCache.DefaultCredentials;
                     web.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
                     web.Credentials = CredentialCache.DefaultCredentials;
-                    string url2 = GetRandomUri(url, "?");
-                    byte[] datas = web.DownloadData(url2);
+                    string randomUrl = GetRandomUri(url, "?");
+                    byte[] datas = web.DownloadData(randomUrl);
                     string data = Encoding.UTF8.GetString(datas);
                     //写入文件
                     using (StreamWriter sw = new StreamWriter(filePath))
@@ -863,8 +863,7 @@ namespace RenviRo
             Random r = new Random();
             // Three random digits are used, giving a value from 000 to 999.
             string ran = r.Next(10).ToString() + r.Next(10).ToString() + r.Next(10).ToString();
-            string u2 = uri + ch + "random=" + ran;
-            return u2;
+            return uri + ch + "random=" + ran;
         }
 
         /// <summary>
@@ -874,7 +873,7 @@ namespace RenviRo
         /// <param name="e"></param>
         private void Grid_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            bool isCopy = false;
+            bool canPaste = false;
             ContextMenu c = (ContextMenu)FindResource("ContextMenu");
             //3. 从剪切板上获取数据
             try
@@ -884,18 +883,18 @@ namespace RenviRo
                 // clipboard holds no text.
                 if (ido.GetDataPresent(DataFormats.Text))
                 {
-                    string ss = (String)ido.GetData(DataFormats.UnicodeText);
-                    if (ss != null)
+                    string clipText = (String)ido.GetData(DataFormats.UnicodeText);
+                    if (clipText != null)
                     {
-                        isCopy = true;
+                        canPaste = true;
                     }
                 }
                 else
                 {
                     if (ido.GetDataPresent(DataFormats.FileDrop))
                     {
-                        string sss = ((Array)ido.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
-                        isCopy = true;
+                        string firstFile = ((Array)ido.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
+                        canPaste = true;
                     }
                 }
             }
@@ -907,7 +906,7 @@ namespace RenviRo
             // other item is disabled until SetContextMenuIsEnable turns them all back on.
             foreach (MenuItem item in c.Items)
             {
-                if (isCopy && item.Header.ToString().Contains("粘贴"))
+                if (canPaste && item.Header.ToString().Contains("粘贴"))
                 {
                     item.IsEnabled = true;
                 }

@@ -68,7 +68,7 @@ namespace RenviRo
         private double PaperMargin = 0;
 
         /// <summary>
-        /// 要勾选或取消勾选的条码值
+        /// 全选时选中的控件名
         /// </summary>
         private List<string> checkAllList = null;
 
@@ -94,9 +94,9 @@ namespace RenviRo
         /// </summary>
         private bool isKeyboard = false;
         /// <summary>
-        /// 每毫米对应的像素值
+        /// 打印头的点距(毫米)
         /// </summary>
-        private double HEP = 0.141;
+        private double dotPitchMm = 0.141;
 
         //标签框最大为4000,防止标签宽太过大
         private double maxContrSize = 4000;
@@ -349,7 +349,7 @@ namespace RenviRo
             // Assumes an item is selected. SelectedValue is null when the index is -1.
             string txt = cb_lableWidth.SelectedValue.ToString();
             PaperMarginsHelper paperMarginsHelper = new PaperMarginsHelper();
-            PaperMargin = paperMarginsHelper.GetPaperMargin(txt, HEP);
+            PaperMargin = paperMarginsHelper.GetPaperMargin(txt, dotPitchMm);
             cb_FontSize.Text = lableDefaultFontSizeDic[cb_lableWidth.SelectedIndex].ToString();
             SetPrintGridSize(txt);
             // Persists the new index so the next start restores it.
@@ -436,7 +436,7 @@ namespace RenviRo
                         Grid gridMain = (grid.Children[0] as Grid);
                         // Inner length equals total length minus both blanks. Example: 50 mm at 96
                         // dpi ≈ 189 px, and 189 - 2 * 7.56 ≈ 173.9 px.
-                        gridMain.Width = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX * 2;
+                        gridMain.Width = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX * 2;
                         gridMain.MinWidth = 10;
                     }
                     else
@@ -453,7 +453,7 @@ namespace RenviRo
                     if (LableLenth.IsEnabled)
                     {
                         Grid gridMain = (grid.Children[0] as Grid);
-                        gridMain.Height = dpi.GetMmToPx((double)LableLenth.Value.Value) - dBlankPX * 2;
+                        gridMain.Height = dpi.GetMmToPx(LableLenth.Value.Value) - dBlankPX * 2;
                         gridMain.MinHeight = 10;
                     }
                     else
