@@ -777,10 +777,10 @@ namespace RenviRo
 
         private void SetImportBarCode(BarCodeModel _barCodeModel)
         {
-            GetBarCode(_barCodeModel);
+            DrawBarCode(_barCodeModel);
         }
 
-        private void GetBarCode(BarCodeModel barCodeModel)
+        private void DrawBarCode(BarCodeModel barCodeModel)
         {
             if (barCodeModel != null)
             {
@@ -833,10 +833,10 @@ namespace RenviRo
                 Wlength = ccWidth,
                 Elength = ccHeight
             };
-            GetQRCode(qRCodeModel);
+            DrawQRCode(qRCodeModel);
         }
 
-        private void GetQRCode(QRCodeModel qRCodeModel)
+        private void DrawQRCode(QRCodeModel qRCodeModel)
         {
             if (qRCodeModel != null)
             {
